@@ -1,0 +1,4 @@
+using System;
+
+[Serializable]
+public class DaubGroupDictionary : RotaryHeart.Lib.SerializableDictionary.SerializableDictionaryBase<int, DaubGroup> { }

@@ -1,0 +1,8 @@
+using System;
+using com.absolute.logging;
+using com.absolute.system;
+
+[Serializable]
+public class DownloadedAvatarDictionary : RotaryHeart.Lib.SerializableDictionary.SerializableDictionaryBase<int, DownloadableAvatarContext> {
+
+}

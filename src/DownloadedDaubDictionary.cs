@@ -1,0 +1,6 @@
+using System;
+using com.absolute.logging;
+using com.absolute.system;
+
+[Serializable]
+public class DownloadedDaubDictionary : RotaryHeart.Lib.SerializableDictionary.SerializableDictionaryBase<int, DownloadableDaubContext> { }

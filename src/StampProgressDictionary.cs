@@ -1,0 +1,6 @@
+using System;
+using RotaryHeart.Lib.SerializableDictionary;
+
+[Serializable]
+public class StampProgressDictionary : SerializableDictionaryBase<int, StampProgressContext> {
+}
