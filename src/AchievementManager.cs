@@ -154,7 +154,7 @@ public class AchievementManager : MonoBehaviour {
     private void onBoostActivated(BoostManager.BoostType type) {
         // Activating the Starter boost replaces every daily challenge with one of a different
         // trait in the same difficulty.
-        if (type == BoostManager.BoostType.Starter) resetAllDailyAchievements();
+        if (type == BoostManager.BoostType.ACHIEVEMENT_RESET) resetAllDailyAchievements();
     }
 
     private void onLocationsUpdated() {

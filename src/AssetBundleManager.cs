@@ -134,7 +134,7 @@ public class AssetBundleManager : MonoBehaviour
         return BundleStatus.LOADING;
     }
 
-    public void Unload(string bundleName_, bool unloadAllLoadedObjects_)
+    public void Unload(string bundleName_, bool unloadAllLoadedObjects_ = true)
     {
         if(string.IsNullOrEmpty(bundleName_))
         {

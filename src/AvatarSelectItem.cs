@@ -1,4 +1,3 @@
-using Bingo.Extension;
 using com.absolute.data;
 using com.absolute.system;
 using TMPro;

@@ -1,5 +1,4 @@
 using com.absolute.data;
-using com.absolute.display;
 using com.absolute.system;
 using System;
 using System.Collections.Generic;

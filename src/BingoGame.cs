@@ -261,7 +261,7 @@ public class BingoGame : MonoBehaviour
     void onPopupClosed (int popupId)
     {
         switch (popupId) {
-            case BASE_TOTAL_BINGOS:
+            case (int)PopupManager.PopupId.NO_POWERUPS:
                 pause(false);
                 break;
         }
@@ -1325,7 +1325,7 @@ public class BingoGame : MonoBehaviour
         UserInfo.instance.Collections.PowerupsUsed ++;
         _powerupsUsed ++;
 
-        if (powerupToUse == PowerupManager.Powerup.FREE_DAUB)
+        if (powerupToUse == PowerupManager.Powerup.DAUB)
         {
             _freeDaubUsed = true;
         }
@@ -1346,7 +1346,7 @@ public class BingoGame : MonoBehaviour
         }
 
         // free daub half daub effect
-        if (powerupToUse == PowerupManager.Powerup.FREE_DAUB || powerupToUse == PowerupManager.Powerup.DOUBLE_DAUB)
+        if (powerupToUse == PowerupManager.Powerup.DAUB || powerupToUse == PowerupManager.Powerup.DOUBLE_DAUB)
         {
             for (int i = 0; i < _numberOfCards; i++)
             {
@@ -1364,7 +1364,7 @@ public class BingoGame : MonoBehaviour
             }
         }
 
-        if (powerupToUse != PowerupManager.Powerup.FREE_DAUB && powerupToUse != PowerupManager.Powerup.DOUBLE_DAUB)
+        if (powerupToUse != PowerupManager.Powerup.DAUB && powerupToUse != PowerupManager.Powerup.DOUBLE_DAUB)
         {
             for (int i = 0; i < _numberOfCards; i++)
             {

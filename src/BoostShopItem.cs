@@ -191,7 +191,7 @@ public class BoostShopItem : MonoBehaviour
 
 		// After buying the parachute the achievements popup opens; every other boost returns to
 		// the boost shop.
-		if (_boostType == BoostManager.BoostType.PARACHUTE)
+		if (_boostType == BoostManager.BoostType.ACHIEVEMENT_RESET)
 			AchievementsPopup.open ();
 		else
 			BoostShop.open ();

@@ -1,5 +1,4 @@
 using System;
-using Com.GarraTro.Avatar;
 using com.absolute.system;
 using UnityEngine;
 using UnityEngine.UI;

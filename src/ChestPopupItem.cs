@@ -566,7 +566,7 @@ public class ChestPopupItem : MonoBehaviour
             {
 				animator.gameObject.SetActive(true);
 				animator.Play(CHEST_OPEN_ANIM);
-				SoundManager.instance.playSound(isEpicChest ? SoundManager.Sound.CHEST_OPEN_EPIC : SoundManager.Sound.CHEST_OPEN1);
+				SoundManager.instance.playSound(isEpicChest ? SoundManager.Sound.CHEST_EPIC : SoundManager.Sound.CHEST);
             }
 		}, gameObject);
 

@@ -13,7 +13,8 @@ public class CurrencyContext {
         TICKETS,
         KEYS,
         POWERUPS,
-        SPIN_TOKENS
+        SPIN_TOKENS,
+        DAUBS
     }
 
     [SerializeField] private CurrencyType _type;

@@ -61,7 +61,7 @@ public class DailySpinIcon : MonoBehaviour
 
     private void onPopupClosed(int popupId)
     {
-        if (popupId == (int)PopupManager.PopupId.SPIN)
+        if (popupId == (int)PopupManager.PopupId.DAILY_SPIN)
         {
             bindUI();
         }

@@ -1,7 +1,6 @@
 using System;
 using com.absolute.data;
 using UnityEngine;
-using com.absolute.logging;
 using com.absolute.system;
 
 /// <summary>

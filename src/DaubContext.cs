@@ -3,7 +3,6 @@ using System;
 using UnityEngine.UI;
 using com.absolute.data;
 using UnityEngine;
-using com.absolute.logging;
 using com.absolute.system;
 
 public static class DaubExtensions {

@@ -1,5 +1,4 @@
 using System;
-using com.absolute.fsm;
 using com.absolute.data;
 using com.absolute.system;
 using UnityEngine;

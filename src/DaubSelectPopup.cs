@@ -469,7 +469,7 @@ public class DaubSelectPopup : Popup
                 _daubItems[i].gameObject.SetActive(true);
                 // Only the first screenful is told to update its cull state; the rest are left to
                 // the scroll view.
-                if (daubCount < DAUBS_PER_SCREEN) _daubItems[i].HandleOnCullStateChanged();
+                if (daubCount < DAUBS_PER_SCREEN) _daubItems[i].HandleOnCullStateChanged(false);
                 daubCount++;
                 _currentShowingDaubItems.Add(_daubItems[i]);
             }

@@ -1,5 +1,4 @@
 using System;
-using com.absolute.logging;
 using com.absolute.system;
 
 [Serializable]

@@ -23,7 +23,7 @@ public class LoadingAd : Popup {
         base.activate(shouldActivate);
     }
     
-    public static void show(bool shouldShow) {
+    public static void show(bool shouldShow = true) {
         // Repeated calls with the same state are ignored, so fades are never restarted.
         if (_showingPopup == shouldShow) {
             return;

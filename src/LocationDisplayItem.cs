@@ -180,7 +180,7 @@ public class LocationDisplayItem: MonoBehaviour
 	{
 		// The location enum is offset by one from the stamp index, so location 1 maps to stamp
 		// slot 0.
-		LocationStampContext stampCont = UserInfo.instance.Stamps.getOrCreateContextByLocationIndex((int)_locationContext.location - 1);
+		StampProgressContext stampCont = UserInfo.instance.Stamps.getOrCreateContextByLocationIndex((int)_locationContext.location - 1);
 
 		if (stampCont.done)
 		{

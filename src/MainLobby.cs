@@ -265,7 +265,7 @@ public class MainLobby : MonoBehaviour
     /// </summary>
     private void onPopupOpened(int popupId)
     {
-        switch (popupId)
+        switch ((PopupManager.PopupId)popupId)
         {
             case PopupManager.PopupId.ERROR:
             case PopupManager.PopupId.CREDITS:
@@ -304,7 +304,7 @@ public class MainLobby : MonoBehaviour
 
     private void onPopupClosed(int popupId)
     {
-        switch (popupId)
+        switch ((PopupManager.PopupId)popupId)
         {
             case PopupManager.PopupId.ERROR:
             case PopupManager.PopupId.CREDITS:

@@ -23,7 +23,7 @@ public class PurchaseContext
     {
         order_number = product.transactionID;
         qty = iapContext.getTotalAmountByType(iapContext.iaptype);
-        if (iapContext.iaptype == IAPContext.IAPType.DAUBS)
+        if (iapContext.iaptype == CurrencyContext.CurrencyType.DAUBS)
         {
             qty += 1;
         }
@@ -37,7 +37,7 @@ public class PurchaseContext
     {
         order_number = "TEST_ORDER";
         qty = iapContext.getTotalAmountByType(iapContext.iaptype);
-        if (iapContext.iaptype == IAPContext.IAPType.DAUBS)
+        if (iapContext.iaptype == CurrencyContext.CurrencyType.DAUBS)
         {
             qty += 1;
         }

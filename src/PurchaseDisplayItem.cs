@@ -110,7 +110,7 @@ public class PurchaseDisplayItem : MonoBehaviour
             }
         }
 
-        if (_iapContext.iaptag != IAPContext.SpecialTag.NONE)
+        if (_iapContext.iaptag != IAPContext.IAPTags.NONE)
         {
             if (tagText != null)
             {

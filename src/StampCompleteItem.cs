@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using com.absolute.manager;
-using com.absolute.ui;
 using TMPro;
 
 public class StampCompleteItem : MonoBehaviour

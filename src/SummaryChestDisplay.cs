@@ -56,7 +56,7 @@ public class SummaryChestDisplay : SummaryDisplayItem
         // without the visuals.
         Utils.leanSetTimeout(delay, () =>
         {
-            SoundManager.instance.playSound(_isEpic ? SoundManager.Sound.RESULTS_EPIC_CHEST : SoundManager.Sound.RESULTS_CHEST);
+            SoundManager.instance.playSound(_isEpic ? SoundManager.Sound.CHEST_EPIC : SoundManager.Sound.CHEST);
         }, gameObject);
         
         if (chest == null || backgroundRays == null)

@@ -49,7 +49,7 @@ public class SupportCenterPopup : Popup
 	/// </summary>
 	public static void open(SupportPage skipToPage_ = SupportPage.HOME, Action onComplete = null, bool closeAllOnOpen = true)
 	{
-		PopupManager.instance.popups.Find(popup => popup.popupId == (int)PopupManager.PopupId.SETTINGS).closeAllOnOpen = closeAllOnOpen;
+		PopupManager.instance.popups.Find(popup => popup.popupId == (int)PopupManager.PopupId.SUPPORT_CENTER).closeAllOnOpen = closeAllOnOpen;
 
 		PopupManager.instance.openPopup<SupportCenterPopup>(PopupManager.PopupId.SUPPORT_CENTER, popup =>
 		{

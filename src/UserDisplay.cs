@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using com.absolute.data;
-using com.absolute.manager;
 using System.Linq;
 
 /// <summary>

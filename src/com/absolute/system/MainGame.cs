@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using com.absolute;
 using com.absolute.data;
-using thelab.mvc;
-using DG.Tweening;
 
 namespace com.absolute.system
 {

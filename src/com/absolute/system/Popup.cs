@@ -35,7 +35,7 @@ namespace com.absolute.system {
         /// showing animates alpha 0 to 1 and hiding animates 1 to 0. _showing changes at once,
         /// before the animation ends.
         /// </summary>
-        public virtual void show(bool shouldShow, Action onComplete = null) {
+        public virtual void show(bool shouldShow = true, Action onComplete = null) {
             var from = shouldShow ? 1f : 0f;
             var to = shouldShow ? 0f : 1f;
             _showing = shouldShow;

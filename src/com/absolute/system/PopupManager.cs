@@ -51,7 +51,31 @@ namespace com.absolute.system {
             TICKET_REWARD,
             CHEST_REWARD,
             CHEST_SPIN,
-            PROMO
+            PROMO,
+            CREDITS,
+            CONFIRMATION,
+            LOGIN,
+            ILLUMINATI_COMING_SOON,
+            NO_KEYS,
+            RENAME,
+            RENAME_CONFIRM,
+            ONE_TIME_REWARD,
+            PLAYER_PROFILE,
+            CREATE_TEAM,
+            FIND_TEAM,
+            TEAM_MENU,
+            KACHING,
+            ROOKIE_CODE,
+            EMAIL_COLLECTOR,
+            MEGA_AD,
+            WHATS_NEW_POWERUP,
+            MEDALS,
+            LETTERS,
+            CONTEST_RESULTS,
+            WELCOME_BACK,
+            SPINNER,
+            YOU_WIN,
+            SLOTS
         }
         public delegate void OnPopupOpened(int popupId);
         public event OnPopupOpened PopupOpenedEvent;

@@ -1,0 +1,64 @@
+// The scenes of the game, built in code: what the Unity editor's Login and Lobby scenes and the game-room prefab hold.
+using System;
+using UnityEngine;
+using com.absolute;
+using com.absolute.system;
+
+public static class Scenes
+{
+	public static void register()
+	{
+		EngineLoop.RegisterScene("Login", buildLogin);
+		EngineLoop.RegisterScene("Lobby", buildLobby);
+	}
+
+	private static GameObject add(string name, params Type[] components)
+	{
+		GameObject gameObject = new GameObject(name);
+		foreach (Type type in components)
+		{
+			gameObject.AddComponent(type);
+		}
+		return gameObject;
+	}
+
+	// CacheManager wakes before DownloadManager and rides on its root into the Lobby.
+	public static void buildLogin()
+	{
+		add("UUIDManager", typeof(UUIDManager));
+		add("AbsoluteWebServices", typeof(AbsoluteWebServices));
+		add("DownloadManager", typeof(CacheManager), typeof(DownloadManager));
+		add("Curtain", typeof(Curtain));
+		add("TapjoyUnity", typeof(TapjoyUnity.Internal.TapjoyUnityInit));
+		add("Login", typeof(Login));
+	}
+
+	public static void buildLobby()
+	{
+		GameObject prefabs = new GameObject("Prefabs");
+		prefabs.SetActive(false);
+		GameObject gameRoom = add("GameRoom", typeof(BingoGame), typeof(PowerupManager));
+		gameRoom.transform.SetParent(prefabs.transform);
+
+		GameObject main = add("MainGame", typeof(MainGame));
+		typeof(MainGame).GetField("_gameRoomPrefab", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(main.GetComponent<MainGame>(), gameRoom);
+		add("PopupManager", typeof(PopupManager));
+		add("LoadingAd", typeof(LoadingAd));
+		add("MainLobby", typeof(MainLobby));
+		add("BingoBackground", typeof(BingoBackground));
+		add("TopHUD", typeof(TopHUD));
+		add("SoundManager", typeof(SoundManager));
+		add("AssetBundleManager", typeof(AssetBundleManager));
+		add("AchievementManager", typeof(AchievementManager));
+		add("LeaderboardManager", typeof(LeaderboardManager));
+		add("BoostManager", typeof(BoostManager));
+		add("AdManager", typeof(AdManager));
+		add("AnalyticsManager", typeof(AnalyticsManager));
+		add("MessageManager", typeof(MessageManager));
+		add("DownloadNotif", typeof(DownloadNotif));
+		add("AchievementNotification", typeof(AchievementNotification));
+		add("InventoryManager", typeof(InventoryManager));
+		add("PostLoginManager", typeof(PostLoginManager));
+		add("Robert", typeof(Robert));
+	}
+}

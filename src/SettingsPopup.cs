@@ -1,0 +1,47 @@
+using com.absolute.system;
+using UnityEngine;
+
+/// <summary>
+/// Settings. The widgets bind themselves to the player's settings; the popup adds the tutorial
+/// replay and the way to support.
+/// </summary>
+public class SettingsPopup : Popup
+{
+	[SerializeField] private SoundToggle _soundToggle;
+	[SerializeField] private SoundToggle _voiceToggle;
+	[SerializeField] private MusicVolumeControl _musicVolumeControl;
+	[SerializeField] private FrameRateButton _frameRateButton;
+	[SerializeField] private AutoDaubToggle _autoDaubToggle;
+
+	public static void open()
+	{
+		PopupManager.instance.openPopup<SettingsPopup>(PopupManager.PopupId.SETTINGS, popup =>
+		{
+			popup.show(true);
+		});
+	}
+
+	public override void close()
+	{
+		show(false, () => base.close());
+	}
+
+	/// <summary>
+	/// The lobby tour runs only in the lobby, so the popup gets out of its way first.
+	/// </summary>
+	public void onTutorialClick()
+	{
+		SoundManager.instance.playSound(SoundManager.Sound.CLICK3);
+		show(false, () =>
+		{
+			base.close();
+			Ftux.showLobbyFTUX(true);
+		});
+	}
+
+	public void onSupportClick()
+	{
+		SoundManager.instance.playSound(SoundManager.Sound.CLICK3);
+		SupportCenterPopup.open();
+	}
+}

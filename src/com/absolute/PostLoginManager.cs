@@ -1,0 +1,107 @@
+using System;
+using UnityEngine;
+using com.absolute.data;
+using com.absolute.system;
+
+namespace com.absolute
+{
+	/// <summary>
+	/// Runs the steps that follow login in the lobby, one after another: closes the login screen,
+	/// shows the version prompt and the broadcast fetched at login, then loads the achievement and
+	/// leaderboard managers and starts push messaging.
+	/// </summary>
+	public class PostLoginManager : MonoBehaviour
+	{
+		/// <summary>
+		/// The recommend and offer prompts come back at most once a day.
+		/// </summary>
+		private const double UPDATE_PROMPT_HOURS = 24;
+
+		private static PostLoginManager _instance;
+
+		private bool _complete;
+
+		public static PostLoginManager instance
+		{
+			get { return _instance; }
+		}
+
+		public bool Complete
+		{
+			get { return _complete; }
+		}
+
+		private void Awake()
+		{
+			_instance = this;
+		}
+
+		public void Execute()
+		{
+			_complete = false;
+
+			VersionCheckAction versionAction = VersionCheckAction.UP_TO_DATE;
+			Broadcast broadcast = null;
+
+			// Read before close: Login destroys itself once its fade is over.
+			if (Login.instance != null)
+			{
+				versionAction = Login.instance.versionAction;
+				broadcast = Login.instance.broadcast;
+				Login.instance.close();
+			}
+
+			showVersionPrompt(versionAction, () =>
+			{
+				showBroadcast(broadcast, () =>
+				{
+					AchievementManager.instance.load();
+					LeaderboardManager.instance.load();
+					MessageManager.instance.tryInit();
+
+					_complete = true;
+				});
+			});
+		}
+
+		/// <summary>
+		/// UP_TO_DATE is shown only to pay a pending update reward; FORCE_UPDATE always, and it
+		/// cannot be closed; the other two once per UPDATE_PROMPT_HOURS.
+		/// </summary>
+		private void showVersionPrompt(VersionCheckAction action, Action onDone)
+		{
+			bool show;
+			switch (action)
+			{
+				case VersionCheckAction.UP_TO_DATE:
+					show = UserInfo.instance.Collections.RewardUpdate;
+					break;
+				case VersionCheckAction.FORCE_UPDATE:
+					show = true;
+					break;
+				default:
+					show = DateTime.UtcNow - UserInfo.instance.Collections.lastUpdatePromptDateTime >= TimeSpan.FromHours(UPDATE_PROMPT_HOURS);
+					break;
+			}
+
+			if (!show)
+			{
+				onDone();
+				return;
+			}
+
+			VersionUpdatePopup.open(action, onDone);
+		}
+
+		private void showBroadcast(Broadcast broadcast, Action onDone)
+		{
+			if (broadcast == null)
+			{
+				onDone();
+				return;
+			}
+
+			BroadcastPopup.open(broadcast, onDone);
+		}
+	}
+}

@@ -1,0 +1,24 @@
+// Stand-in for Firebase's core app (Firebase.FirebaseApp, DependencyStatus): dependencies are always available.
+using System.Threading.Tasks;
+
+namespace Firebase
+{
+    public enum DependencyStatus
+    {
+        Available,
+        UnavailableOther
+    }
+
+    public sealed class FirebaseApp
+    {
+        public static DependencyStatus CheckDependencies()
+        {
+            return DependencyStatus.Available;
+        }
+
+        public static Task FixDependenciesAsync()
+        {
+            return Task.CompletedTask;
+        }
+    }
+}
