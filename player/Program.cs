@@ -33,15 +33,20 @@ public class Program
 	}
 
 	// Starts the server stand-in on the port the game's setting names, and the Login scene.
-	public static Server.GameServer boot(string data)
+	// A test gives its own port; the game's setting is then pointed at it.
+	public static Server.GameServer boot(string data, int port = 0)
 	{
 		Directory.CreateDirectory(data);
 		Application.persistentDataPath = data;
 		Application.streamingAssetsPath = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 		EngineLoop.Reset();
-		Server.GameServer server = Server.GameServer.start(serverPort(), Path.Combine(data, "server"));
+		Server.GameServer server = Server.GameServer.start(port == 0 ? serverPort() : port, Path.Combine(data, "server"));
 		Scenes.register();
 		EngineLoop.LoadScene("Login");
+		if (port != 0)
+		{
+			JsonUtility.FromJsonOverwrite("{\"_baseUrl\":\"" + server.url + "\"}", AbsoluteWebServices.instance);
+		}
 		return server;
 	}
 

@@ -25,7 +25,6 @@ public static class Scenes
 	// CacheManager wakes before DownloadManager and rides on its root into the Lobby.
 	public static void buildLogin()
 	{
-		add("UUIDManager", typeof(UUIDManager));
 		add("AbsoluteWebServices", typeof(AbsoluteWebServices));
 		add("DownloadManager", typeof(CacheManager), typeof(DownloadManager));
 		add("Curtain", typeof(Curtain));
@@ -35,16 +34,11 @@ public static class Scenes
 
 	public static void buildLobby()
 	{
-		GameObject prefabs = new GameObject("Prefabs");
-		prefabs.SetActive(false);
-		GameObject gameRoom = add("GameRoom", typeof(BingoGame), typeof(PowerupManager));
-		gameRoom.transform.SetParent(prefabs.transform);
-
-		GameObject main = add("MainGame", typeof(MainGame));
-		typeof(MainGame).GetField("_gameRoomPrefab", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(main.GetComponent<MainGame>(), gameRoom);
+		add("MainGame", typeof(MainGame));
 		add("PopupManager", typeof(PopupManager));
 		add("LoadingAd", typeof(LoadingAd));
-		add("MainLobby", typeof(MainLobby));
+		// The lobby's scroll snap sits on the lobby root, so the location cards made under it find it as theirs.
+		add("MainLobby", typeof(ScrollRectSnap), typeof(MainLobby));
 		add("BingoBackground", typeof(BingoBackground));
 		add("TopHUD", typeof(TopHUD));
 		add("SoundManager", typeof(SoundManager));

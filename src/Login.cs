@@ -75,6 +75,8 @@ public class Login : MonoBehaviour
 		}
 	}
 
+	public bool loading { get { return _state < LoadingState.SCENE; } }
+
 	private void Awake()
 	{
 		_instance = this;
@@ -181,6 +183,7 @@ public class Login : MonoBehaviour
 
 	private void handleStateChange()
 	{
+		Utils.log(string.Format("LOADING: {0}", _state));
 		switch (_state)
 		{
 			case LoadingState.USER://Get user

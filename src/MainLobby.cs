@@ -365,6 +365,7 @@ public class MainLobby : MonoBehaviour
     /// </summary>
     private void init(List<LocationContext> locations, bool force = false)
     {
+        Utils.log(string.Format("LOBBY: {0}", string.Join(", ", locations.ConvertAll(location => location.name))));
         //Do particles
         _lobbyParticles.SetActive(false);
         

@@ -44,8 +44,7 @@ public class SupportCenterPopup : Popup
 	private bool _goToMessagePage = false;
 
 	/// <summary>
-	/// Sets closeAllOnOpen on the SETTINGS popup entry before opening, so the flag applies to that
-	/// popup, not to this one.
+	/// Sets closeAllOnOpen on this popup's entry before opening.
 	/// </summary>
 	public static void open(SupportPage skipToPage_ = SupportPage.HOME, Action onComplete = null, bool closeAllOnOpen = true)
 	{

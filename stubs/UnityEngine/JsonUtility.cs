@@ -129,9 +129,12 @@ namespace UnityEngine
 		{
 			Dictionary<Type, FieldInfo[]> cache = clone ? s_cloneFields : s_fields;
 			FieldInfo[] result;
-			if (cache.TryGetValue(type, out result))
+			lock (cache)
 			{
-				return result;
+				if (cache.TryGetValue(type, out result))
+				{
+					return result;
+				}
 			}
 			List<Type> chain = new List<Type>();
 			for (Type t = type; t != null && t != typeof(object) && !isCoreEngineType(t); t = t.BaseType)
@@ -150,7 +153,10 @@ namespace UnityEngine
 				}
 			}
 			result = list.ToArray();
-			cache[type] = result;
+			lock (cache)
+			{
+				cache[type] = result;
+			}
 			return result;
 		}
 

@@ -11,12 +11,14 @@ namespace UnityEngine
 {
 	internal static class SceneValues
 	{
-		// Types being given values, outermost first: new objects are made for the fields of the first two levels only,
-		// and never of a type already being built.
+		// Types being given values, outermost first: no new object is made of a type already being built.
 		private static readonly List<Type> s_chain = new List<Type>();
 		private static readonly Dictionary<Type, JObject> s_data = new Dictionary<Type, JObject>();
 		private static readonly Dictionary<string, Type> s_types = new Dictionary<string, Type>();
 		private static readonly Assembly s_engineAssembly = typeof(Object).Assembly;
+		// The scenes' scripts nest up to five deep (MainLobby > UserDisplayWidget > UserDisplay > AsyncAvatarImage...);
+		// the type chain already stops recursion, this only bounds it.
+		private const int MaxImplicitDepth = 8;
 		private const int MaxExplicitDepth = 12;
 
 		internal static void give(Object target)
@@ -156,7 +158,7 @@ namespace UnityEngine
 			{
 				return single;
 			}
-			if (componentDepth() >= 3 || s_chain.Contains(type))
+			if (componentDepth() >= MaxImplicitDepth || s_chain.Contains(type))
 			{
 				return null;
 			}

@@ -8,12 +8,26 @@ using Xunit;
 
 public class Game : IDisposable
 {
-	public readonly string data = Path.Combine(Path.GetTempPath(), "security-test-" + Guid.NewGuid().ToString("N"));
+	public readonly string data;
+	private readonly bool _keepData;
 	private readonly Server.GameServer _server;
 
-	public Game()
+	// A new data folder, or the given one; keepData leaves it for the next Game (a restart).
+	public Game(string data_ = null, bool keepData = false)
 	{
-		_server = Program.boot(data);
+		data = data_ ?? Path.Combine(Path.GetTempPath(), "security-test-" + Guid.NewGuid().ToString("N"));
+		_keepData = keepData;
+		System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		free.Start();
+		int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+		free.Stop();
+		_server = Program.boot(data, port);
+	}
+
+	// No server answering from now on.
+	public void stopServer()
+	{
+		_server.stop();
 	}
 
 	public void wait(float seconds)
@@ -26,6 +40,9 @@ public class Game : IDisposable
 		EngineLoop.Quit();
 		EngineLoop.Reset();
 		_server.stop();
-		try { Directory.Delete(data, true); } catch (IOException) { }
+		if (!_keepData)
+		{
+			try { Directory.Delete(data, true); } catch (IOException) { }
+		}
 	}
 }

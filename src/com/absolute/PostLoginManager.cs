@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 using com.absolute.data;
 using com.absolute.system;
@@ -39,6 +40,17 @@ namespace com.absolute
 		public void Execute()
 		{
 			_complete = false;
+			StartCoroutine(execute());
+		}
+
+		private IEnumerator execute()
+		{
+			// The lobby starts once the version is checked, while the login screen still fetches the
+			// broadcast.
+			while (Login.instance != null && Login.instance.loading)
+			{
+				yield return null;
+			}
 
 			VersionCheckAction versionAction = VersionCheckAction.UP_TO_DATE;
 			Broadcast broadcast = null;
@@ -51,6 +63,7 @@ namespace com.absolute
 				Login.instance.close();
 			}
 
+			Utils.log(string.Format("POST LOGIN: version {0}, broadcast {1}", versionAction, broadcast != null ? "to show" : "none"));
 			showVersionPrompt(versionAction, () =>
 			{
 				showBroadcast(broadcast, () =>
@@ -60,6 +73,7 @@ namespace com.absolute
 					MessageManager.instance.tryInit();
 
 					_complete = true;
+					Utils.log("POST LOGIN: achievements, leaderboard and messaging loaded");
 				});
 			});
 		}
