@@ -141,6 +141,10 @@ public class Program
 		{
 			return null;
 		}
+		if (type == typeof(LocationContext))
+		{
+			return ((LocationContext.Location)Enum.Parse(typeof(LocationContext.Location), value, true)).getContext();
+		}
 		return Convert.ChangeType(value, type, System.Globalization.CultureInfo.InvariantCulture);
 	}
 

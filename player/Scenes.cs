@@ -41,6 +41,7 @@ public static class Scenes
 		add("MainLobby", typeof(ScrollRectSnap), typeof(MainLobby));
 		add("BingoBackground", typeof(BingoBackground));
 		add("TopHUD", typeof(TopHUD));
+		add("HomeButton", typeof(HomeButton));
 		add("SoundManager", typeof(SoundManager));
 		add("AssetBundleManager", typeof(AssetBundleManager));
 		add("AchievementManager", typeof(AchievementManager));

@@ -219,6 +219,9 @@ public class DailySpinWheel : MonoBehaviour {
     private bool _premiumUnlocked;
 
     private void Awake() {
+        _dragUpdateComponent.onUpdate.AddListener(onDrag);
+        _dragUpdateComponent.onFixedUpdate.AddListener(onFixedUpdate);
+        _spinUpdateComponent.onUpdate.AddListener(spinUpdate);
         instaHide();
         _spinButton.SetActive(false);
     }

@@ -193,7 +193,9 @@ namespace Server
         /// </summary>
         private JObject checkVersion(JObject body)
         {
-            JObject settings = JObject.Parse(File.ReadAllText(Path.Combine(_dataDir, SETTINGS_FILE)));
+            // A server.json in the working folder (a test's, or one written by hand) overrides the shipped one.
+            string settingsPath = Path.Combine(_workDir, SETTINGS_FILE);
+            JObject settings = JObject.Parse(File.ReadAllText(File.Exists(settingsPath) ? settingsPath : Path.Combine(_dataDir, SETTINGS_FILE)));
             int version = body.Value<int?>("version") ?? 0;
             int currentVersion = settings.Value<int>("currentVersion");
             int minimumVersion = settings.Value<int>("minimumVersion");

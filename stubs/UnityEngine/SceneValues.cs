@@ -223,7 +223,7 @@ namespace UnityEngine
 		}
 
 		// An engine-object field given in data as {"name":"...","components":["Type",...]} (both optional): a new object,
-		// or the one the field already holds, carrying those components and the field's own type.
+		// or the one the field already holds, carrying those components and the field's own type; other keys set that component's fields.
 		internal static Object createNamed(JObject json, Type type, Object current, string fieldName, GameObject owner)
 		{
 			if (s_chain.Count >= MaxExplicitDepth)
@@ -261,12 +261,25 @@ namespace UnityEngine
 				}
 				if (type == typeof(GameObject))
 				{
+					// Other keys likewise set the fields of the game scripts it carries (a team card's team).
+					foreach (Component carried in go.m_components.ToArray())
+					{
+						if (carried.GetType().Assembly != s_engineAssembly)
+						{
+							Serializer.readObject(json, carried, carried.GetType(), new Serializer.Context { owner = go }, 0);
+						}
+					}
 					return go;
 				}
 				Component found = go.findComponent(type);
 				if (found == null && canAdd(type))
 				{
 					found = go.AddComponent(type);
+				}
+				if (found != null)
+				{
+					// The prefab instance's own values (a stamp slot's rank, a reward row's type): any other key naming a field.
+					Serializer.readObject(json, found, found.GetType(), new Serializer.Context { owner = go }, 0);
 				}
 				return found;
 			}

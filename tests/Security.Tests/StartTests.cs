@@ -16,8 +16,15 @@ public class StartTests
 		}
 	}
 
-	private static void assertLobbyOpen()
+	// The post-login steps wait for a broadcast the server may have for a new player; it is closed as a tap would.
+	private static void assertLobbyOpen(Game game)
 	{
+		BroadcastPopup broadcast = UnityEngine.Object.FindObjectOfType<BroadcastPopup>();
+		if (broadcast != null)
+		{
+			broadcast.close();
+			game.wait(2f);
+		}
 		Assert.Equal(MainGame.GameState.MAIN_LOBBY, MainGame.instance.state);
 		Assert.True(MainLobby.instance.showing);
 		Assert.True(PostLoginManager.instance.Complete);
@@ -35,7 +42,7 @@ public class StartTests
 		{
 			data = game.data;
 			game.wait(10f);
-			assertLobbyOpen();
+			assertLobbyOpen(game);
 			Assert.True(UserInfo.instance.firstSession);
 
 			UserInfo.instance.Coins += 123;
@@ -44,7 +51,7 @@ public class StartTests
 		using (Game game = new Game(data))
 		{
 			game.wait(10f);
-			assertLobbyOpen();
+			assertLobbyOpen(game);
 			Assert.False(UserInfo.instance.firstSession);
 			Assert.Equal(coins, UserInfo.instance.Coins);
 		}
@@ -57,7 +64,7 @@ public class StartTests
 		{
 			game.stopServer();
 			game.wait(10f);
-			assertLobbyOpen();
+			assertLobbyOpen(game);
 		}
 	}
 }

@@ -63,6 +63,12 @@ namespace com.absolute
 				Login.instance.close();
 			}
 
+			// The prompts come over the lobby once the login screen has faded out.
+			while (Login.instance != null)
+			{
+				yield return null;
+			}
+
 			Utils.log(string.Format("POST LOGIN: version {0}, broadcast {1}", versionAction, broadcast != null ? "to show" : "none"));
 			showVersionPrompt(versionAction, () =>
 			{
