@@ -155,9 +155,12 @@ public class BroadcastPopup : Popup
 
 	public override void close ()
 	{
-		// Runs before the hide animation starts, not after the popup is gone.
-		if (_onClose != null)
-			_onClose ();
+		// Runs before the hide animation starts, not after the popup is gone; once, even if a
+		// close-all closes it again while it hides.
+		var onClose = _onClose;
+		_onClose = null;
+		if (onClose != null)
+			onClose ();
 
 		show (false, () => {
 			base.close ();

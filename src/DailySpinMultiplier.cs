@@ -133,6 +133,8 @@ public class DailySpinMultiplier : MonoBehaviour
 			currentMultiplierIndex = 0;
 			currentMultiplier = 1;
 		}
+		// A streak step raises the multiplier with the index (index 4 is x5).
+		currentMultiplier = currentMultiplierIndex + 1;
 	}
 
 	private void bindUI()

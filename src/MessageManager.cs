@@ -139,6 +139,17 @@ public class MessageManager : MonoBehaviour
             int.TryParse(e.Message.Data["tickets"], out tickets);
         }
 
+        // A message meant for the game shows its text with the amounts; otherwise the amounts
+        // alone are collected.
+        if (showInGame != 0)
+        {
+            MessageNotifPopup.open(message, coins, tickets);
+        }
+        else if (coins > 0 || tickets > 0)
+        {
+            CollectionNotifPopup.open(coins, tickets);
+        }
+
         // The player's data is saved 2 seconds after the message, not at once.
         Utils.leanSetTimeout(2f, () =>
             {

@@ -44,11 +44,12 @@ public class SupportCenterPopup : Popup
 	private bool _goToMessagePage = false;
 
 	/// <summary>
-	/// Sets closeAllOnOpen on this popup's entry before opening.
+	/// Sets closeAllOnOpen on the SETTINGS popup entry before opening, so the flag applies to that
+	/// popup, not to this one.
 	/// </summary>
 	public static void open(SupportPage skipToPage_ = SupportPage.HOME, Action onComplete = null, bool closeAllOnOpen = true)
 	{
-		PopupManager.instance.popups.Find(popup => popup.popupId == (int)PopupManager.PopupId.SUPPORT_CENTER).closeAllOnOpen = closeAllOnOpen;
+		PopupManager.instance.popups.Find(popup => popup.popupId == (int)PopupManager.PopupId.SETTINGS).closeAllOnOpen = closeAllOnOpen;
 
 		PopupManager.instance.openPopup<SupportCenterPopup>(PopupManager.PopupId.SUPPORT_CENTER, popup =>
 		{

@@ -1,4 +1,4 @@
-// Stand-in for Firebase Cloud Messaging (Firebase.Messaging): no push service here, so no token or message ever arrives.
+// Stand-in for Firebase Cloud Messaging (Firebase.Messaging): no push service here, so a token or message arrives only when a test or the start's `call` sends one (receiveToken, receiveMessage).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -52,6 +52,36 @@ namespace Firebase.Messaging
         {
             add { Debug.Log("[Firebase Messaging] listening for the token"); _tokenReceived += value; }
             remove { _tokenReceived -= value; }
+        }
+
+        // Stand-in only: what the push service would deliver, sent by a test or the start's `call`.
+        // Handlers left by the scripts of an earlier game (destroyed) are passed over.
+        public static void receiveToken(string token)
+        {
+            deliver(_tokenReceived, new TokenReceivedEventArgs(token));
+        }
+
+        // data: the message's data payload as key=value pairs joined by '&', URL-encoded.
+        public static void receiveMessage(string from, string data)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            foreach (string pair in (data ?? string.Empty).Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int eq = pair.IndexOf('=');
+                values[Uri.UnescapeDataString(eq < 0 ? pair : pair.Substring(0, eq))] = eq < 0 ? string.Empty : Uri.UnescapeDataString(pair.Substring(eq + 1));
+            }
+            deliver(_messageReceived, new MessageReceivedEventArgs(new FirebaseMessage(from, values)));
+        }
+
+        private static void deliver<T>(EventHandler<T> handlers, T args)
+        {
+            if (handlers == null) return;
+            foreach (EventHandler<T> handler in handlers.GetInvocationList())
+            {
+                UnityEngine.Object owner = handler.Target as UnityEngine.Object;
+                if (handler.Target is UnityEngine.Object && !owner) continue;
+                handler(null, args);
+            }
         }
     }
 }

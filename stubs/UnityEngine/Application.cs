@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Application: data folders (settable by the start), a stable unityVersion, network always on, Quit ends the start's loop, OpenURL prints a line.
+// Stand-in for UnityEngine.Application: data folders (settable by the start), a stable unityVersion, network on (settable), Quit ends the start's loop, OpenURL prints a line.
 using System;
 using System.IO;
 
@@ -60,10 +60,8 @@ namespace UnityEngine
 
 		public static int targetFrameRate { get; set; } = -1;
 
-		public static NetworkReachability internetReachability
-		{
-			get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
-		}
+		// On; a test (or `call Application.set_internetReachability NotReachable`) may take the device offline.
+		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		public static void Quit()
 		{

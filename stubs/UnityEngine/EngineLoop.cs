@@ -296,7 +296,31 @@ namespace UnityEngine
 			Component component = (Component)Activator.CreateInstance(type, true);
 			component.m_gameObject = go;
 			go.m_components.Add(component);
-			SceneValues.give(component);
+			// As in a prefab, every value is in place before any script wakes: the objects made for this
+			// component's fields wake (in the order made) once its data is applied.
+			List<MonoBehaviour> made = s_batch == null ? new List<MonoBehaviour>() : null;
+			if (made != null)
+			{
+				s_batch = made;
+			}
+			try
+			{
+				SceneValues.give(component);
+			}
+			finally
+			{
+				if (made != null)
+				{
+					s_batch = null;
+				}
+			}
+			if (made != null)
+			{
+				foreach (MonoBehaviour child in made)
+				{
+					wake(child);
+				}
+			}
 			MonoBehaviour script = component as MonoBehaviour;
 			if (script != null && !go.m_isAsset && !component.m_destroyed)
 			{

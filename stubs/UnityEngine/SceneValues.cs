@@ -223,7 +223,8 @@ namespace UnityEngine
 		}
 
 		// An engine-object field given in data as {"name":"...","components":["Type",...]} (both optional): a new object,
-		// or the one the field already holds, carrying those components and the field's own type; other keys set that component's fields.
+		// or the one the field already holds, carrying those components and the field's own type, hidden if "active" is false;
+		// other keys set that component's fields.
 		internal static Object createNamed(JObject json, Type type, Object current, string fieldName, GameObject owner)
 		{
 			if (s_chain.Count >= MaxExplicitDepth)
@@ -258,6 +259,12 @@ namespace UnityEngine
 							go.AddComponent(componentType);
 						}
 					}
+				}
+				// "active": false is an object the prefab holds hidden until the game shows it.
+				JToken active = json["active"];
+				if (active != null && active.Type == JTokenType.Boolean)
+				{
+					go.SetActive((bool)active);
 				}
 				if (type == typeof(GameObject))
 				{

@@ -6,23 +6,50 @@ using Xunit;
 
 public class StartTests
 {
+	// The version step: a first launch is sent the server's content and keeps it for the next launch's check.
 	[Fact]
-	public void aFirstRunCreatesAProfile()
+	public void theVersionStepFetchesNewContentOnce()
 	{
-		using (Game game = new Game())
+		string md5;
+		using (System.Security.Cryptography.MD5 hash = System.Security.Cryptography.MD5.Create())
 		{
-			game.wait(1f);
-			Assert.NotNull(UserInfo.instance);
+			byte[] content = System.IO.File.ReadAllBytes(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Server", "Data", "content.json"));
+			md5 = System.BitConverter.ToString(hash.ComputeHash(content)).Replace("-", "").ToLowerInvariant();
+		}
+		string data;
+		int locations;
+		using (Game game = new Game(null, true))
+		{
+			data = game.data;
+			Assert.Equal("", DownloadManager.instance.downloadContext.contentMd5);
+			game.wait(10f);
+			Assert.Equal(md5, DownloadManager.instance.downloadContext.contentMd5);
+			locations = DownloadManager.instance.locations.Count;
+		}
+		using (Game game = new Game(data))
+		{
+			// The kept md5 is what the next version check sends, so the server finds nothing new.
+			Assert.Equal(md5, DownloadManager.instance.downloadContext.contentMd5);
+			game.wait(10f);
+			Assert.Equal(md5, DownloadManager.instance.downloadContext.contentMd5);
+			Assert.Equal(locations, DownloadManager.instance.locations.Count);
 		}
 	}
 
-	// The post-login steps wait for a broadcast the server may have for a new player; it is closed as a tap would.
+	// The post-login steps wait for a broadcast the server may have for a new player; it is closed as a tap would,
+	// and so is the e-mail opt-in a returning player is asked.
 	private static void assertLobbyOpen(Game game)
 	{
 		BroadcastPopup broadcast = UnityEngine.Object.FindObjectOfType<BroadcastPopup>();
 		if (broadcast != null)
 		{
 			broadcast.close();
+			game.wait(2f);
+		}
+		OptInPopup optIn = UnityEngine.Object.FindObjectOfType<OptInPopup>();
+		if (optIn != null)
+		{
+			optIn.handleCloseButtonClick();
 			game.wait(2f);
 		}
 		Assert.Equal(MainGame.GameState.MAIN_LOBBY, MainGame.instance.state);

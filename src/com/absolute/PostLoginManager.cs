@@ -9,7 +9,8 @@ namespace com.absolute
 	/// <summary>
 	/// Runs the steps that follow login in the lobby, one after another: closes the login screen,
 	/// shows the version prompt and the broadcast fetched at login, then loads the achievement and
-	/// leaderboard managers and starts push messaging.
+	/// leaderboard managers, starts push messaging, and shows a new player round the lobby or asks
+	/// a returning one for the e-mail.
 	/// </summary>
 	public class PostLoginManager : MonoBehaviour
 	{
@@ -80,6 +81,15 @@ namespace com.absolute
 
 					_complete = true;
 					Utils.log("POST LOGIN: achievements, leaderboard and messaging loaded");
+
+					if (UserInfo.instance.firstSession)
+					{
+						Ftux.showLobbyFTUX();
+					}
+					else
+					{
+						showOptIn();
+					}
 				});
 			});
 		}
@@ -111,6 +121,18 @@ namespace com.absolute
 			}
 
 			VersionUpdatePopup.open(action, onDone);
+		}
+
+		/// <summary>
+		/// Asked once, of a player with no e-mail: the popup leaves its offers choice in PP
+		/// hasApprovedAds, which marks the player as asked.
+		/// </summary>
+		private void showOptIn()
+		{
+			if (string.IsNullOrEmpty(UserInfo.instance.Email) && !PlayerPrefs.HasKey("hasApprovedAds"))
+			{
+				OptInPopup.open();
+			}
 		}
 
 		private void showBroadcast(Broadcast broadcast, Action onDone)

@@ -1,0 +1,417 @@
+// Settings, support, tutorial, version prompt, broadcasts, opt-in and messages (issue 12), each run from the
+// start's boot through the calls its buttons make.
+using System;
+using System.IO;
+using System.Reflection;
+using com.absolute;
+using com.absolute.data;
+using com.absolute.system;
+using Firebase.Messaging;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class SettingsTests
+{
+	// Boots to the lobby, then closes the broadcast a new player is sent and skips the tour, as taps would.
+	private static Game lobby(string data = null, bool keepData = false)
+	{
+		Game game = new Game(data, keepData);
+		game.wait(10f);
+		if (find<BroadcastPopup>() != null)
+		{
+			tap("BroadcastPopup.close");
+			game.wait(2f);
+		}
+		if (find<Ftux>() != null)
+		{
+			tap("Ftux.onSkipClick");
+			game.wait(2f);
+		}
+		return game;
+	}
+
+	// A new player's game. The tour's queue is static and a process runs one game, but the tests run many:
+	// a tour an earlier test left running is dropped, as a fresh start would have it.
+	private static Game newPlayer()
+	{
+		((System.Collections.IList)typeof(Ftux).GetField("_queue", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+		return new Game();
+	}
+
+	// A data folder whose server answers with these versions (the app is version 100).
+	private static string serverAt(int currentVersion, int minimumVersion, bool rewardedUpdate)
+	{
+		string data = Path.Combine(Path.GetTempPath(), "security-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(Path.Combine(data, "server"));
+		writeVersions(data, currentVersion, minimumVersion, rewardedUpdate);
+		return data;
+	}
+
+	private static void writeVersions(string data, int currentVersion, int minimumVersion, bool rewardedUpdate)
+	{
+		File.WriteAllText(Path.Combine(data, "server", "server.json"), string.Format(
+			"{{\"currentVersion\":{0},\"minimumVersion\":{1},\"rewardedUpdate\":{2}}}", currentVersion, minimumVersion, rewardedUpdate ? "true" : "false"));
+	}
+
+	private static string serverFile(Game game, string name)
+	{
+		string path = Path.Combine(game.data, "server", name);
+		return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
+	}
+
+	private static void tap(string target, params string[] args)
+	{
+		Program.call(target, args);
+	}
+
+	private static T find<T>() where T : UnityEngine.Object
+	{
+		return UnityEngine.Object.FindObjectOfType<T>();
+	}
+
+	// A serialized (inspector) field of a popup: its widgets as the player sees them.
+	private static T field<T>(object owner, string name)
+	{
+		for (Type type = owner.GetType(); type != null; type = type.BaseType)
+		{
+			FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+			if (info != null)
+			{
+				return (T)info.GetValue(owner);
+			}
+		}
+		throw new MissingFieldException(owner.GetType().Name, name);
+	}
+
+	private static string text(object owner, string name)
+	{
+		return field<TMP_Text>(owner, name).text;
+	}
+
+	[Fact]
+	public void settingsAndThePushOptOutAreKeptAcrossARestart()
+	{
+		string data;
+		using (Game game = lobby(null, true))
+		{
+			data = game.data;
+			tap("HomeButton.onClick");
+			game.wait(2f);
+			SettingsPopup settings = find<SettingsPopup>();
+			Assert.True(settings.showing);
+			Assert.True(field<Toggle>(settings, "_pushNotificationsToggle").isOn);
+
+			field<SoundToggle>(settings, "_soundToggle").onClick();
+			field<SoundToggle>(settings, "_voiceToggle").onVoiceClick();
+			tap("MusicVolumeControl.setVolume", "0.5");
+			tap("FrameRateButton.onClick");
+			tap("AutoDaubToggle.onClick");
+			field<Toggle>(settings, "_pushNotificationsToggle").isOn = false;
+			tap("SettingsPopup.onPushNotificationsToggle", "false");
+			game.wait(1f);
+			Assert.Contains("\"pushOptOut\":true", serverFile(game, "accounts.json"));
+		}
+		using (Game game = new Game(data))
+		{
+			game.wait(10f);
+			PlayerSettingsContext settings = MainGame.instance.playerSettingsContext;
+			Assert.False(settings.sfx);
+			Assert.False(settings.voice);
+			Assert.Equal(0.5f, settings.musicVolume);
+			Assert.Equal(60, settings.frameRate);
+			Assert.False(BoostManager.instance.autoDaubOn);
+			Assert.True(MainGame.instance.pushNotificationsContext.opt_out);
+		}
+	}
+
+	[Fact]
+	public void theSupportCentreSavesNameAndEmailAndSendsAMessage()
+	{
+		using (Game game = lobby())
+		{
+			tap("HomeButton.onClick");
+			game.wait(2f);
+			tap("SettingsPopup.onSupportClick");
+			game.wait(2f);
+			SupportCenterPopup support = find<SupportCenterPopup>();
+			tap("SupportCenterPopup.onUpdateProfileClick");
+			field<TMP_InputField>(support, "usernameInputField").text = "Sam";
+			tap("SupportCenterPopup.saveName");
+			game.wait(1f);
+			Assert.Equal("Sam", UserInfo.instance.Name);
+
+			field<TMP_InputField>(support, "emailInputField").text = "sam@";
+			tap("SupportCenterPopup.saveEmail");
+			game.wait(2f);
+			Assert.Equal("Please enter a valid e-mail address.", text(find<Error>(), "messageText"));
+			Assert.Equal("", UserInfo.instance.Email);
+			tap("Error.onConfirmClick");
+			game.wait(2f);
+			Assert.True(support.showing);
+			field<TMP_InputField>(support, "emailInputField").text = "sam@example.com";
+			tap("SupportCenterPopup.saveEmail");
+			game.wait(1f);
+			Assert.Equal("sam@example.com", UserInfo.instance.Email);
+			Assert.Contains("\"email\":\"sam@example.com\"", serverFile(game, "accounts.json"));
+
+			tap("SupportCenterPopup.onFaqClick");
+			tap("SupportCenterPopup.onDropdownValueChanged", "2");
+			Assert.StartsWith("Your order may have been delayed", text(support, "faqMessageText"));
+			tap("SupportCenterPopup.onBackClicked");
+			game.wait(1f);
+
+			tap("SupportCenterPopup.onSupportMessageClick");
+			game.wait(1f);
+			field<TMP_InputField>(support, "supportMessageInputField").text = "Hi!";
+			tap("SupportCenterPopup.onMessageChanged");
+			Assert.False(field<Button>(support, "supportMessageSendButton").interactable);
+			tap("SupportCenterPopup.sendSupportMessage");
+			game.wait(1f);
+			Assert.Equal("", serverFile(game, "support.json"));
+
+			field<TMP_InputField>(support, "supportMessageInputField").text = "My tickets are gone.";
+			tap("SupportCenterPopup.sendSupportMessage");
+			game.wait(2f);
+			string kept = serverFile(game, "support.json");
+			Assert.Contains("\"msg\":\"My tickets are gone.\"", kept);
+			Assert.Contains("\"name\":\"Sam\"", kept);
+			Assert.True(field<GameObject>(support, "supportMessageSentPanel").activeSelf);
+		}
+	}
+
+	[Fact]
+	public void aMessageTheServerCannotTakeIsKeptAsADraft()
+	{
+		using (Game game = lobby())
+		{
+			UserInfo.instance.Email = "sam@example.com";
+			SupportCenterPopup.open(SupportCenterPopup.SupportPage.SUPPORT_MESSAGE);
+			game.wait(2f);
+			SupportCenterPopup support = find<SupportCenterPopup>();
+			field<TMP_InputField>(support, "supportMessageInputField").text = "     ";
+			tap("SupportCenterPopup.sendSupportMessage");
+			game.wait(2f);
+			Assert.StartsWith("<b>Unable to send message!</b>", text(find<Error>(), "messageText"));
+			Assert.Equal("     ", PlayerPrefs.GetString("lastSupportMessage"));
+		}
+	}
+
+	[Fact]
+	public void aNewPlayerIsShownRoundTheLobbyAndSettingsReplayTheTour()
+	{
+		using (Game game = newPlayer())
+		{
+			game.wait(10f);
+			tap("BroadcastPopup.close");
+			game.wait(2f);
+			Ftux ftux = find<Ftux>();
+			Assert.True(ftux.showing);
+			Assert.StartsWith("Hey there! I'm Abradoodle.", text(ftux, "messageText"));
+			tap("Ftux.onClick");
+			tap("Ftux.onClick");
+			game.wait(1f);
+			Assert.StartsWith("This is your <color=yellow>Level Meter</color>.", text(ftux, "messageText"));
+			tap("Ftux.onSkipClick");
+			game.wait(2f);
+			Assert.False(ftux.showing);
+			Assert.Equal(1, PlayerPrefs.GetInt("inGameFtuxFirstBall"));
+
+			tap("HomeButton.onClick");
+			game.wait(2f);
+			tap("SettingsPopup.onTutorialClick");
+			game.wait(2f);
+			Assert.True(ftux.showing);
+			Assert.StartsWith("This is your <color=yellow>Level Meter</color>.", text(ftux, "messageText"));
+			Assert.False(PlayerPrefs.HasKey("inGameFtuxFirstBall"));
+		}
+	}
+
+	[Fact]
+	public void theFirstBallOfANewPlayersRoundPausesForAHint()
+	{
+		using (Game game = newPlayer())
+		{
+			game.wait(10f);
+			tap("BroadcastPopup.close");
+			game.wait(2f);
+			tap("CardSelect.open", "HOTSPRINGS");
+			game.wait(3f);
+			tap("CardSelect.onPlayClick");
+			game.wait(15f);
+			Ftux ftux = find<Ftux>();
+			Assert.Equal(MainGame.GameState.IN_GAME, MainGame.instance.state);
+			Assert.True(ftux.showing);
+			Assert.StartsWith("Numbers are called here!", text(ftux, "messageText"));
+			Assert.True(field<bool>(find<BingoGame>(), "_paused"));
+		}
+	}
+
+	[Fact]
+	public void aRewardedUpdateIsPaidOnceTheAppIsUpToDate()
+	{
+		string data = serverAt(110, 90, true);
+		using (Game game = new Game(data, true))
+		{
+			game.wait(10f);
+			VersionUpdatePopup prompt = find<VersionUpdatePopup>();
+			Assert.Equal("Update Available!", text(prompt, "_titleText"));
+			Assert.True(field<GameObject>(prompt, "_rewardPanel").activeSelf);
+			tap("VersionUpdatePopup.onUpdateClick");
+			Assert.True(UserInfo.instance.Collections.RewardUpdate);
+		}
+		writeVersions(data, 100, 90, true);
+		using (Game game = new Game(data))
+		{
+			game.wait(10f);
+			Assert.Equal("AWWWW YEAH!", text(find<VersionUpdatePopup>(), "_titleText"));
+			Assert.False(UserInfo.instance.Collections.RewardUpdate);
+			Assert.True(UserInfo.instance.Collections.unlimitedPowerupTimerDateTime > DateTime.UtcNow.AddMinutes(14));
+		}
+	}
+
+	[Fact]
+	public void aRecommendedUpdateIsAskedOnceADay()
+	{
+		string data = serverAt(110, 90, false);
+		using (Game game = new Game(data, true))
+		{
+			game.wait(10f);
+			VersionUpdatePopup prompt = find<VersionUpdatePopup>();
+			Assert.Equal("Update Available!", text(prompt, "_titleText"));
+			Assert.False(field<GameObject>(prompt, "_rewardPanel").activeSelf);
+			tap("VersionUpdatePopup.close");
+			game.wait(2f);
+			Assert.NotNull(find<BroadcastPopup>());
+		}
+		using (Game game = new Game(data))
+		{
+			game.wait(10f);
+			Assert.Null(find<VersionUpdatePopup>());
+			Assert.True(PostLoginManager.instance.Complete);
+		}
+	}
+
+	[Fact]
+	public void aForcedUpdateCannotBeClosed()
+	{
+		using (Game game = new Game(serverAt(110, 110, false)))
+		{
+			game.wait(10f);
+			VersionUpdatePopup prompt = find<VersionUpdatePopup>();
+			Assert.Equal("Update Required!", text(prompt, "_titleText"));
+			Assert.False(field<GameObject>(prompt, "_closeButton").activeSelf);
+			tap("VersionUpdatePopup.onUpdateClick");
+			game.wait(2f);
+			Assert.True(prompt.showing);
+			Assert.False(PostLoginManager.instance.Complete);
+		}
+	}
+
+	[Fact]
+	public void aBroadcastPaysItsGiftsOnceAndItsReplyOpensSupport()
+	{
+		string data;
+		int coins;
+		using (Game game = new Game(null, true))
+		{
+			data = game.data;
+			game.wait(10f);
+			Assert.Equal(1000, UserInfo.instance.Coins);
+			Assert.Equal(110, UserInfo.instance.Tickets);
+			UserInfo.instance.Email = "sam@example.com";
+			tap("BroadcastPopup.onReplyClick");
+			game.wait(2f);
+			Assert.True(field<GameObject>(find<SupportCenterPopup>(), "supportMessagePanel").activeSelf);
+			Assert.False(PostLoginManager.instance.Complete);
+			tap("SupportCenterPopup.close");
+			game.wait(2f);
+			Assert.True(PostLoginManager.instance.Complete);
+			coins = UserInfo.instance.Coins;
+		}
+		using (Game game = new Game(data))
+		{
+			game.wait(10f);
+			Assert.Null(find<BroadcastPopup>());
+			Assert.Equal(coins, UserInfo.instance.Coins);
+		}
+	}
+
+	[Fact]
+	public void aReturningPlayerIsAskedForTheEmailOnce()
+	{
+		string data;
+		using (Game game = lobby(null, true))
+		{
+			data = game.data;
+			Assert.Null(find<OptInPopup>());
+		}
+		using (Game game = new Game(data, true))
+		{
+			game.wait(10f);
+			OptInPopup optIn = find<OptInPopup>();
+			Assert.True(optIn.showing);
+			field<TMP_InputField>(optIn, "_emailInputField").text = "sam@";
+			tap("OptInPopup.handleSaveButtonClick");
+			game.wait(2f);
+			Assert.Equal("Please enter a valid e-mail address.", text(find<Error>(), "messageText"));
+			Assert.Equal("", UserInfo.instance.Email);
+		}
+		using (Game game = new Game(data))
+		{
+			game.wait(10f);
+			Assert.Null(find<OptInPopup>());
+		}
+	}
+
+	[Fact]
+	public void theOptInSavesTheEmailAndTheOffersChoice()
+	{
+		using (Game game = new Game())
+		{
+			game.wait(10f);
+			OptInPopup.open();
+			game.wait(2f);
+			OptInPopup optIn = find<OptInPopup>();
+			field<Toggle>(optIn, "_emailAdsToggle").isOn = false;
+			tap("OptInPopup.handleEmailAdsToggle", "false");
+			field<TMP_InputField>(optIn, "_emailInputField").text = "sam@example.com";
+			tap("OptInPopup.handleSaveButtonClick");
+			game.wait(2f);
+			Assert.False(optIn.showing);
+			Assert.Equal("sam@example.com", UserInfo.instance.Email);
+			Assert.False(UserInfo.instance.OptIn);
+			Assert.Equal(0, PlayerPrefs.GetInt("hasApprovedAds"));
+			Assert.Contains("\"email\":\"sam@example.com\",\"optIn\":false", serverFile(game, "accounts.json"));
+		}
+	}
+
+	[Fact]
+	public void aPushTokenIsSentAndMessagesPayTheirAmounts()
+	{
+		using (Game game = lobby())
+		{
+			FirebaseMessaging.receiveToken("token-1");
+			game.wait(1f);
+			Assert.Equal("token-1", MainGame.instance.pushNotificationsContext.token);
+			Assert.Contains("\"token\":\"token-1\"", serverFile(game, "accounts.json"));
+
+			int coins = UserInfo.instance.Coins;
+			int tickets = UserInfo.instance.Tickets;
+			FirebaseMessaging.receiveMessage("fcm", "message=Hello%20there&showInGame=1&coins=100&tickets=5");
+			game.wait(2f);
+			Assert.Equal("Hello there", text(find<MessageNotifPopup>(), "messageText"));
+			Assert.Equal(coins + 100, UserInfo.instance.Coins);
+			Assert.Equal(tickets + 5, UserInfo.instance.Tickets);
+			tap("MessageNotifPopup.close");
+			game.wait(1f);
+
+			FirebaseMessaging.receiveMessage("fcm", "coins=50&tickets=2");
+			game.wait(5f);
+			Assert.NotNull(find<CollectionNotifPopup>());
+			Assert.Equal(coins + 150, UserInfo.instance.Coins);
+			Assert.Equal(tickets + 7, UserInfo.instance.Tickets);
+		}
+	}
+}
