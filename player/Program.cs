@@ -109,13 +109,13 @@ public class Program
 		}
 	}
 
-	// Calls a method of the live component of that type (or its static instance), as a tapped button would.
+	// Calls a public method of the live component of that type (or its static instance), as a tapped button would.
 	public static object call(string target, string[] args)
 	{
 		int dot = target.LastIndexOf('.');
 		Type type = findType(target.Substring(0, dot));
 		string name = target.Substring(dot + 1);
-		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy)
+		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy)
 			.Where(m => m.Name == name && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
 			.OrderBy(m => m.GetParameters().Length).FirstOrDefault();
 		if (method == null)

@@ -101,7 +101,7 @@ namespace UnityEngine.Purchasing
         /// <summary>
         /// For tests only: pays for the product and hands it to the listener's ProcessPurchase.
         /// </summary>
-        public PurchaseProcessingResult completePurchaseForTest(string productId)
+        internal PurchaseProcessingResult completePurchaseForTest(string productId)
         {
             Product product = products.WithID(productId);
             if (product == null)
