@@ -113,7 +113,8 @@ public class Program
 	public static object call(string target, string[] args)
 	{
 		int dot = target.LastIndexOf('.');
-		Type type = findType(target.Substring(0, dot));
+		string[] typeAndIndex = target.Substring(0, dot).Split('#');
+		Type type = findType(typeAndIndex[0]);
 		string name = target.Substring(dot + 1);
 		MethodInfo method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy)
 			.Where(m => m.Name == name && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
@@ -128,7 +129,7 @@ public class Program
 		{
 			values[i] = i < args.Length ? convert(args[i], parameters[i].ParameterType) : parameters[i].DefaultValue;
 		}
-		return method.Invoke(method.IsStatic ? null : find(type), values);
+		return method.Invoke(method.IsStatic ? null : find(type, typeAndIndex.Length > 1 ? int.Parse(typeAndIndex[1]) : 0), values);
 	}
 
 	private static object convert(string value, Type type)
@@ -159,10 +160,10 @@ public class Program
 		return type;
 	}
 
-	// The live component of that type, else its static instance.
-	public static object find(Type type)
+	// The live component of that type (the index-th one, in the order made), else its static instance.
+	public static object find(Type type, int index = 0)
 	{
-		object live = EngineLoop.liveObjects().FirstOrDefault(o => type.IsInstanceOfType(o) && o);
+		object live = EngineLoop.liveObjects().Where(o => type.IsInstanceOfType(o) && o).ElementAtOrDefault(index);
 		if (live != null)
 		{
 			return live;

@@ -22,11 +22,12 @@ public static class Scenes
 		return gameObject;
 	}
 
-	// CacheManager wakes before DownloadManager and rides on its root into the Lobby.
+	// CacheManager wakes before DownloadManager and rides on its root into the Lobby. So does DownloadNotif: the content
+	// changes and expired events it tells of are found while the Login scene loads.
 	public static void buildLogin()
 	{
 		add("AbsoluteWebServices", typeof(AbsoluteWebServices));
-		add("DownloadManager", typeof(CacheManager), typeof(DownloadManager));
+		add("DownloadManager", typeof(CacheManager), typeof(DownloadNotif), typeof(DownloadManager));
 		add("Curtain", typeof(Curtain));
 		add("TapjoyUnity", typeof(TapjoyUnity.Internal.TapjoyUnityInit));
 		add("Login", typeof(Login));
@@ -50,7 +51,6 @@ public static class Scenes
 		add("AdManager", typeof(AdManager));
 		add("AnalyticsManager", typeof(AnalyticsManager));
 		add("MessageManager", typeof(MessageManager));
-		add("DownloadNotif", typeof(DownloadNotif));
 		add("AchievementNotification", typeof(AchievementNotification));
 		add("InventoryManager", typeof(InventoryManager));
 		add("PostLoginManager", typeof(PostLoginManager));

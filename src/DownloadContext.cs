@@ -302,15 +302,15 @@ public class DownloadContext
 
             if (oldLocation.md5 != location.md5)
             {
-                // Delete in case there are oudated textures / audio.
-                CacheManager.instance.deleteLevel(location);
-
                 // The updated flag is only set when the old copy had been downloaded, so a
                 // location never fetched is not flagged.
                 if (oldLocation.downloaded)
                 {
                     location.updated = true;
                 }
+
+                // Delete in case there are oudated textures / audio.
+                CacheManager.instance.deleteLevel(location);
 
                 changes = true;
             }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.SystemInfo, Screen, SleepTimeout, Input and KeyCode: a plain device with no player at the keys (headless).
+// Stand-in for UnityEngine.SystemInfo, Screen, SleepTimeout, Input and KeyCode: a plain device; a key is down only when the start or a test presses it.
 namespace UnityEngine
 {
 	public static class SystemInfo
@@ -50,9 +50,18 @@ namespace UnityEngine
 			get { return Vector3.zero; }
 		}
 
+		// Keys pressed since the last frame; the frame's Updates see them down, then they are released.
+		internal static readonly System.Collections.Generic.HashSet<KeyCode> s_down = new System.Collections.Generic.HashSet<KeyCode>();
+
+		// A key pressed once (Android's Back is Escape): `call Input.press Escape`.
+		public static void press(KeyCode key)
+		{
+			s_down.Add(key);
+		}
+
 		public static bool GetKeyDown(KeyCode key)
 		{
-			return false;
+			return s_down.Contains(key);
 		}
 	}
 }

@@ -74,6 +74,7 @@ namespace UnityEngine
 			s_loadedScenes.Clear();
 			activeSceneData = null;
 			s_quitRequested = false;
+			Input.s_down.Clear();
 			s_endOfFramePass = 0;
 			s_fixedTime = 0;
 			Time.s_time = 0;
@@ -111,6 +112,20 @@ namespace UnityEngine
 			}
 		}
 
+		// The application goes to the background (true) or comes back (false), as a phone's home button does:
+		// every awake, active script hears OnApplicationFocus and OnApplicationPause.
+		public static void Pause(bool paused)
+		{
+			foreach (MonoBehaviour script in s_behaviours.ToArray())
+			{
+				if (isAwakeAndActive(script))
+				{
+					send(script, messagesOf(script).focus, !paused);
+					send(script, messagesOf(script).pause, paused);
+				}
+			}
+		}
+
 		public static void Frame(float deltaTime)
 		{
 			Time.s_frameCount++;
@@ -131,6 +146,7 @@ namespace UnityEngine
 					send(script, messagesOf(script).update, null);
 				}
 			}
+			Input.s_down.Clear();
 			resumeCoroutines(false);
 			s_endOfFramePass++;
 			resumeCoroutines(true);

@@ -86,9 +86,9 @@ namespace com.absolute
 					{
 						Ftux.showLobbyFTUX();
 					}
-					else
+					else if (!showOptIn())
 					{
-						showOptIn();
+						showPromo();
 					}
 				});
 			});
@@ -127,12 +127,32 @@ namespace com.absolute
 		/// Asked once, of a player with no e-mail: the popup leaves its offers choice in PP
 		/// hasApprovedAds, which marks the player as asked.
 		/// </summary>
-		private void showOptIn()
+		private bool showOptIn()
 		{
 			if (string.IsNullOrEmpty(UserInfo.instance.Email) && !PlayerPrefs.HasKey("hasApprovedAds"))
 			{
 				OptInPopup.open();
+				return true;
 			}
+
+			return false;
+		}
+
+		/// <summary>
+		/// The server's promo opens by itself once per promo (its md5), for a returning player who
+		/// is not asked for the e-mail on this launch.
+		/// </summary>
+		private void showPromo()
+		{
+			DownloadContext downloadContext = DownloadManager.instance.downloadContext;
+			if (!downloadContext.promo.shouldShow)
+			{
+				return;
+			}
+
+			downloadContext.lastPromoMd5 = downloadContext.promo.md5;
+			downloadContext.save();
+			PromoPopup.open();
 		}
 
 		private void showBroadcast(Broadcast broadcast, Action onDone)

@@ -1,0 +1,282 @@
+// Lobby, downloads and session upkeep (issues 3, 6, 7): the location cards and the lobby banner, an event
+// location's download, the promo, pause / resume / back, the cache and the download notice, each driven from
+// the start's boot through the calls its buttons make.
+using System;
+using System.IO;
+using System.Reflection;
+using com.absolute.data;
+using com.absolute.system;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class LobbyTests
+{
+	// Boots to the lobby, then closes the broadcast a new player is sent and skips the tour, as taps would.
+	private static Game lobby(string data = null, bool keepData = false)
+	{
+		Game game = new Game(data, keepData);
+		game.wait(10f);
+		if (find<BroadcastPopup>() != null)
+		{
+			tap("BroadcastPopup.close");
+			game.wait(2f);
+		}
+		if (find<Ftux>() != null)
+		{
+			tap("Ftux.onSkipClick");
+			game.wait(2f);
+		}
+		return game;
+	}
+
+	private static void tap(string target, params string[] args)
+	{
+		Program.call(target, args);
+	}
+
+	private static T find<T>() where T : UnityEngine.Object
+	{
+		return UnityEngine.Object.FindObjectOfType<T>();
+	}
+
+	// A serialized (inspector) field: the widgets as the player sees them.
+	private static T field<T>(object owner, string name)
+	{
+		for (Type type = owner.GetType(); type != null; type = type.BaseType)
+		{
+			FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+			if (info != null)
+			{
+				return (T)info.GetValue(owner);
+			}
+		}
+		throw new MissingFieldException(owner.GetType().Name, name);
+	}
+
+	private static string text(object owner, string name)
+	{
+		return field<TMP_Text>(owner, name).text;
+	}
+
+	// The lobby card of a location.
+	private static LocationDisplayItem card(string name)
+	{
+		return MainLobby.instance.displayItems.Find(item => item.gameObject.activeSelf && item.locationContext.name == name);
+	}
+
+	private static DownloadableLocationContext eventLocation
+	{
+		get { return DownloadManager.instance.downloadContext.locations["Event Location"]; }
+	}
+
+	[Fact]
+	public void anOffCentreCardOnlyScrollsALockedOneTellsItsLevelAndTheBannerTakesThePlayerToTheEvent()
+	{
+		using (Game game = lobby())
+		{
+			ScrollRectSnap snap = MainLobby.instance.scrollRectSnap;
+			card("Hot Springs").onClick();
+			game.wait(2f);
+			Assert.NotNull(PopupManager.instance.getOpenPopup<CardSelect>(PopupManager.PopupId.CARD_SELECT));
+			tap("CardSelect.close");
+			game.wait(2f);
+
+			LocationDisplayItem locked = card("Location 2");
+			locked.onClick();
+			game.wait(1f);
+			Assert.Equal(locked.locationContext.currentDisplayIndex, snap.currentIndex);
+			Assert.False(field<GameObject>(locked, "lockNotif").activeSelf);
+			Assert.Empty(PopupManager.instance.openPopups);
+			locked.onClick();
+			game.wait(1f);
+			Assert.True(field<GameObject>(locked, "lockNotif").activeSelf);
+			Assert.Equal("- UNLOCKS AT -\n<color=white><size=+30><b>level 2</b></color>", text(locked, "lockNotifText"));
+
+			// The server's banner goes to the event location: the lobby scrolls there and taps its card.
+			tap("LobbyBanner.onClick");
+			game.wait(2f);
+			Assert.Equal(card("Event Location").locationContext.currentDisplayIndex, snap.currentIndex);
+			Assert.StartsWith("<color=white>downloading</color> <color=yellow>Event Location</color>", text(find<DownloadProgressPopup>(), "_headerText"));
+		}
+	}
+
+	// The download is an HTTPRequest to the server stand-in: its bytes arrive through Callback, its progress through OnProgress.
+	[Fact]
+	public void anEventLocationDownloadsWithProgressThenItsRoundStarts()
+	{
+		using (Game game = lobby())
+		{
+			LocationDisplayItem item = card("Event Location");
+			Assert.True(field<GameObject>(item, "downloadNotif").activeSelf);
+			item.onClick();
+			game.wait(1f);
+			item.onClick();
+			game.wait(3f);
+			DownloadProgressPopup download = find<DownloadProgressPopup>();
+			Assert.Equal("<color=white>downloading</color> <color=yellow>Event Location</color><size=-30> (100%)</size>", text(download, "_headerText"));
+			Assert.True(field<GameObject>(download, "_confirmButton").activeSelf);
+			string level = Path.Combine(CacheManager.instance.cacheDirectoryPath, "Event Location");
+			Assert.Equal(new FileInfo(Path.Combine(AppContext.BaseDirectory, "Server", "Data", "files", "blank.bundle")).Length, new FileInfo(level).Length);
+			Assert.Contains("\"_fileName\":\"Event Location\"", File.ReadAllText(CacheManager.instance.cachePath));
+
+			tap("DownloadProgressPopup.onConfirmClick");
+			game.wait(2f);
+			Assert.False(field<GameObject>(item, "downloadNotif").activeSelf);
+			Assert.NotNull(PopupManager.instance.getOpenPopup<CardSelect>(PopupManager.PopupId.CARD_SELECT));
+			tap("CardSelect.onPlayClick");
+			game.wait(10f);
+			Assert.Equal(MainGame.GameState.IN_GAME, MainGame.instance.state);
+			Assert.Equal("Event Location", BingoGame.instance.currentLocation.name);
+			Assert.True(field<int>(BingoGame.instance, "_currentCall") > 0);
+			// The event borrows Hot Springs' sounds, from its audio bundle.
+			Assert.Equal(AssetBundleManager.BundleStatus.LOADED, AssetBundleManager.instance.getBundleStatus("hotsprings_audio"));
+			Assert.NotNull(MainGame.instance.currentSoundContext);
+		}
+	}
+
+	[Fact]
+	public void aNewVersionOfADownloadedEventIsFetchedAsAnUpdate()
+	{
+		string data;
+		using (Game game = lobby(null, true))
+		{
+			data = game.data;
+			CardSelect.open(eventLocation.locationContext);
+			game.wait(3f);
+			tap("DownloadProgressPopup.onConfirmClick");
+			game.wait(2f);
+			// The device holds an older version of the event than the server's.
+			JsonUtility.FromJsonOverwrite("{\"_md5\":\"older\"}", eventLocation);
+			DownloadManager.instance.downloadContext.contentMd5 = "older";
+			DownloadManager.instance.downloadContext.save();
+		}
+		using (Game game = lobby(data))
+		{
+			LocationDisplayItem item = card("Event Location");
+			Assert.True(eventLocation.updated);
+			Assert.True(field<GameObject>(item, "downloadNotif").activeSelf);
+			Assert.Equal("A new event location is here!", text(item, "updateText"));
+			CardSelect.open(item.locationContext);
+			game.wait(3f);
+			Assert.Equal("<color=white>Updating</color> <color=yellow>Event Location</color><size=-30> (100%)</size>", text(find<DownloadProgressPopup>(), "_headerText"));
+			Assert.False(eventLocation.updated);
+		}
+	}
+
+	[Fact]
+	public void theBannersPromoIsShownAndThenOpensByItselfOnceForAReturningPlayer()
+	{
+		string data;
+		using (Game game = lobby(null, true))
+		{
+			data = game.data;
+			UserInfo.instance.Email = "sam@example.com";
+			JsonUtility.FromJsonOverwrite("{\"_clickAction\":2,\"_popupId\":41}", DownloadManager.instance.downloadContext.lobbyBanner);
+			tap("LobbyBanner.onClick");
+			game.wait(2f);
+			PromoPopup promo = find<PromoPopup>();
+			Assert.True(field<UnityEngine.UI.Image>(promo, "_promoImage").gameObject.activeSelf);
+			Assert.False(field<GameObject>(promo, "_loadingIndicator").activeSelf);
+			Assert.True(CacheManager.instance.hasFile(CacheManager.PROMO_FILENAME));
+			tap("PromoPopup.close");
+			game.wait(2f);
+			Assert.False(promo.showing);
+		}
+		using (Game game = new Game(data))
+		{
+			game.wait(10f);
+			Assert.True(find<PromoPopup>().showing);
+			Assert.True(MainLobby.instance.showing);
+			Assert.Equal(DownloadManager.instance.downloadContext.promo.md5, DownloadManager.instance.downloadContext.lastPromoMd5);
+			Assert.False(DownloadManager.instance.downloadContext.promo.shouldShow);
+		}
+	}
+
+	[Fact]
+	public void pauseSavesResumeChecksBroadcastsAndBackInTheLobbyQuits()
+	{
+		using (Game game = lobby())
+		{
+			UserInfo.instance.Coins += 77;
+			EngineLoop.Pause(true);
+			Assert.Contains("\"_coins\":" + UserInfo.instance.Coins + ",", PlayerPrefs.GetString("UserInfo"));
+
+			// The operator sends the welcome again while the game is in the background.
+			File.Delete(Path.Combine(game.data, "server", "broadcasts-sent.json"));
+			EngineLoop.Pause(false);
+			game.wait(2f);
+			Assert.True(find<BroadcastPopup>().showing);
+			tap("BroadcastPopup.close");
+			game.wait(2f);
+
+			Input.press(KeyCode.Escape);
+			game.wait(0.1f);
+			Assert.True(EngineLoop.quitRequested);
+		}
+	}
+
+	[Fact]
+	public void theCacheKeepsTheLobbyImagesForARestartWithNoServer()
+	{
+		string data;
+		using (Game game = lobby(null, true))
+		{
+			data = game.data;
+			Assert.True(CacheManager.instance.hasFile("LobbyBanner"));
+		}
+		using (Game game = new Game(data))
+		{
+			game.stopServer();
+			game.wait(10f);
+			LobbyBanner banner = find<LobbyBanner>();
+			Assert.True(banner.gameObject.activeSelf);
+			Assert.NotNull(field<UnityEngine.UI.Image>(banner, "_bannerImage").sprite);
+			Assert.True(field<UnityEngine.UI.Image>(card("Event Location"), "titleImage").gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void theDownloadNoticeTellsOfANewEventAndOfItsEnd()
+	{
+		string data;
+		using (Game game = lobby(null, true))
+		{
+			data = game.data;
+			Assert.Equal("A new event location is here!", text(DownloadNotif.instance, "messageText"));
+			// Time passes: the event's end is behind us.
+			eventLocation.expiration = 1;
+			DownloadManager.instance.downloadContext.save();
+		}
+		using (Game game = lobby(data))
+		{
+			Assert.Equal("<color=yellow><size=+5><b>Event Ended!</b></size></color>\nEvent Location", text(DownloadNotif.instance, "messageText"));
+			Assert.Null(card("Event Location"));
+			Assert.DoesNotContain(DownloadManager.instance.locations, location => location.name == "Event Location");
+		}
+	}
+
+	[Fact]
+	public void aRoundStartIsReportedToFirebaseAndUnityAnalytics()
+	{
+		using (Game game = lobby())
+		{
+			TextWriter console = Console.Out;
+			StringWriter output = new StringWriter();
+			Console.SetOut(output);
+			try
+			{
+				CardSelect.open(LocationContext.Location.HOTSPRINGS.getContext());
+				game.wait(2f);
+				tap("CardSelect.onPlayClick");
+				game.wait(10f);
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			Assert.Contains("[Firebase Analytics] LogEvent: PlayLocation {Location=Hot Springs, CardsPlayed=1, MaxBet=False, FirstSession=True}", output.ToString());
+			Assert.Contains("[Unity Analytics] Custom: PlayLocation {Location=Hot Springs, CardsPlayed=1, MaxBet=False, FirstSession=True}", output.ToString());
+		}
+	}
+}
