@@ -35,6 +35,8 @@ public static class Scenes
 
 	public static void buildLobby()
 	{
+		// The test bot listens for the first MAIN_LOBBY, which MainGame.Start raises, so its Start runs first.
+		add("Robert", typeof(Robert));
 		add("MainGame", typeof(MainGame));
 		add("PopupManager", typeof(PopupManager));
 		add("LoadingAd", typeof(LoadingAd));
@@ -54,6 +56,5 @@ public static class Scenes
 		add("AchievementNotification", typeof(AchievementNotification));
 		add("InventoryManager", typeof(InventoryManager));
 		add("PostLoginManager", typeof(PostLoginManager));
-		add("Robert", typeof(Robert));
 	}
 }

@@ -39,7 +39,6 @@ public class CSVHelper
 
 	private static string getPath(string fileName)
 	{
-		// No separator is added, so fileName must start with one.
-		return Application.persistentDataPath + fileName + ".csv";
+		return Path.Combine(Application.persistentDataPath, fileName + ".csv");
 	}
 }

@@ -962,6 +962,8 @@ public class Robert : MonoBehaviour
         UnityEngine.Debug.Log("Saving game to CSV");
 
         _currentGame.setCurrentUserStats(UserInfo.instance);
+        // A round that earned nothing opens no results popup, so its earnings are taken from the round itself.
+        if (_currentGame._roundEarnings == null && BingoGame.instance != null) _currentGame._roundEarnings = new RoundEarningsContext(BingoGame.instance.roundEarnings);
 
         // Only the latest 10 games are kept in the inspector list. The oldest is dropped first.
         if (_games.Count >= 10) _games.RemoveAt(0);

@@ -110,6 +110,8 @@ public class RoundEarningsPopup : Popup {
     public override void close() {
         SoundManager.instance.playSound(SoundManager.Sound.CLICK3);
         show(false, () => {
+            // Hidden again, or reopening the kept popup would enable it on this round's spent stamps.
+            _stampDisplay.gameObject.SetActive(false);
             openNextResult(_roundEarnings);
             base.close();
         });
