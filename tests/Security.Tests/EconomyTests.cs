@@ -8,34 +8,10 @@ using com.absolute.system;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
+using static Game;
 
 public class EconomyTests
 {
-	// Boots to the lobby and closes the broadcast a new player may be sent, as a tap would.
-	private static Game boot()
-	{
-		Game game = new Game();
-		game.wait(10f);
-		BroadcastPopup broadcast = UnityEngine.Object.FindObjectOfType<BroadcastPopup>();
-		if (broadcast != null)
-		{
-			broadcast.close();
-			game.wait(2f);
-		}
-		return game;
-	}
-
-	private static void tap(string target, params string[] args)
-	{
-		Program.call(target, args);
-	}
-
-	// The profile as a saved one would hold it (the keys of UserInfo's save).
-	private static void profile(string json)
-	{
-		JsonUtility.FromJsonOverwrite(json, UserInfo.instance);
-	}
-
 	private static string text(object owner, string field)
 	{
 		return ((TMPro.TMP_Text)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner)).text;
@@ -54,7 +30,7 @@ public class EconomyTests
 	[Fact]
 	public void collectPaysTheBankThenWaitsAndAVideoWithNoAdStillPays()
 	{
-		using (Game game = boot())
+		using (Game game = lobby())
 		{
 			profile("{\"_collectBank\":6,\"_collections\":{\"lastBonusLoginDate\":\"" + today + "\"}}");
 			int tickets = UserInfo.instance.Tickets;
@@ -81,7 +57,7 @@ public class EconomyTests
 	[Fact]
 	public void aClockSetBackADayBehindTheLastCollectShowsTheDateTimeMessage()
 	{
-		using (Game game = boot())
+		using (Game game = lobby())
 		{
 			double later = Utils.ConvertToUnixTimestamp(DateTime.UtcNow.AddHours(30));
 			profile("{\"_collectBank\":0,\"_collectTime\":" + later.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",\"_collections\":{\"lastBonusLoginDate\":\"" + today + "\"}}");
@@ -102,7 +78,7 @@ public class EconomyTests
 	[Fact]
 	public void theDailySpinPaysItsPrizeTimesTheStreakOnceADayAndThePremiumSpinOnlyWhenPaid()
 	{
-		using (Game game = boot())
+		using (Game game = lobby())
 		{
 			profile("{\"_collections\":{\"lastBonusLoginDate\":\"" + DateTime.Now.AddDays(-1).ToString() + "\",\"dailySpinMultiplierIndex\":2}}");
 			// Only the first coin slice of the normal wheel has weight.
@@ -150,7 +126,7 @@ public class EconomyTests
 	[Fact]
 	public void theShopsReachTheStoreAndCreditOnlyAPaidPack()
 	{
-		using (Game game = boot())
+		using (Game game = lobby())
 		{
 			int coins = UserInfo.instance.Coins;
 			int tickets = UserInfo.instance.Tickets;
@@ -178,7 +154,7 @@ public class EconomyTests
 	[Fact]
 	public void keysAreTradedForCoinsAfterTheConfirmation()
 	{
-		using (Game game = boot())
+		using (Game game = lobby())
 		{
 			IAPContext pack = MainGame.instance.getIapsByType(CurrencyContext.CurrencyType.KEYS)[0];
 			profile("{\"_coins\":" + pack.conversionCost.denomination + "}");
@@ -198,7 +174,7 @@ public class EconomyTests
 	[Fact]
 	public void tooFewCoinsForPowerupsFlipsTheTileToTheCoinShop()
 	{
-		using (Game game = boot())
+		using (Game game = lobby())
 		{
 			profile("{\"_coins\":10}");
 			int powerups = UserInfo.instance.Powerups;
@@ -219,7 +195,7 @@ public class EconomyTests
 	[Fact]
 	public void aBoostIsChargedOnceUntilItExpiresAndTheResetRenewsTheDailyChallenges()
 	{
-		using (Game game = boot())
+		using (Game game = lobby())
 		{
 			profile("{\"_coins\":5000}");
 			PopupManager.instance.openPopupById(PopupManager.PopupId.BOOST_SHOP);
@@ -256,7 +232,7 @@ public class EconomyTests
 	[Fact]
 	public void theFifthCollectAsksForARatingThatPaysOnce()
 	{
-		using (Game game = boot())
+		using (Game game = lobby())
 		{
 			profile("{\"_collects\":4,\"_collectBank\":2,\"_collections\":{\"lastBonusLoginDate\":\"" + today + "\"}}");
 			tap("CollectButton.onClick");

@@ -24,6 +24,42 @@ public class Game : IDisposable
 		_server = Program.boot(data, port);
 	}
 
+	// Boots to the lobby (or restarts on a kept data folder), then closes the broadcast a new player is sent and
+	// skips the tour, as taps would.
+	public static Game lobby(string data = null, bool keepData = false)
+	{
+		Game game = new Game(data, keepData);
+		game.wait(10f);
+		if (find<BroadcastPopup>() != null)
+		{
+			tap("BroadcastPopup.close");
+			game.wait(2f);
+		}
+		if (find<Ftux>() != null)
+		{
+			tap("Ftux.onSkipClick");
+			game.wait(2f);
+		}
+		return game;
+	}
+
+	// A button's handler, called as the start's call command does.
+	public static void tap(string target, params string[] args)
+	{
+		Program.call(target, args);
+	}
+
+	// The profile as a saved one would hold it (the keys of UserInfo's save).
+	public static void profile(string json)
+	{
+		JsonUtility.FromJsonOverwrite(json, com.absolute.data.UserInfo.instance);
+	}
+
+	public static T find<T>() where T : UnityEngine.Object
+	{
+		return UnityEngine.Object.FindObjectOfType<T>();
+	}
+
 	// No server answering from now on.
 	public void stopServer()
 	{

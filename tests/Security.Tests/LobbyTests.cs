@@ -9,37 +9,10 @@ using com.absolute.system;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 public class LobbyTests
 {
-	// Boots to the lobby, then closes the broadcast a new player is sent and skips the tour, as taps would.
-	private static Game lobby(string data = null, bool keepData = false)
-	{
-		Game game = new Game(data, keepData);
-		game.wait(10f);
-		if (find<BroadcastPopup>() != null)
-		{
-			tap("BroadcastPopup.close");
-			game.wait(2f);
-		}
-		if (find<Ftux>() != null)
-		{
-			tap("Ftux.onSkipClick");
-			game.wait(2f);
-		}
-		return game;
-	}
-
-	private static void tap(string target, params string[] args)
-	{
-		Program.call(target, args);
-	}
-
-	private static T find<T>() where T : UnityEngine.Object
-	{
-		return UnityEngine.Object.FindObjectOfType<T>();
-	}
-
 	// A serialized (inspector) field: the widgets as the player sees them.
 	private static T field<T>(object owner, string name)
 	{

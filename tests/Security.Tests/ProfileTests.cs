@@ -7,28 +7,10 @@ using com.absolute.data;
 using com.absolute.system;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 public class ProfileTests
 {
-	// Boots to the lobby (or restarts on a kept data folder) and closes the broadcast a new player may be sent, as a tap would.
-	private static Game boot(string data = null, bool keepData = false)
-	{
-		Game game = new Game(data, keepData);
-		game.wait(10f);
-		BroadcastPopup broadcast = Object.FindObjectOfType<BroadcastPopup>();
-		if (broadcast != null)
-		{
-			broadcast.close();
-			game.wait(2f);
-		}
-		return game;
-	}
-
-	private static void tap(string target, params string[] args)
-	{
-		Program.call(target, args);
-	}
-
 	private static T field<T>(object owner, string name)
 	{
 		for (System.Type type = owner.GetType(); type != null; type = type.BaseType)
@@ -76,7 +58,7 @@ public class ProfileTests
 	public void anAvatarAndAColourBoughtFromTheProfileStayEquippedAfterARestart()
 	{
 		string data;
-		using (Game game = boot(null, true))
+		using (Game game = lobby(null, true))
 		{
 			data = game.data;
 			UserInfo.instance.Coins = 1600;
@@ -106,7 +88,7 @@ public class ProfileTests
 			game.wait(2f);
 			Assert.True(live<UserProfilePopup>().showing);
 		}
-		using (Game game = boot(data))
+		using (Game game = lobby(data))
 		{
 			Assert.Equal(2, UserInfo.instance.Avatar);
 			Assert.Equal(1, UserInfo.instance.Collections.avatarDictionary[2]);
@@ -119,7 +101,7 @@ public class ProfileTests
 	[Fact]
 	public void tooFewCoinsOrAnUnsavedPickEndInTheGamesOwnMessage()
 	{
-		using (Game game = boot())
+		using (Game game = lobby())
 		{
 			UserInfo.instance.Coins = 400;
 			AvatarSelectPopup.open(true);
@@ -146,7 +128,7 @@ public class ProfileTests
 	[Fact]
 	public void aDaubberAndADaubColourBoughtWithCoinsAreEquipped()
 	{
-		using (Game game = boot())
+		using (Game game = lobby())
 		{
 			UserInfo.instance.Coins = 1500;
 			tap("UserDisplayWidget.onClick");
@@ -176,7 +158,7 @@ public class ProfileTests
 	[Fact]
 	public void spareAvatarsTradedForAChestAreRemovedAndItsCoinsCredited()
 	{
-		using (Game game = boot())
+		using (Game game = lobby())
 		{
 			for (int i = 0; i < 8; i++)
 			{
@@ -214,7 +196,7 @@ public class ProfileTests
 	[Fact]
 	public void theFirstTeamIsFreeFromLevelFiveAndASwitchCostsCoins()
 	{
-		using (Game game = boot())
+		using (Game game = lobby())
 		{
 			tap("TeamButton.onClick");
 			game.wait(1f);

@@ -9,21 +9,15 @@ using com.absolute.data;
 using com.absolute.system;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 public class RoundTests
 {
-	// Boots to the lobby and closes the broadcast a new player may be sent, as a tap would. A returning player has
-	// seen the in-round tour, whose messages would otherwise hold the calls until tapped away.
+	// Boots to the lobby as a player who has seen the in-round tour, whose messages would otherwise hold the calls
+	// until tapped away.
 	private static Game boot()
 	{
-		Game game = new Game();
-		game.wait(10f);
-		BroadcastPopup broadcast = UnityEngine.Object.FindObjectOfType<BroadcastPopup>();
-		if (broadcast != null)
-		{
-			broadcast.close();
-			game.wait(2f);
-		}
+		Game game = lobby();
 		tourSeen();
 		return game;
 	}
@@ -34,21 +28,6 @@ public class RoundTests
 		{
 			PlayerPrefs.SetInt(seen, 1);
 		}
-	}
-
-	private static void tap(string target, params string[] args)
-	{
-		Program.call(target, args);
-	}
-
-	private static void profile(string json)
-	{
-		JsonUtility.FromJsonOverwrite(json, UserInfo.instance);
-	}
-
-	private static T live<T>() where T : UnityEngine.Object
-	{
-		return UnityEngine.Object.FindObjectOfType<T>();
 	}
 
 	// A tap on the lobby's first location (Hot Springs, centred), this many cards, then PLAY; the round is under
@@ -147,7 +126,7 @@ public class RoundTests
 				game.wait(1f);
 			}
 
-			RoundEarningsPopup results = live<RoundEarningsPopup>();
+			RoundEarningsPopup results = find<RoundEarningsPopup>();
 			Assert.True(results.active);
 			RoundEarningsContext earnings = results.roundEarnings;
 			Assert.True(earnings.ballsCalled > 8);
@@ -178,7 +157,7 @@ public class RoundTests
 			tap("CardSelectPanel.incrementCards", "1");
 			tap("CardSelect.onPlayClick");
 			game.wait(2f);
-			Assert.True(live<NoTicketsPopup>().active);
+			Assert.True(find<NoTicketsPopup>().active);
 			Assert.Equal(MainGame.GameState.MAIN_LOBBY, MainGame.instance.state);
 			Assert.Equal(1, UserInfo.instance.Tickets);
 		}
@@ -257,7 +236,7 @@ public class RoundTests
 				tap("PowerupManager.onClick");
 				game.wait(1f);
 			}
-			Assert.True(live<NoPowerupsPopup>().active);
+			Assert.True(find<NoPowerupsPopup>().active);
 			int call = BingoGame.instance.currentCall;
 			game.wait(10f);
 			Assert.Equal(call, BingoGame.instance.currentCall);
@@ -288,7 +267,7 @@ public class RoundTests
 			tap("RoundEarningsPopup.close");
 			game.wait(2f);
 
-			ChestPopup chests = live<ChestPopup>();
+			ChestPopup chests = find<ChestPopup>();
 			Assert.True(chests.active);
 			Assert.Equal(2, chests.chests.Count);
 			tap("ChestPopupItem.onClick");

@@ -11,27 +11,10 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Game;
 
 public class SettingsTests
 {
-	// Boots to the lobby, then closes the broadcast a new player is sent and skips the tour, as taps would.
-	private static Game lobby(string data = null, bool keepData = false)
-	{
-		Game game = new Game(data, keepData);
-		game.wait(10f);
-		if (find<BroadcastPopup>() != null)
-		{
-			tap("BroadcastPopup.close");
-			game.wait(2f);
-		}
-		if (find<Ftux>() != null)
-		{
-			tap("Ftux.onSkipClick");
-			game.wait(2f);
-		}
-		return game;
-	}
-
 	// A new player's game. The tour's queue is static and a process runs one game, but the tests run many:
 	// a tour an earlier test left running is dropped, as a fresh start would have it.
 	private static Game newPlayer()
@@ -59,16 +42,6 @@ public class SettingsTests
 	{
 		string path = Path.Combine(game.data, "server", name);
 		return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
-	}
-
-	private static void tap(string target, params string[] args)
-	{
-		Program.call(target, args);
-	}
-
-	private static T find<T>() where T : UnityEngine.Object
-	{
-		return UnityEngine.Object.FindObjectOfType<T>();
 	}
 
 	// A serialized (inspector) field of a popup: its widgets as the player sees them.
