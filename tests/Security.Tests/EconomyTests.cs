@@ -12,11 +12,6 @@ using static Game;
 
 public class EconomyTests
 {
-	private static string text(object owner, string field)
-	{
-		return ((TMPro.TMP_Text)owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner)).text;
-	}
-
 	private static PurchasingManager store
 	{
 		get { return (PurchasingManager)IAPManager.instance.controller; }

@@ -60,6 +60,26 @@ public class Game : IDisposable
 		return UnityEngine.Object.FindObjectOfType<T>();
 	}
 
+	// A serialized (inspector) field: the widgets as the player sees them.
+	public static T field<T>(object owner, string name)
+	{
+		for (Type type = owner.GetType(); type != null; type = type.BaseType)
+		{
+			System.Reflection.FieldInfo info = type.GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic
+				| System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly);
+			if (info != null)
+			{
+				return (T)info.GetValue(owner);
+			}
+		}
+		throw new MissingFieldException(owner.GetType().Name, name);
+	}
+
+	public static string text(object owner, string name)
+	{
+		return field<TMPro.TMP_Text>(owner, name).text;
+	}
+
 	// No server answering from now on.
 	public void stopServer()
 	{

@@ -13,25 +13,6 @@ using static Game;
 
 public class LobbyTests
 {
-	// A serialized (inspector) field: the widgets as the player sees them.
-	private static T field<T>(object owner, string name)
-	{
-		for (Type type = owner.GetType(); type != null; type = type.BaseType)
-		{
-			FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-			if (info != null)
-			{
-				return (T)info.GetValue(owner);
-			}
-		}
-		throw new MissingFieldException(owner.GetType().Name, name);
-	}
-
-	private static string text(object owner, string name)
-	{
-		return field<TMP_Text>(owner, name).text;
-	}
-
 	// The lobby card of a location.
 	private static LocationDisplayItem card(string name)
 	{

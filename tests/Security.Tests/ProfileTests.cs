@@ -11,19 +11,6 @@ using static Game;
 
 public class ProfileTests
 {
-	private static T field<T>(object owner, string name)
-	{
-		for (System.Type type = owner.GetType(); type != null; type = type.BaseType)
-		{
-			FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-			if (info != null)
-			{
-				return (T)info.GetValue(owner);
-			}
-		}
-		throw new System.MissingFieldException(name);
-	}
-
 	private static T live<T>() where T : Object
 	{
 		return (T)Program.find(typeof(T));

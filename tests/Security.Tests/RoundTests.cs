@@ -49,7 +49,7 @@ public class RoundTests
 
 	private static List<BingoSquare> squares(BingoBoard board)
 	{
-		return (List<BingoSquare>)typeof(BingoBoard).GetField("_squares", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(board);
+		return field<List<BingoSquare>>(board, "_squares");
 	}
 
 	// Board 0 dealt again with a card whose top row is the round's first five balls and whose other numbers
@@ -283,7 +283,7 @@ public class RoundTests
 			game.wait(1f);
 			Assert.False(chests.chests[1].opened);
 			KeyDisplay keys = TopHUD.instance.keyDisplay;
-			Assert.True(((GameObject)typeof(KeyDisplay).GetField("lowNotif", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(keys)).activeSelf);
+			Assert.True(field<GameObject>(keys, "lowNotif").activeSelf);
 
 			tap("ChestPopup.close");
 			game.wait(3f);

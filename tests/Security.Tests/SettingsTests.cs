@@ -44,25 +44,6 @@ public class SettingsTests
 		return File.Exists(path) ? File.ReadAllText(path) : string.Empty;
 	}
 
-	// A serialized (inspector) field of a popup: its widgets as the player sees them.
-	private static T field<T>(object owner, string name)
-	{
-		for (Type type = owner.GetType(); type != null; type = type.BaseType)
-		{
-			FieldInfo info = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-			if (info != null)
-			{
-				return (T)info.GetValue(owner);
-			}
-		}
-		throw new MissingFieldException(owner.GetType().Name, name);
-	}
-
-	private static string text(object owner, string name)
-	{
-		return field<TMP_Text>(owner, name).text;
-	}
-
 	[Fact]
 	public void settingsAndThePushOptOutAreKeptAcrossARestart()
 	{
