@@ -219,10 +219,6 @@ public class DailySpinWheel : MonoBehaviour {
     private bool _premiumUnlocked;
 
     private void Awake() {
-        // While enabled, the update components drive the drag and the spin every frame.
-        _dragUpdateComponent.onUpdate.AddListener(onDrag);
-        _dragUpdateComponent.onFixedUpdate.AddListener(onFixedUpdate);
-        _spinUpdateComponent.onUpdate.AddListener(spinUpdate);
         instaHide();
         _spinButton.SetActive(false);
     }

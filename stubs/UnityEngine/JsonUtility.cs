@@ -80,7 +80,8 @@ namespace UnityEngine
 
 	// Which fields count and how each value is written and read, as Unity's serializer does it.
 	// An engine object is written as {"instanceID":n}. In data files an engine-object field may instead hold
-	// {"name":"...","components":["TypeName",...]} (or {}): a new object, see SceneValues.createNamed.
+	// {"name":"...","components":["TypeName",...]} (or {}): a new object, or {"find":"TypeName"}: that script on the owner
+	// or above it; see SceneValues.createNamed.
 	internal static class Serializer
 	{
 		internal sealed class Context

@@ -143,13 +143,10 @@ namespace UnityEngine
 			// A game script on this object or above it is the one the prefab would point at.
 			if (!isGameObject && type.Assembly != s_engineAssembly)
 			{
-				for (GameObject near = owner; near != null; near = near.transform.parent == null ? null : near.transform.parent.gameObject)
+				Component found = above(owner, type);
+				if (found != null)
 				{
-					Component found = near.findComponent(type);
-					if (found != null)
-					{
-						return found;
-					}
+					return found;
 				}
 			}
 			// A singleton stands for itself: the scene would point at the one instance, never a second one.
@@ -168,6 +165,19 @@ namespace UnityEngine
 				return go;
 			}
 			return typeof(Transform).IsAssignableFrom(type) ? go.transform : go.AddComponent(type);
+		}
+
+		private static Component above(GameObject owner, Type type)
+		{
+			for (GameObject near = owner; near != null; near = near.transform.parent == null ? null : near.transform.parent.gameObject)
+			{
+				Component found = near.findComponent(type);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
 		}
 
 		private static int componentDepth()
@@ -231,6 +241,12 @@ namespace UnityEngine
 			{
 				return current;
 			}
+			// {"find":"Type"}: the component of that type on this object or above it, as an inspector join points at the prefab's own script.
+			JToken find = json["find"];
+			if (find != null)
+			{
+				return above(owner, findType((string)find));
+			}
 			JToken nameToken = json["name"];
 			string name = nameToken != null && nameToken.Type == JTokenType.String ? (string)nameToken : null;
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
@@ -282,6 +298,12 @@ namespace UnityEngine
 				if (found == null && canAdd(type))
 				{
 					found = go.AddComponent(type);
+				}
+				// "enabled": false is a component the prefab holds switched off until the game turns it on.
+				JToken enabled = json["enabled"];
+				if (found is Behaviour && enabled != null && enabled.Type == JTokenType.Boolean)
+				{
+					((Behaviour)found).enabled = (bool)enabled;
 				}
 				if (found != null)
 				{

@@ -187,6 +187,32 @@ public class EconomyTests
 		}
 	}
 
+	// The powerup help tells each of the seven powerups apart, and closing it returns to the shop.
+	[Fact]
+	public void thePowerupHelpExplainsEachPowerupThenReturnsToTheShop()
+	{
+		using (Game game = lobby())
+		{
+			PowerupShop.open();
+			game.wait(2f);
+			tap("PowerupShop.onPowerupHelpClick");
+			game.wait(2f);
+			PowerupHelpPopup help = find<PowerupHelpPopup>();
+			var texts = Enum.GetValues(typeof(PowerupManager.Powerup)).Cast<PowerupManager.Powerup>().Select(powerup =>
+			{
+				PowerupHelpItem item = UnityEngine.Object.FindObjectsOfType<PowerupHelpItem>().Single(i => field<PowerupManager.Powerup>(i, "_powerupType") == powerup);
+				item.onClick();
+				Assert.True(field<UnityEngine.UI.Image>(item, "_selectedOutlineImage").enabled);
+				return text(help, "_powerupDescriptionText");
+			}).ToList();
+			Assert.Equal(7, texts.Distinct().Count());
+
+			tap("PowerupHelpPopup.close");
+			game.wait(2f);
+			Assert.True(find<PowerupShop>().showing);
+		}
+	}
+
 	[Fact]
 	public void aBoostIsChargedOnceUntilItExpiresAndTheResetRenewsTheDailyChallenges()
 	{

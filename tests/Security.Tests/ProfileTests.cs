@@ -64,7 +64,22 @@ public class ProfileTests
 			Assert.Equal(2, UserInfo.instance.Avatar);
 			Assert.Equal(1100, UserInfo.instance.Coins);
 
-			avatarColor(AvatarContext.Color.INVERT_GHOST_WARP).onClick();
+			// Holding a locked colour previews it, a press let go at once does not, and the click of the release is
+			// taken by the preview.
+			AvatarSelectColorItem held = avatarColor(AvatarContext.Color.INVERT_GHOST_WARP);
+			held.OnPointerDown(null);
+			game.wait(0.2f);
+			held.OnPointerUp(null);
+			game.wait(1f);
+			Assert.NotEqual(AvatarContext.Color.INVERT_GHOST_WARP, live<AvatarSelectPopup>().currentPreviewColor);
+			held.OnPointerDown(null);
+			game.wait(1f);
+			held.OnPointerUp(null);
+			held.onClick();
+			Assert.Equal(AvatarContext.Color.INVERT_GHOST_WARP, live<AvatarSelectPopup>().currentPreviewColor);
+			Assert.False(find<Error>() != null && find<Error>().showing);
+
+			held.onClick();
 			game.wait(1f);
 			tap("Error.onConfirmClick");
 			game.wait(3f);
@@ -132,7 +147,13 @@ public class ProfileTests
 			Assert.Equal(1, UserInfo.instance.Daubber);
 			Assert.Contains(1, UserInfo.instance.Collections.UnlockedDaubs);
 
-			field<List<DaubSelectColorItem>>(popup, "_daubColors").First(item => field<DaubContext.Color>(item, "color") == DaubContext.Color.YELLOW).onClick();
+			DaubSelectColorItem yellow = field<List<DaubSelectColorItem>>(popup, "_daubColors").First(item => field<DaubContext.Color>(item, "color") == DaubContext.Color.YELLOW);
+			yellow.OnPointerDown(null);
+			game.wait(1f);
+			Assert.True(field<bool>(yellow, "_previewing"));
+			yellow.OnPointerUp(null);
+			yellow.onClick();
+			yellow.onClick();
 			game.wait(1f);
 			tap("Error.onConfirmClick");
 			game.wait(3f);

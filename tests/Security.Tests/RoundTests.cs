@@ -185,6 +185,28 @@ public class RoundTests
 		}
 	}
 
+	// The round's screen: the meter starts empty, the board of called numbers shows each call, and the winner-sounds
+	// and auto-daub switches each flip and save their setting.
+	[Fact]
+	public void theCallBoardShowsTheCallsAndTheRoundsSwitchesSaveTheirSettings()
+	{
+		using (Game game = boot())
+		{
+			play(game, 1);
+			Assert.Equal(0f, field<UnityEngine.UI.Image>(PowerupManager.instance, "powerupFill").fillAmount);
+			waitForCall(game, 3);
+			List<TMPro.TMP_Text> numbers = field<List<TMPro.TMP_Text>>(find<BingoCallBoard>(), "_numbers");
+			Assert.Equal(BingoGame.instance.calledNumbers.OrderBy(n => n), Enumerable.Range(1, 75).Where(n => numbers[n - 1].gameObject.activeSelf));
+
+			bool countSound = MainGame.instance.playerSettingsContext.countSound;
+			bool autoDaub = BoostManager.instance.autoDaubOn;
+			tap("CountdownToggle.onClick");
+			tap("AutoDaubGameToggle.OnClick");
+			Assert.Contains("\"_countSound\":" + (!countSound).ToString().ToLower(), PlayerPrefs.GetString("PlayerSettings"));
+			Assert.Equal(autoDaub ? 0 : 1, PlayerPrefs.GetInt("autoDaub"));
+		}
+	}
+
 	// checkPossibleWin sees the top row win on the fifth ball and not before, as the round then bears out; the
 	// line pays the location's coins for its place once, however often it is tapped again.
 	[Fact]

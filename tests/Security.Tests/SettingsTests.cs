@@ -63,7 +63,6 @@ public class SettingsTests
 			tap("FrameRateButton.onClick");
 			tap("AutoDaubToggle.onClick");
 			field<Toggle>(settings, "_pushNotificationsToggle").isOn = false;
-			tap("SettingsPopup.onPushNotificationsToggle", "false");
 			game.wait(1f);
 			Assert.Contains("\"pushOptOut\":true", serverFile(game, "accounts.json"));
 		}
@@ -329,7 +328,6 @@ public class SettingsTests
 			game.wait(2f);
 			OptInPopup optIn = find<OptInPopup>();
 			field<Toggle>(optIn, "_emailAdsToggle").isOn = false;
-			tap("OptInPopup.handleEmailAdsToggle", "false");
 			field<TMP_InputField>(optIn, "_emailInputField").text = "sam@example.com";
 			tap("OptInPopup.handleSaveButtonClick");
 			game.wait(2f);

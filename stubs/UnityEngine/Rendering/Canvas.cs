@@ -10,7 +10,7 @@ namespace UnityEngine
 
 	public class Canvas : Behaviour
 	{
-		private Camera _worldCamera;
+		[SerializeField] private Camera _worldCamera;
 		private int _sortingOrder;
 		private bool _overrideSorting;
 		private RenderMode _renderMode = RenderMode.ScreenSpaceOverlay;
