@@ -95,7 +95,7 @@ public class Program
 					Console.WriteLine(JsonUtility.ToJson(find(findType(words[1])), true));
 					break;
 				case "quit":
-					EngineLoop.Quit();
+					Application.Quit();
 					break;
 				default:
 					Console.WriteLine("unknown command: " + words[0]);
