@@ -123,6 +123,11 @@ public class Program
 		{
 			throw new MissingMethodException(type.Name, name);
 		}
+		// Only the store answers a purchase: no command reaches its listener, nor the spin the game unlocks once paid.
+		if (typeof(UnityEngine.Purchasing.IStoreListener).IsAssignableFrom(type) || method == typeof(DailySpinWheel).GetMethod(nameof(DailySpinWheel.premiumUnlock)))
+		{
+			throw new MethodAccessException(type.Name + "." + name + " is the store's to call");
+		}
 		ParameterInfo[] parameters = method.GetParameters();
 		object[] values = new object[parameters.Length];
 		for (int i = 0; i < parameters.Length; i++)

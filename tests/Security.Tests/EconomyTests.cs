@@ -98,6 +98,7 @@ public class EconomyTests
 			game.wait(5f);
 			tap("DailySpinWheel.onSpinClick");
 			game.wait(2f);
+			Assert.Throws<MethodAccessException>(() => tap("DailySpinWheel.premiumUnlock"));
 			Assert.Equal(0, UserInfo.instance.SpinTokens);
 			Assert.False(UserInfo.instance.Collections.SpinPurchased);
 
@@ -135,6 +136,7 @@ public class EconomyTests
 			game.wait(2f);
 			UnityEngine.Object.FindObjectOfType<PurchaseDisplayItem>().onClick();
 			game.wait(1f);
+			Assert.Throws<MethodAccessException>(() => tap("IAPManager.OnPurchaseSucceeded", "null"));
 			Assert.Equal(coins, UserInfo.instance.Coins);
 			Assert.Equal(tickets, UserInfo.instance.Tickets);
 			Assert.Equal(0, UserInfo.instance.Purchases);
