@@ -39,7 +39,6 @@ public static class Scenes
 		add("Robert", typeof(Robert));
 		add("MainGame", typeof(MainGame));
 		add("PopupManager", typeof(PopupManager));
-		add("LoadingAd", typeof(LoadingAd));
 		// The lobby's scroll snap sits on the lobby root, so the location cards made under it find it as theirs.
 		add("MainLobby", typeof(ScrollRectSnap), typeof(MainLobby));
 		add("BingoBackground", typeof(BingoBackground));
