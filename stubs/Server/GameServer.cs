@@ -242,7 +242,9 @@ namespace Server
         private JObject giveBroadcast(JObject body)
         {
             string device = body.Value<string>("device") ?? string.Empty;
-            JArray broadcasts = JArray.Parse(File.ReadAllText(Path.Combine(_dataDir, BROADCASTS_FILE)));
+            // A broadcasts.json in the working folder (an operator's, written by hand) overrides the shipped one.
+            string broadcastsPath = Path.Combine(_workDir, BROADCASTS_FILE);
+            JArray broadcasts = JArray.Parse(File.ReadAllText(File.Exists(broadcastsPath) ? broadcastsPath : Path.Combine(_dataDir, BROADCASTS_FILE)));
 
             JObject reply = success();
 

@@ -264,7 +264,7 @@ public class SettingsTests
 	}
 
 	[Fact]
-	public void aBroadcastPaysItsGiftsOnceAndItsReplyOpensSupport()
+	public void aBroadcastPaysItsGiftsOnceItsReplyOpensSupportAndAnOperatorsOneFollows()
 	{
 		string data;
 		int coins;
@@ -284,10 +284,12 @@ public class SettingsTests
 			Assert.True(PostLoginManager.instance.Complete);
 			coins = UserInfo.instance.Coins;
 		}
+		// The operator's broadcasts, written where the README says, reach the player at the next start.
+		File.WriteAllText(Path.Combine(data, "server", "broadcasts.json"), "[{\"id\":\"welcome\",\"msg\":\"Welcome\"},{\"id\":\"news\",\"msg\":\"Hello there\"}]");
 		using (Game game = new Game(data))
 		{
 			game.wait(10f);
-			Assert.Null(find<BroadcastPopup>());
+			Assert.Equal("Hello there", text(find<BroadcastPopup>(), "responseText"));
 			Assert.Equal(coins, UserInfo.instance.Coins);
 		}
 	}
