@@ -95,7 +95,7 @@ public class Program
 					Console.WriteLine(JsonUtility.ToJson(find(findType(words[1])), true));
 					break;
 				case "quit":
-					EngineLoop.Quit();
+					Application.Quit();
 					break;
 				default:
 					Console.WriteLine("unknown command: " + words[0]);
@@ -122,6 +122,11 @@ public class Program
 		if (method == null)
 		{
 			throw new MissingMethodException(type.Name, name);
+		}
+		// Only the store answers a purchase: no command reaches its listener, nor the spin the game unlocks once paid.
+		if (typeof(UnityEngine.Purchasing.IStoreListener).IsAssignableFrom(type) || method == typeof(DailySpinWheel).GetMethod(nameof(DailySpinWheel.premiumUnlock)))
+		{
+			throw new MethodAccessException(type.Name + "." + name + " is the store's to call");
 		}
 		ParameterInfo[] parameters = method.GetParameters();
 		object[] values = new object[parameters.Length];
