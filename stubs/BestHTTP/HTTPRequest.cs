@@ -34,20 +34,17 @@ namespace BestHTTP
         /// <summary>Time allowed for the whole request, from Send to the last byte. Best HTTP's default is 60 s.</summary>
         public TimeSpan Timeout = TimeSpan.FromSeconds(60);
 
-        /// <summary>Body sent as is, instead of the form fields.</summary>
+        /// <summary>Body sent as is.</summary>
         public byte[] RawData;
 
         public HTTPRequestStates State { get; private set; }
         public HTTPResponse Response { get; private set; }
         public Exception Exception { get; private set; }
 
-        private readonly List<KeyValuePair<string, string>> _fields = new List<KeyValuePair<string, string>>();
         private readonly Dictionary<string, string> _headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private CancellationTokenSource _cancel;
         private volatile bool _aborted;
         private bool _sent;
-
-        public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback) : this(uri, HTTPMethods.Get, callback) { }
 
         public HTTPRequest(Uri uri, HTTPMethods methodType, OnRequestFinishedDelegate callback)
         {
@@ -55,11 +52,6 @@ namespace BestHTTP
             MethodType = methodType;
             Callback = callback;
             State = HTTPRequestStates.Initial;
-        }
-
-        public void AddField(string fieldName, string value)
-        {
-            _fields.Add(new KeyValuePair<string, string>(fieldName, value));
         }
 
         public void SetHeader(string name, string value)
@@ -111,7 +103,7 @@ namespace BestHTTP
                         }
                     }
                     if (length <= 0 && body.Length > 0) postProgress(body.Length, body.Length);
-                    response = new HTTPResponse((int)reply.StatusCode, reply.ReasonPhrase, body.ToArray());
+                    response = new HTTPResponse((int)reply.StatusCode, body.ToArray());
                     state = HTTPRequestStates.Finished;
                 }
             }
@@ -159,10 +151,6 @@ namespace BestHTTP
             if (RawData != null)
             {
                 message.Content = new ByteArrayContent(RawData);
-            }
-            else if (_fields.Count > 0)
-            {
-                message.Content = new FormUrlEncodedContent(_fields);
             }
             foreach (KeyValuePair<string, string> header in _headers)
             {

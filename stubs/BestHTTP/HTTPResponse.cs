@@ -6,7 +6,6 @@ namespace BestHTTP
     public class HTTPResponse
     {
         public int StatusCode { get; private set; }
-        public string Message { get; private set; }
         public byte[] Data { get; private set; }
 
         /// <summary>2xx, or 304 Not Modified, as in Best HTTP.</summary>
@@ -23,10 +22,9 @@ namespace BestHTTP
             }
         }
 
-        internal HTTPResponse(int statusCode, string message, byte[] data)
+        internal HTTPResponse(int statusCode, byte[] data)
         {
             StatusCode = statusCode;
-            Message = message;
             Data = data;
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP's Product, ProductDefinition, ProductMetadata, ProductCollection and PurchaseEventArgs.
+// Stand-in for Unity IAP's Product, ProductDefinition, ProductCollection and PurchaseEventArgs.
 using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
@@ -27,39 +27,15 @@ namespace UnityEngine.Purchasing
         }
     }
 
-    public class ProductMetadata
-    {
-        public string localizedPriceString { get; private set; }
-        public string isoCurrencyCode { get; private set; }
-        public decimal localizedPrice { get; private set; }
-
-        public ProductMetadata(string priceString, string currencyCode, decimal price)
-        {
-            localizedPriceString = priceString;
-            isoCurrencyCode = currencyCode;
-            localizedPrice = price;
-        }
-    }
-
     public class Product
     {
         public ProductDefinition definition { get; private set; }
-        // The stand-in store has no price list.
-        public ProductMetadata metadata { get; private set; }
-        public bool availableToPurchase { get; internal set; }
         public string transactionID { get; internal set; }
         public string receipt { get; internal set; }
-
-        public bool hasReceipt
-        {
-            get { return !string.IsNullOrEmpty(receipt); }
-        }
 
         internal Product(ProductDefinition definition)
         {
             this.definition = definition;
-            metadata = new ProductMetadata("$0.00", "USD", 0m);
-            availableToPurchase = true;
         }
     }
 
@@ -70,11 +46,6 @@ namespace UnityEngine.Purchasing
         internal ProductCollection(List<Product> products)
         {
             _products = products;
-        }
-
-        public Product[] all
-        {
-            get { return _products.ToArray(); }
         }
 
         public Product WithID(string id)

@@ -93,11 +93,6 @@ namespace UnityEngine.Purchasing
             EngineLoop.Post(() => _listener.OnPurchaseFailed(product, reason));
         }
 
-        public void ConfirmPendingPurchase(Product product)
-        {
-            Debug.Log("[IAP] ConfirmPendingPurchase: " + product.definition.id);
-        }
-
         /// <summary>
         /// For tests only: pays for the product and hands it to the listener's ProcessPurchase.
         /// </summary>

@@ -42,7 +42,6 @@ namespace Server
 
         public int port { get; private set; }
         public string url { get { return string.Format("http://127.0.0.1:{0}/", port); } }
-        public string workDir { get { return _workDir; } }
 
         private GameServer(int port_, string workDir_)
         {

@@ -11,15 +11,10 @@ namespace TMPro
 		[Serializable]
 		public class OnChangeEvent : UnityEvent<string> { }
 
-		[Serializable]
-		public class SubmitEvent : UnityEvent<string> { }
-
 		[SerializeField] protected string m_Text = "";
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
 
 		public string text
 		{

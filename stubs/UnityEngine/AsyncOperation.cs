@@ -15,11 +15,6 @@ namespace UnityEngine
 			m_startFrame = Time.frameCount;
 		}
 
-		public bool isDone
-		{
-			get { return m_isDone; }
-		}
-
 		// A scene load holds at 0.9 until allowSceneActivation is true.
 		public float progress
 		{

@@ -10,11 +10,6 @@ namespace UnityEngine
 			write(message);
 		}
 
-		public static void LogWarning(object message)
-		{
-			write(message);
-		}
-
 		public static void LogError(object message)
 		{
 			write(message);

@@ -78,9 +78,7 @@ namespace UnityEngine
 			s_endOfFramePass = 0;
 			s_fixedTime = 0;
 			Time.s_time = 0;
-			Time.s_unscaledTime = 0;
 			Time.s_deltaTime = 0f;
-			Time.s_unscaledDeltaTime = 0f;
 			Time.s_timeScale = 1f;
 			Time.s_fixedDeltaTime = 0.02f;
 			Time.s_frameCount = 0;
@@ -132,8 +130,6 @@ namespace UnityEngine
 			runPosted();
 			advanceOperations();
 			float scaled = deltaTime * Time.s_timeScale;
-			Time.s_unscaledDeltaTime = deltaTime;
-			Time.s_unscaledTime += deltaTime;
 			Time.s_deltaTime = scaled;
 			Time.s_time += scaled;
 			runStarts();

@@ -4,9 +4,7 @@ namespace UnityEngine
 	public class Time
 	{
 		internal static double s_time;
-		internal static double s_unscaledTime;
 		internal static float s_deltaTime;
-		internal static float s_unscaledDeltaTime;
 		internal static float s_timeScale = 1f;
 		internal static float s_fixedDeltaTime = 0.02f;
 		internal static int s_frameCount;
@@ -21,31 +19,10 @@ namespace UnityEngine
 			get { return s_deltaTime; }
 		}
 
-		public static float unscaledTime
-		{
-			get { return (float)s_unscaledTime; }
-		}
-
-		public static float unscaledDeltaTime
-		{
-			get { return s_unscaledDeltaTime; }
-		}
-
-		public static float realtimeSinceStartup
-		{
-			get { return (float)s_unscaledTime; }
-		}
-
 		public static float timeScale
 		{
 			get { return s_timeScale; }
 			set { s_timeScale = value < 0f ? 0f : value; }
-		}
-
-		public static float fixedDeltaTime
-		{
-			get { return s_fixedDeltaTime; }
-			set { s_fixedDeltaTime = value; }
 		}
 
 		public static int frameCount

@@ -197,11 +197,6 @@ namespace UnityEngine
 			return -1;
 		}
 
-		public int GetSiblingIndex()
-		{
-			return m_parent == null ? 0 : m_parent.indexOfChild(this);
-		}
-
 		public void SetSiblingIndex(int index)
 		{
 			if (m_parent == null)
@@ -289,8 +284,6 @@ namespace UnityEngine
 	public sealed class RectTransform : Transform
 	{
 		internal Vector2 m_sizeDelta = new Vector2(100f, 100f);
-		internal Vector2 m_anchorMin = new Vector2(0.5f, 0.5f);
-		internal Vector2 m_anchorMax = new Vector2(0.5f, 0.5f);
 		internal Vector2 m_pivot = new Vector2(0.5f, 0.5f);
 
 		internal override void copyValues(Transform source)
@@ -300,8 +293,6 @@ namespace UnityEngine
 			if (rect != null)
 			{
 				m_sizeDelta = rect.m_sizeDelta;
-				m_anchorMin = rect.m_anchorMin;
-				m_anchorMax = rect.m_anchorMax;
 				m_pivot = rect.m_pivot;
 			}
 		}
@@ -318,35 +309,6 @@ namespace UnityEngine
 			set { m_sizeDelta = value; }
 		}
 
-		public Vector2 anchorMin
-		{
-			get { return m_anchorMin; }
-			set { m_anchorMin = value; }
-		}
-
-		public Vector2 anchorMax
-		{
-			get { return m_anchorMax; }
-			set { m_anchorMax = value; }
-		}
-
-		public Vector2 pivot
-		{
-			get { return m_pivot; }
-			set { m_pivot = value; }
-		}
-
-		public Vector2 offsetMin
-		{
-			get { return anchoredPosition - Vector2.Scale(m_sizeDelta, m_pivot); }
-			set
-			{
-				Vector2 offset = value - offsetMin;
-				m_sizeDelta -= offset;
-				anchoredPosition += Vector2.Scale(offset, Vector2.one - m_pivot);
-			}
-		}
-
 		public Vector2 offsetMax
 		{
 			get { return anchoredPosition + Vector2.Scale(m_sizeDelta, Vector2.one - m_pivot); }
@@ -356,11 +318,6 @@ namespace UnityEngine
 				m_sizeDelta += offset;
 				anchoredPosition += Vector2.Scale(offset, m_pivot);
 			}
-		}
-
-		public Rect rect
-		{
-			get { return new Rect(-m_pivot.x * m_sizeDelta.x, -m_pivot.y * m_sizeDelta.y, m_sizeDelta.x, m_sizeDelta.y); }
 		}
 	}
 }

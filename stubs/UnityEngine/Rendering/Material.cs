@@ -21,21 +21,10 @@ namespace UnityEngine
 			_textures = new Dictionary<string, Texture>(source._textures);
 		}
 
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-
-		public bool HasProperty(string propertyName)
-		{
-			return _floats.ContainsKey(propertyName) || _colors.ContainsKey(propertyName) || _textures.ContainsKey(propertyName);
-		}
-
 		public void SetFloat(string propertyName, float value) { _floats[propertyName] = value; }
 		public float GetFloat(string propertyName) { float value; return _floats.TryGetValue(propertyName, out value) ? value : 0f; }
 		public void SetInt(string propertyName, int value) { _floats[propertyName] = value; }
-		public int GetInt(string propertyName) { return (int)GetFloat(propertyName); }
 		public void SetColor(string propertyName, Color value) { _colors[propertyName] = value; }
-		public Color GetColor(string propertyName) { Color value; return _colors.TryGetValue(propertyName, out value) ? value : Color.white; }
 		public void SetTexture(string propertyName, Texture value) { _textures[propertyName] = value; }
-		public Texture GetTexture(string propertyName) { Texture value; return _textures.TryGetValue(propertyName, out value) ? value : null; }
 	}
 }

@@ -9,12 +9,10 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] private Material m_Material;
 		[SerializeField] private Color m_Color = Color.white;
-		[SerializeField] private bool m_RaycastTarget = true;
 
 		[NonSerialized] private Material _defaultMaterial;
 
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
-		public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
 
 		/// <summary>The default material each graphic reads when none is set (a shared one in Unity).</summary>
 		public virtual Material defaultMaterial
@@ -35,12 +33,6 @@ namespace UnityEngine.UI
 
 		/// <summary>Unity fades the canvas renderer's tint, not <see cref="color"/>; headless nothing is drawn, so nothing changes.</summary>
 		public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { }
-		public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB) { }
-		public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { }
-
-		public virtual void SetAllDirty() { }
-		public virtual void SetVerticesDirty() { }
-		public virtual void SetMaterialDirty() { }
 	}
 
 	public class MaskableGraphic : Graphic
@@ -48,10 +40,7 @@ namespace UnityEngine.UI
 		[Serializable]
 		public class CullStateChangedEvent : UnityEvent<bool> { }
 
-		[SerializeField] private bool m_Maskable = true;
 		[SerializeField] private CullStateChangedEvent m_OnCullStateChanged = new CullStateChangedEvent();
-
-		public bool maskable { get { return m_Maskable; } set { m_Maskable = value; } }
 
 		/// <summary>Raised by Unity's masks when the graphic scrolls out of (true) or into (false) view; headless nothing is culled, so only code raises it.</summary>
 		public CullStateChangedEvent onCullStateChanged
