@@ -30,10 +30,6 @@ public class AbsoluteWebServices : MonoBehaviour
 
     [SerializeField]
     private string _baseUrl = string.Empty;
-    public string baseUrl
-    {
-        get { return _baseUrl; }
-    }
 
     [SerializeField]
     private string _rateUrl = string.Empty;

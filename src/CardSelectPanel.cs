@@ -21,7 +21,6 @@ public class CardSelectPanel : MonoBehaviour {
     [SerializeField]
     private Image _minusButtonImage;
 
-    private LocationContext _currentLocation;
     private int _currentCards = 1;
     private bool _loaded;
 
@@ -32,7 +31,6 @@ public class CardSelectPanel : MonoBehaviour {
     /// PlayerPrefs the first time.
     /// </summary>
     public void init(LocationContext location, bool fromInit) {
-        _currentLocation = location;
         if (!_loaded) {
             _currentCards = Mathf.Clamp(PlayerPrefs.GetInt("LastCardAmount", 1), 1, MAX_CARDS);
             _loaded = true;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using com.absolute.data;
 using com.absolute.system;
-using TMPro;
 using UnityEngine;
 
 /// <summary>
@@ -18,12 +17,9 @@ public class ChestPopup : Popup {
 
     [SerializeField] private GameObject _chestItemPrefab;
     [SerializeField] private Transform _chestContainer;
-    [SerializeField] private TMP_Text _keysText;
-    [SerializeField] private GameObject _getKeysButton;
 
     private RoundEarningsContext _roundEarnings;
     private List<ChestPopupItem> _chests = new List<ChestPopupItem>();
-    private bool _subscribedToEvents;
     private bool _outOfKeys;
 
     public RoundEarningsContext roundEarnings { get { return _roundEarnings; } }
@@ -35,36 +31,6 @@ public class ChestPopup : Popup {
             popup.init();
             popup.show(true);
         });
-    }
-
-    void Awake() {
-        subscribeToEvents(true);
-    }
-
-    void OnDestroy() {
-        subscribeToEvents(false);
-    }
-
-    private void subscribeToEvents(bool subscribe) {
-        if (_subscribedToEvents == subscribe) {
-            return;
-        }
-        _subscribedToEvents = subscribe;
-
-        if (UserInfo.instance == null) {
-            return;
-        }
-        if (subscribe) {
-            UserInfo.instance.UserInfoUpdatedEvent += onUserInfoUpdated;
-        } else {
-            UserInfo.instance.UserInfoUpdatedEvent -= onUserInfoUpdated;
-        }
-    }
-
-    private void onUserInfoUpdated(UserInfo.UserInfoData data) {
-        if (data == UserInfo.UserInfoData.UNLOCKS || data == UserInfo.UserInfoData.ALL) {
-            bindKeys(UserInfo.instance.Unlocks);
-        }
     }
 
     /// <summary>
@@ -84,19 +50,6 @@ public class ChestPopup : Popup {
             item.animateIn(0.25f + i * 0.15f);
             _chests.Add(item);
         }
-
-        bindKeys(UserInfo.instance.Unlocks);
-    }
-
-    private void bindKeys(int keys) {
-        _keysText.text = string.Format("x{0}", keys.ToString("n0"));
-        int cheapest = int.MaxValue;
-        for (int i = 0; i < _chests.Count; i++) {
-            if (!_chests[i].opened) {
-                cheapest = Mathf.Min(cheapest, _chests[i].requiredChestKeys);
-            }
-        }
-        _getKeysButton.SetActive(cheapest != int.MaxValue && keys < cheapest);
     }
 
     /// <summary>
@@ -114,9 +67,6 @@ public class ChestPopup : Popup {
             anyClosed = true;
             anyAffordable |= _chests[i].requiredChestKeys <= keysLeft;
         }
-
-        _keysText.text = string.Format("x{0}", keysLeft.ToString("n0"));
-        _getKeysButton.SetActive(anyClosed && !anyAffordable);
 
         if (!anyClosed) {
             if (AllChestsOpenedEvent != null) {
@@ -153,12 +103,6 @@ public class ChestPopup : Popup {
         if (UsedAllKeysEvent != null) {
             UsedAllKeysEvent();
         }
-    }
-
-    public void onGetKeysClick() {
-        SoundManager.instance.playSound(SoundManager.Sound.CLICK3);
-        _outOfKeys = false;
-        KeyShop.open();
     }
 
     /// <summary>
