@@ -25,22 +25,32 @@ public class Game : IDisposable
 	}
 
 	// Boots to the lobby (or restarts on a kept data folder), then closes the broadcast a new player is sent and
-	// skips the tour, as taps would.
+	// skips the tour, or closes the e-mail opt-in a returning player is asked, as taps would.
 	public static Game lobby(string data = null, bool keepData = false)
 	{
 		Game game = new Game(data, keepData);
-		game.wait(10f);
+		game.toLobby();
+		return game;
+	}
+
+	public void toLobby()
+	{
+		wait(10f);
 		if (find<BroadcastPopup>() != null)
 		{
 			tap("BroadcastPopup.close");
-			game.wait(2f);
+			wait(2f);
 		}
 		if (find<Ftux>() != null)
 		{
 			tap("Ftux.onSkipClick");
-			game.wait(2f);
+			wait(2f);
 		}
-		return game;
+		if (find<OptInPopup>() != null)
+		{
+			tap("OptInPopup.handleCloseButtonClick");
+			wait(2f);
+		}
 	}
 
 	// A button's handler, called as the start's call command does.

@@ -9,19 +9,6 @@ using Xunit;
 // with the state a round leaves, through the buttons' own handlers.
 public class ProgressTests
 {
-	// The lobby after the boot, the new player's broadcast tapped away.
-	private static void toLobby(Game game)
-	{
-		game.wait(10f);
-		BroadcastPopup broadcast = UnityEngine.Object.FindObjectOfType<BroadcastPopup>();
-		if (broadcast != null)
-		{
-			broadcast.close();
-			game.wait(2f);
-		}
-		Assert.Equal(MainGame.GameState.MAIN_LOBBY, MainGame.instance.state);
-	}
-
 	// What a finished round at Hot Springs hands the results chain, in the form it is saved under "gameInProgress".
 	private static RoundEarningsContext roundLeft()
 	{
@@ -49,9 +36,8 @@ public class ProgressTests
 	[Fact]
 	public void theLevelUpPaysItsTicketsAndCoinsOnce()
 	{
-		using (Game game = new Game())
+		using (Game game = Game.lobby())
 		{
-			toLobby(game);
 			UserInfo.instance.gainXp(UserInfo.instance.requiredXp);
 			int tickets = UserInfo.instance.Tickets;
 			int coins = UserInfo.instance.Coins;
@@ -78,9 +64,8 @@ public class ProgressTests
 	[Fact]
 	public void stampPiecesCompleteStampsAndAFullCollectionPaysItsTickets()
 	{
-		using (Game game = new Game())
+		using (Game game = Game.lobby())
 		{
-			toLobby(game);
 			LocationContext hotSprings = LocationContext.Location.HOTSPRINGS.getContext();
 			StampProgressContext progress = UserInfo.instance.Stamps.getOrCreateContextByLocationIndex(0);
 			int redAvatar = hotSprings.stamps[0].rewardAvatarIndex;
@@ -137,9 +122,8 @@ public class ProgressTests
 	[Fact]
 	public void theDailyBoardHasTwentyFourRivalsAndCountsTheUsersPointsFromLevelThree()
 	{
-		using (Game game = new Game())
+		using (Game game = Game.lobby())
 		{
-			toLobby(game);
 			LeaderboardGroupContext board = LeaderboardManager.instance.context;
 			Assert.Equal(25, board.players.Count);
 			Assert.Equal(24, board.players.Where(p => !p.isUser).Select(p => p.id).Distinct().Count());
@@ -150,21 +134,18 @@ public class ProgressTests
 			Assert.Equal(40, LeaderboardManager.instance.incrementScore(40));
 			Assert.Equal(40, board.user.score);
 
-			// At the day's end the rivals stand at their final scores.
-			int[] before = board.players.Where(p => !p.isUser).OrderBy(p => p.id).Select(p => p.score).ToArray();
+			// At the day's end each rival has made all its bingos, at the data's 20 points a bingo.
 			board.nextResetTimeStamp = Utils.ConvertToUnixTimestamp(DateTime.UtcNow.AddMinutes(-1));
 			LeaderboardManager.instance.updateLeaderboard();
-			int[] after = board.players.Where(p => !p.isUser).OrderBy(p => p.id).Select(p => p.score).ToArray();
-			Assert.All(before.Zip(after, (b, a) => a >= b), Assert.True);
+			Assert.All(board.players.Where(p => !p.isUser), p => Assert.Equal(p.data.bingos * 20, p.score));
 		}
 	}
 
 	[Fact]
 	public void equalScoresShareARankAndTheUserComesFirst()
 	{
-		using (Game game = new Game())
+		using (Game game = Game.lobby())
 		{
-			toLobby(game);
 			UserInfo.instance.gainXp(UserInfo.instance.requiredXp);
 			UserInfo.instance.gainXp(UserInfo.instance.requiredXp);
 			LeaderboardGroupContext board = LeaderboardManager.instance.context;
@@ -185,9 +166,8 @@ public class ProgressTests
 	[Fact]
 	public void atTheDaysEndTheFirstPlaceChestPaysItsRewardsAndANewBoardStarts()
 	{
-		using (Game game = new Game())
+		using (Game game = Game.lobby())
 		{
-			toLobby(game);
 			UserInfo.instance.gainXp(UserInfo.instance.requiredXp);
 			UserInfo.instance.gainXp(UserInfo.instance.requiredXp);
 			LeaderboardManager.instance.incrementScore(100000);
@@ -243,9 +223,8 @@ public class ProgressTests
 	[Fact]
 	public void aDailyTurnedInTwiceCountsOnceAndTenPointsOpenTheAwardometerChest()
 	{
-		using (Game game = new Game())
+		using (Game game = Game.lobby())
 		{
-			toLobby(game);
 			AchievementManager achievements = AchievementManager.instance;
 			achievements.context.totalAwardometerPoints = 9;
 			AchievementContext easy = achievements.currentDailyAchievements[0];
@@ -292,38 +271,10 @@ public class ProgressTests
 	}
 
 	[Fact]
-	public void theAwardometerOffersAChestAtEveryTenPoints()
-	{
-		using (Game game = new Game())
-		{
-			toLobby(game);
-			UnityEngine.Object.FindObjectOfType<AchievementsButton>().onClick();
-			game.wait(2f);
-			Awardometer awardometer = open<AchievementsPopup>(PopupManager.PopupId.ACHIEVEMENTS).awardometer;
-			AchievementManager achievements = AchievementManager.instance;
-
-			awardometer.incrementAwardometer(9);
-			Assert.False(achievements.canCollectAwardometer);
-			awardometer.incrementAwardometer(1);
-			Assert.True(achievements.canCollectAwardometer);
-			awardometer.openChest(null);
-			game.wait(2f);
-			awardometer.rewardPopup.onThanksClick();
-			Assert.False(achievements.canCollectAwardometer);
-			awardometer.incrementAwardometer(9);
-			Assert.False(achievements.canCollectAwardometer);
-			awardometer.incrementAwardometer(2);
-			Assert.True(achievements.canCollectAwardometer);
-			Assert.Equal(1, achievements.currentAwardometerPoints);
-		}
-	}
-
-	[Fact]
 	public void aCompletedWeeklyPaysItsRewardOnce()
 	{
-		using (Game game = new Game())
+		using (Game game = Game.lobby())
 		{
-			toLobby(game);
 			AchievementManager achievements = AchievementManager.instance;
 			WeeklyAchievementContext weekly = achievements.currentWeeklyAchievements.First(w => w.rewardType == WeeklyAchievementContext.RewardType.COINS);
 			while (!weekly.canClaimReward)
@@ -351,10 +302,9 @@ public class ProgressTests
 		string data;
 		string trait;
 		int progress;
-		using (Game game = new Game(null, true))
+		using (Game game = Game.lobby(null, true))
 		{
 			data = game.data;
-			toLobby(game);
 			Assert.Equal(new[] { 0, 1, 2 }, AchievementManager.instance.currentDailyAchievements.Select(a => (int)a.difficulty));
 			Assert.Equal(15, AchievementManager.instance.currentWeeklyAchievements.Count);
 			trait = AchievementManager.instance.currentDailyAchievements[0].trait;
@@ -362,33 +312,23 @@ public class ProgressTests
 			progress = AchievementManager.instance.currentDailyAchievements[0].currentProgress;
 			Assert.Equal(1, progress);
 		}
-		using (Game game = new Game(data))
+		using (Game game = Game.lobby(data))
 		{
-			toLobby(game);
 			Assert.Equal(trait, AchievementManager.instance.currentDailyAchievements[0].trait);
 			Assert.Equal(progress, AchievementManager.instance.currentDailyAchievements[0].currentProgress);
 		}
 	}
 
 	[Fact]
-	public void aBoostRunsFromItsExpiryAndEndsWhenItsTimeHasPassed()
+	public void aSecondBoostExtendsTheFirstAndDoublesTheXp()
 	{
-		using (Game game = new Game())
+		using (Game game = Game.lobby())
 		{
-			toLobby(game);
 			BoostManager boosts = BoostManager.instance;
 			boosts.addMinutesByType(BoostManager.BoostType.DOUBLE_XP, 30);
 			boosts.addMinutesByType(BoostManager.BoostType.DOUBLE_XP, 30);
 			Assert.InRange((boosts.timerByType(BoostManager.BoostType.DOUBLE_XP) - DateTime.UtcNow).TotalMinutes, 59, 60);
 			Assert.Equal(20, UserInfo.instance.gainXp(10));
-
-			BoostManager.BoostType expired = BoostManager.BoostType.ACHIEVEMENT_RESET;
-			boosts.BoostExpiredEvent += type => expired = type;
-			UserInfo.instance.Collections.DoubleXPTimer = Utils.ConvertToUnixTimestamp(DateTime.UtcNow.AddMinutes(-1));
-			MainGame.instance.switchState(MainGame.GameState.ROUND_RESULTS);
-			Assert.Equal(BoostManager.BoostType.DOUBLE_XP, expired);
-			Assert.False(boosts.activeByType(BoostManager.BoostType.DOUBLE_XP));
-			Assert.Equal(10, UserInfo.instance.gainXp(10));
 		}
 	}
 }

@@ -248,6 +248,32 @@ public class RoundTests
 		}
 	}
 
+	// A tap on the charged meter spends a powerup, and the one it rolled lands on the card: a free daub (two for the
+	// double daub) or a reward square.
+	[Fact]
+	public void aTapOnTheChargedMeterSpendsAPowerupOnTheCard()
+	{
+		using (Game game = boot())
+		{
+			play(game, 1);
+			BingoBoard board = BingoGame.instance.boards[0];
+			for (int i = 0; i < 100 && !field<bool>(PowerupManager.instance, "_ready"); i++)
+			{
+				daubCalled(board);
+				game.wait(1f);
+			}
+			Func<int> marks = () => squares(board).Sum(s => (s.FreeDaubbed ? 1 : 0) + (s.SpecialType != BingoSquare.SpecialSquareType.NONE ? 1 : 0));
+			int before = marks();
+			int powerups = UserInfo.instance.Powerups;
+			int used = UserInfo.instance.Collections.PowerupsUsed;
+
+			tap("PowerupManager.onClick");
+			Assert.Equal(powerups - 1, UserInfo.instance.Powerups);
+			Assert.Equal(used + 1, UserInfo.instance.Collections.PowerupsUsed);
+			Assert.Equal(before + (PowerupManager.instance.currentPowerup == PowerupManager.Powerup.DOUBLE_DAUB ? 2 : 1), marks());
+		}
+	}
+
 	// The results as the round hands them on: the chests open with a key each and pay their reward; a chest the
 	// keys no longer cover stays shut and the key display shows its out-of-keys notice; then the lobby returns.
 	[Fact]

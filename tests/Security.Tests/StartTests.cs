@@ -36,22 +36,9 @@ public class StartTests
 		}
 	}
 
-	// The post-login steps wait for a broadcast the server may have for a new player; it is closed as a tap would,
-	// and so is the e-mail opt-in a returning player is asked.
-	private static void assertLobbyOpen(Game game)
+	// The post-login steps end in the lobby, once Game.lobby has tapped away what they open.
+	private static void assertLobbyOpen()
 	{
-		BroadcastPopup broadcast = UnityEngine.Object.FindObjectOfType<BroadcastPopup>();
-		if (broadcast != null)
-		{
-			broadcast.close();
-			game.wait(2f);
-		}
-		OptInPopup optIn = UnityEngine.Object.FindObjectOfType<OptInPopup>();
-		if (optIn != null)
-		{
-			optIn.handleCloseButtonClick();
-			game.wait(2f);
-		}
 		Assert.Equal(MainGame.GameState.MAIN_LOBBY, MainGame.instance.state);
 		Assert.True(MainLobby.instance.showing);
 		Assert.True(PostLoginManager.instance.Complete);
@@ -65,20 +52,18 @@ public class StartTests
 	{
 		string data;
 		int coins;
-		using (Game game = new Game(null, true))
+		using (Game game = Game.lobby(null, true))
 		{
 			data = game.data;
-			game.wait(10f);
-			assertLobbyOpen(game);
+			assertLobbyOpen();
 			Assert.True(UserInfo.instance.firstSession);
 
 			UserInfo.instance.Coins += 123;
 			coins = UserInfo.instance.Coins;
 		}
-		using (Game game = new Game(data))
+		using (Game game = Game.lobby(data))
 		{
-			game.wait(10f);
-			assertLobbyOpen(game);
+			assertLobbyOpen();
 			Assert.False(UserInfo.instance.firstSession);
 			Assert.Equal(coins, UserInfo.instance.Coins);
 		}
@@ -90,8 +75,8 @@ public class StartTests
 		using (Game game = new Game())
 		{
 			game.stopServer();
-			game.wait(10f);
-			assertLobbyOpen(game);
+			game.toLobby();
+			assertLobbyOpen();
 		}
 	}
 }
