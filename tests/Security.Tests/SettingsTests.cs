@@ -292,8 +292,9 @@ public class SettingsTests
 		}
 	}
 
+	// Unanswered (a bad address, then the app closed), the form comes back at the next start.
 	[Fact]
-	public void aReturningPlayerIsAskedForTheEmailOnce()
+	public void aReturningPlayerIsAskedForTheEmailUntilAnswered()
 	{
 		string data;
 		using (Game game = lobby(null, true))
@@ -311,11 +312,16 @@ public class SettingsTests
 			game.wait(2f);
 			Assert.Equal("Please enter a valid e-mail address.", text(find<Error>(), "messageText"));
 			Assert.Equal("", UserInfo.instance.Email);
+			Assert.True(optIn.showing);
 		}
 		using (Game game = new Game(data))
 		{
 			game.wait(10f);
-			Assert.Null(find<OptInPopup>());
+			OptInPopup optIn = find<OptInPopup>();
+			field<TMP_InputField>(optIn, "_emailInputField").text = "sam@example.com";
+			tap("OptInPopup.handleSaveButtonClick");
+			game.wait(2f);
+			Assert.Equal("sam@example.com", UserInfo.instance.Email);
 		}
 	}
 

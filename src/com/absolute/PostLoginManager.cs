@@ -124,14 +124,14 @@ namespace com.absolute
 		}
 
 		/// <summary>
-		/// Asked once, of a player with no e-mail: the popup leaves its offers choice in PP
-		/// hasApprovedAds, which marks the player as asked.
+		/// Asked once, of a player with no e-mail: saving or closing the form marks the player as
+		/// asked in PP optInAsked (the form sets hasApprovedAds as soon as it opens).
 		/// </summary>
 		private bool showOptIn()
 		{
-			if (string.IsNullOrEmpty(UserInfo.instance.Email) && !PlayerPrefs.HasKey("hasApprovedAds"))
+			if (string.IsNullOrEmpty(UserInfo.instance.Email) && !PlayerPrefs.HasKey("optInAsked"))
 			{
-				OptInPopup.open();
+				OptInPopup.open(() => PlayerPrefs.SetInt("optInAsked", 1));
 				return true;
 			}
 
