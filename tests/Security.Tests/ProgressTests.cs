@@ -61,6 +61,7 @@ public class ProgressTests
 			LevelupPopup.open(round);
 			game.wait(0.5f);
 			LevelupPopup popup = open<LevelupPopup>(PopupManager.PopupId.LEVELUP);
+			Assert.Contains("Location 2", Game.text(popup, "locationText"));
 			popup.close();
 			game.wait(2f);
 			Assert.True(popup.showing);
@@ -72,6 +73,12 @@ public class ProgressTests
 			Assert.Equal(MainGame.GameState.MAIN_LOBBY, MainGame.instance.state);
 			Assert.Equal(tickets + MainGame.instance.settingsContext.levelUpTickets, UserInfo.instance.Tickets);
 			Assert.Equal(coins + MainGame.instance.settingsContext.levelUpCoins, UserInfo.instance.Coins);
+
+			// Level 3 unlocks nothing.
+			UserInfo.instance.gainXp(UserInfo.instance.requiredXp);
+			LevelupPopup.open(roundLeft());
+			game.wait(0.5f);
+			Assert.False(Game.field<TMPro.TMP_Text>(open<LevelupPopup>(PopupManager.PopupId.LEVELUP), "locationText").gameObject.activeSelf);
 		}
 	}
 

@@ -282,6 +282,10 @@ public class SettingsTests
 			tap("SupportCenterPopup.close");
 			game.wait(2f);
 			Assert.True(PostLoginManager.instance.Complete);
+			BroadcastPopup.open(JsonUtility.FromJson<Broadcast>("{\"msg\":\"Tickets\",\"attached\":\"{\\\"tickets\\\":5}\"}"));
+			game.wait(2f);
+			Assert.False(field<GameObject>(find<BroadcastPopup>(), "coinAttachment").activeSelf);
+			Assert.Equal(115, UserInfo.instance.Tickets);
 			coins = UserInfo.instance.Coins;
 		}
 		using (Game game = new Game(data))
@@ -372,6 +376,16 @@ public class SettingsTests
 			Assert.NotNull(find<CollectionNotifPopup>());
 			Assert.Equal(coins + 150, UserInfo.instance.Coins);
 			Assert.Equal(tickets + 7, UserInfo.instance.Tickets);
+
+			game.wait(6f);
+			Assert.Null(find<CollectionNotifPopup>());
+			FirebaseMessaging.receiveMessage("fcm", "coins=60&tickets=2");
+			game.wait(5f);
+			Assert.Equal(coins + 210, UserInfo.instance.Coins);
+			Assert.Equal(tickets + 9, UserInfo.instance.Tickets);
+			FirebaseMessaging.receiveMessage("fcm", "message=Tickets&showInGame=1&tickets=3");
+			game.wait(2f);
+			Assert.False(field<GameObject>(find<MessageNotifPopup>(), "coinAttachment").activeSelf);
 		}
 	}
 }
