@@ -113,8 +113,7 @@ public class AbsoluteWebServices : MonoBehaviour
     }
 
     /// <summary>
-    /// Sends the account details. The push-notification token goes along only when the flag is
-    /// set, which the messaging code does when a new token arrives.
+    /// Sends the account details with the saved push-notification settings, whatever the flag.
     /// </summary>
     public void sendAccountUpdateMessage(OnAccountUpdateMessageSentCompleted onComplete = null, Action onError = null, bool includePushNotifications = false)
     {
@@ -124,11 +123,8 @@ public class AbsoluteWebServices : MonoBehaviour
         body.email = UserInfo.instance.Email;
         body.optIn = UserInfo.instance.OptIn;
 
-        if (includePushNotifications)
-        {
-            body.token = MainGame.instance.pushNotificationsContext.token;
-            body.pushOptOut = MainGame.instance.pushNotificationsContext.opt_out;
-        }
+        body.token = MainGame.instance.pushNotificationsContext.token;
+        body.pushOptOut = MainGame.instance.pushNotificationsContext.opt_out;
 
         post<MessageResponse>(ACCOUNT_PATH, body, (MessageResponse response) =>
         {

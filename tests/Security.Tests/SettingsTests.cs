@@ -87,6 +87,7 @@ public class SettingsTests
 		{
 			tap("HomeButton.onClick");
 			game.wait(2f);
+			tap("SettingsPopup.onPushNotificationsToggle", "false");
 			tap("SettingsPopup.onSupportClick");
 			game.wait(2f);
 			SupportCenterPopup support = find<SupportCenterPopup>();
@@ -95,6 +96,7 @@ public class SettingsTests
 			tap("SupportCenterPopup.saveName");
 			game.wait(1f);
 			Assert.Equal("Sam", UserInfo.instance.Name);
+			Assert.EndsWith("\"pushOptOut\":true}", serverFile(game, "accounts.json").Trim());
 
 			field<TMP_InputField>(support, "emailInputField").text = "sam@";
 			tap("SupportCenterPopup.saveEmail");
