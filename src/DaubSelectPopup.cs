@@ -355,7 +355,7 @@ public class DaubSelectPopup : Popup
                     message = "You can <color=yellow>preview colors</color> before you buy them by <color=yellow>pressing & holding</color> down on them!",
                     arrowPos = _colorSelectPanelRect,
                     pos = Ftux.FtuxPosition.TOP
-                });
+                }, false);
             }
         });
 

@@ -123,6 +123,7 @@ public class ProfileTests
 			tap("UserProfilePopup.onDaubClick");
 			game.wait(3f);
 			DaubSelectPopup popup = live<DaubSelectPopup>();
+			Assert.True(popup.showing);
 
 			field<List<DaubSelectItemLoader>>(popup, "_daubItems")[1].daubSelectItem.onClick();
 			tap("DaubSelectPopup.onBuyClick");
