@@ -153,6 +153,9 @@ public class ProfileTests
 				UserInfo.instance.gainAvatar(6);
 			}
 			UserInfo.instance.Avatar = 6;
+			// Every reward the reels can land on is one the reward popup credits.
+			RewardChestContext table = MainGame.instance.settingsContext.avatarTradeRewardContext;
+			Assert.All(table.normalRewards.Concat(table.rareRewards).Concat(table.epicRewards), reward => Assert.True(reward.rewardType == ChestRewardType.COIN || reward.rewardType == ChestRewardType.TICKET));
 			// A chest rolled before and not yet applied keeps its reward.
 			PlayerPrefs.SetString("cSpinNORMAL", "{\"rewards\":[{\"rewardType\":3,\"amount\":500}]}");
 			int coins = UserInfo.instance.Coins;
