@@ -121,7 +121,7 @@ public class DailySpinMultiplier : MonoBehaviour
 				currentMultiplierIndex++;
 			}
 		}
-		else if (lastBonusLogin.Value.AddDays(1).Day == DateTime.Now.Day)
+		else if (lastBonusLogin.Value.AddDays(1).Date == DateTime.Now.Date)
 		{
 			if (currentMultiplierIndex < 4)
 			{
@@ -133,8 +133,6 @@ public class DailySpinMultiplier : MonoBehaviour
 			currentMultiplierIndex = 0;
 			currentMultiplier = 1;
 		}
-		// A streak step raises the multiplier with the index (index 4 is x5).
-		currentMultiplier = currentMultiplierIndex + 1;
 	}
 
 	private void bindUI()

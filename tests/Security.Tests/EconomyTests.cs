@@ -89,7 +89,7 @@ public class EconomyTests
 			game.wait(4f);
 			tap("DailySpinWheel.onSpinClick");
 			game.wait(12f);
-			Assert.Equal(coins + wheel.slices[prize].amount * 4, UserInfo.instance.Coins);
+			Assert.Equal(coins + wheel.slices[prize].amount * 3, UserInfo.instance.Coins);
 			Assert.Equal(3, UserInfo.instance.Collections.DailySpinMultiplierIndex);
 			Assert.Equal(DateTime.Now.Date, UserInfo.instance.Collections.LastBonusLoginDate.Value.Date);
 			Assert.False(UserInfo.instance.dailySpinAvailable);
@@ -115,6 +115,12 @@ public class EconomyTests
 			tap("CollectButton.onClick");
 			game.wait(2f);
 			Assert.Null(UnityEngine.Object.FindObjectOfType<DailySpinPopup>());
+
+			// Last spun a month and a day ago: the streak starts again at x1.
+			profile("{\"_collections\":{\"lastBonusLoginDate\":\"" + DateTime.Now.AddMonths(-1).AddDays(-1).ToString() + "\"}}");
+			tap("CollectButton.onClick");
+			game.wait(4f);
+			Assert.Equal(1, find<DailySpinMultiplier>().currentMultiplier);
 		}
 	}
 
