@@ -261,7 +261,7 @@ public class BingoGame : MonoBehaviour
     void onPopupClosed (int popupId)
     {
         switch (popupId) {
-            case (int)PopupManager.PopupId.NO_POWERUPS:
+            case BASE_TOTAL_BINGOS:
                 pause(false);
                 break;
         }

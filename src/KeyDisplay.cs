@@ -165,7 +165,7 @@ public class KeyDisplay : MonoBehaviour
         }
         else
         {
-            if(UserInfo.instance.Unlocks < 3) return;
+            if(UserInfo.instance.Powerups < 3) return;
             lowText.SetActive(true);
             outText.SetActive(false);
         }

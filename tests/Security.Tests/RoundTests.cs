@@ -151,9 +151,11 @@ public class RoundTests
 	{
 		using (Game game = boot())
 		{
-			profile("{\"_tickets\":1}");
+			profile("{\"_tickets\":1,\"_unlocks\":1}");
 			tap("LocationDisplayItem.onClick");
 			game.wait(2f);
+			// One key: the lobby shows the low-key notice (its low text, not the out one).
+			Assert.False(field<GameObject>(TopHUD.instance.keyDisplay, "outText").activeSelf);
 			tap("CardSelectPanel.incrementCards", "1");
 			tap("CardSelect.onPlayClick");
 			game.wait(2f);
