@@ -86,6 +86,7 @@ public class SettingsTests
 		{
 			tap("HomeButton.onClick");
 			game.wait(2f);
+			tap("SettingsPopup.onPushNotificationsToggle", "false");
 			tap("SettingsPopup.onSupportClick");
 			game.wait(2f);
 			SupportCenterPopup support = find<SupportCenterPopup>();
@@ -94,6 +95,7 @@ public class SettingsTests
 			tap("SupportCenterPopup.saveName");
 			game.wait(1f);
 			Assert.Equal("Sam", UserInfo.instance.Name);
+			Assert.EndsWith("\"pushOptOut\":true}", serverFile(game, "accounts.json").Trim());
 
 			field<TMP_InputField>(support, "emailInputField").text = "sam@";
 			tap("SupportCenterPopup.saveEmail");
@@ -281,6 +283,10 @@ public class SettingsTests
 			tap("SupportCenterPopup.close");
 			game.wait(2f);
 			Assert.True(PostLoginManager.instance.Complete);
+			BroadcastPopup.open(JsonUtility.FromJson<Broadcast>("{\"msg\":\"Tickets\",\"attached\":\"{\\\"tickets\\\":5}\"}"));
+			game.wait(2f);
+			Assert.False(field<GameObject>(find<BroadcastPopup>(), "coinAttachment").activeSelf);
+			Assert.Equal(115, UserInfo.instance.Tickets);
 			coins = UserInfo.instance.Coins;
 		}
 		// The operator's broadcasts, written where the README says, reach the player at the next start.
@@ -293,8 +299,9 @@ public class SettingsTests
 		}
 	}
 
+	// Unanswered (a bad address, then the app closed), the form comes back at the next start.
 	[Fact]
-	public void aReturningPlayerIsAskedForTheEmailOnce()
+	public void aReturningPlayerIsAskedForTheEmailUntilAnswered()
 	{
 		string data;
 		using (Game game = lobby(null, true))
@@ -312,11 +319,16 @@ public class SettingsTests
 			game.wait(2f);
 			Assert.Equal("Please enter a valid e-mail address.", text(find<Error>(), "messageText"));
 			Assert.Equal("", UserInfo.instance.Email);
+			Assert.True(optIn.showing);
 		}
 		using (Game game = new Game(data))
 		{
 			game.wait(10f);
-			Assert.Null(find<OptInPopup>());
+			OptInPopup optIn = find<OptInPopup>();
+			field<TMP_InputField>(optIn, "_emailInputField").text = "sam@example.com";
+			tap("OptInPopup.handleSaveButtonClick");
+			game.wait(2f);
+			Assert.Equal("sam@example.com", UserInfo.instance.Email);
 		}
 	}
 
@@ -366,6 +378,16 @@ public class SettingsTests
 			Assert.NotNull(find<CollectionNotifPopup>());
 			Assert.Equal(coins + 150, UserInfo.instance.Coins);
 			Assert.Equal(tickets + 7, UserInfo.instance.Tickets);
+
+			game.wait(6f);
+			Assert.Null(find<CollectionNotifPopup>());
+			FirebaseMessaging.receiveMessage("fcm", "coins=60&tickets=2");
+			game.wait(5f);
+			Assert.Equal(coins + 210, UserInfo.instance.Coins);
+			Assert.Equal(tickets + 9, UserInfo.instance.Tickets);
+			FirebaseMessaging.receiveMessage("fcm", "message=Tickets&showInGame=1&tickets=3");
+			game.wait(2f);
+			Assert.False(field<GameObject>(find<MessageNotifPopup>(), "coinAttachment").activeSelf);
 		}
 	}
 }
