@@ -191,7 +191,9 @@ public class BingoGame : MonoBehaviour
     void OnDestroy ()
     {
         subscribeToEvents (false);
-        _instance = null;
+        if (_instance == this) {
+            _instance = null;
+        }
     }
 
     public void activate (bool shouldActivate)

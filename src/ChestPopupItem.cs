@@ -183,9 +183,15 @@ public class ChestPopupItem : MonoBehaviour
 		}
 
 		// Keys are deducted inside the delayed callback, not at call time. Two calls inside the
-		// delay window can both pass the key check above.
+		// delay window can both pass the key check above, so the callback checks again.
 		Utils.leanSetTimeout(delay, delegate
         {
+			if (_opened || UserInfo.instance.Unlocks < requiredChestKeys)
+			{
+				onComplete?.Invoke();
+				return;
+			}
+
 			// This runs before _opened is set, so onChestOpened sees this item as still closed.
 			_chestPopup.onChestOpened(this);
 			_opened = true;

@@ -244,9 +244,9 @@ public class SoundManager : MonoBehaviour {
       // Pitch is set on the shared source and stays set, so later one-shot sounds also use it
       // until another call changes it.
       _audioSource.pitch = pitch;
-      // The requested volume is scaled by the source volume, e.g. vol 0.5 with source volume 0.8
-      // plays at 0.4.
-      _audioSource.PlayOneShot (clip, vol * _audioSource.volume);
+      // PlayOneShot scales the requested volume by the source volume, e.g. vol 0.5 with source
+      // volume 0.8 plays at 0.4.
+      _audioSource.PlayOneShot (clip, vol);
     }
   }
 
@@ -276,9 +276,9 @@ public class SoundManager : MonoBehaviour {
     if (clip == null) {
       return;
     }
-    // Asking for the clip already loaded does nothing, so returning to the lobby does not restart
+    // Asking for the clip already playing does nothing, so returning to the lobby does not restart
     // or refade the music.
-    if (musicSource != null && clip == musicSource.clip) {
+    if (musicSource != null && clip == musicSource.clip && musicSource.isPlaying) {
       return;
     }
     if (musicSource != null) {

@@ -298,8 +298,9 @@ public class RoundTests
 		}
 	}
 
-	// The results as the round hands them on: the chests open with a key each and pay their reward; a chest the
-	// keys no longer cover stays shut and the key display shows its out-of-keys notice; then the lobby returns.
+	// The results as the round hands them on: the chests open with a key each and pay their reward, once however
+	// quickly tapped again; a chest the keys no longer cover stays shut and the key display shows its out-of-keys
+	// notice; then the lobby returns.
 	[Fact]
 	public void theResultsOpenAChestWithAKeyThenTheLobbyReturns()
 	{
@@ -321,6 +322,7 @@ public class RoundTests
 			Assert.True(chests.active);
 			Assert.Equal(2, chests.chests.Count);
 			tap("ChestPopupItem.onClick");
+			tap("ChestPopupItem.onClick");
 			game.wait(4f);
 			ChestPopupItem opened = chests.chests[0];
 			Assert.True(opened.opened);
@@ -340,6 +342,38 @@ public class RoundTests
 			finishResults(game);
 			Assert.Equal(coins + opened.amount, UserInfo.instance.Coins);
 			Assert.False(PlayerPrefs.HasKey("gameInProgress"));
+		}
+	}
+
+	// Two rounds back to back, the second started as the first leaves the game (as CardSelect's PLAY starts it):
+	// the first round's delayed clean-up keeps to its own game room, sound context and bundle, so the second gets
+	// under way with its sounds; and the lobby's music plays again after the second round too.
+	[Fact]
+	public void twoRoundsBackToBackGetUnderWayAndTheLobbyMusicPlaysAgain()
+	{
+		using (Game game = boot())
+		{
+			AudioSource music = field<AudioSource>(SoundManager.instance, "musicSource");
+			play(game, 1);
+			for (int i = 0; i < 30000 && MainGame.instance.state == MainGame.GameState.IN_GAME; i++)
+			{
+				game.wait(0.02f);
+			}
+			LocationContext location = BingoGame.instance.currentLocation;
+			MainGame.instance.startBingoGame(location, 1, location.cardTicketCosts[0], false);
+			for (int i = 0; i < 40 && (BingoGame.instance == null || BingoGame.instance.state != BingoGame.BingoGameState.PLAYING); i++)
+			{
+				game.wait(0.5f);
+			}
+			Assert.Equal(BingoGame.BingoGameState.PLAYING, BingoGame.instance.state);
+			Assert.NotNull(MainGame.instance.currentSoundContext);
+
+			for (int i = 0; i < 600 && MainGame.instance.state == MainGame.GameState.IN_GAME; i++)
+			{
+				game.wait(1f);
+			}
+			finishResults(game);
+			Assert.True(music.isPlaying);
 		}
 	}
 

@@ -340,14 +340,25 @@ namespace com.absolute.system
 			{
 				BingoGame.instance.activate(false);
 				
-				// Destruction and the audio bundle unload wait .1 s after deactivation.
-				// _currentLocation must still be the finished game's location at that point.
+				// Destruction and the audio bundle unload wait .1 s after deactivation. A new game
+				// may have set its own game, location and sound context by then, so the finished
+				// game's are kept for it, and a new game's bundle is left loaded.
+				BingoGame game = BingoGame.instance;
+				LocationContext location = _currentLocation;
+				LocationSoundContext soundContext = _currentSoundContext;
 				Utils.leanSetTimeout(.1f, () => 
 				{
-					Destroy(BingoGame.instance.gameObject);
+					Destroy(game.gameObject);
 
-					AssetBundleManager.instance.Unload(_currentLocation.audioBundleName, true);
-					_currentSoundContext = null;
+					if (_state == GameState.WAITING_ROOM && _currentLocation.audioBundleName == location.audioBundleName)
+					{
+						return;
+					}
+					AssetBundleManager.instance.Unload(location.audioBundleName, true);
+					if (_currentSoundContext == soundContext)
+					{
+						_currentSoundContext = null;
+					}
 				}, gameObject);
 			}
 		}
