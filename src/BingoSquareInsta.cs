@@ -18,9 +18,8 @@ public class BingoSquareInsta : BingoSquareBase {
 
 		_foregroundIcon.gameObject.SetActive(true);
 		LeanTween.ScaleFrom(_foregroundIcon.gameObject, Vector3.zero, 0.35f, delay_).setEase(LeanTweenType.easeOutBack);
-		// This spin ignores delay_, so it starts immediately even while the scale-in is still
-		// waiting.
-		LeanTween.rotateAroundLocal(_foregroundIcon.gameObject, Vector3.forward, -360, 0.75f).setEase(LeanTweenType.easeOutSine).setOnComplete(delegate() {
+		// The spin starts with the scale-in, after delay_.
+		LeanTween.rotateAroundLocal(_foregroundIcon.gameObject, Vector3.forward, -360, 0.75f).setEase(LeanTweenType.easeOutSine).setDelay(delay_).setOnComplete(delegate() {
 			_backgroundIcon.gameObject.SetActive(true);
 		});
 		LeanTween.FadeTo(_foregroundIcon.gameObject, 0, 0.25f, delay_ + 1, true).setOnComplete(delegate() {

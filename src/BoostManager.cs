@@ -149,7 +149,7 @@ public class BoostManager : MonoBehaviour {
 		
 		Utils.log("BOOST ACTIVATED: " + type.ToString());
 
-		if (BoostActivatedEvent != null) {
+		if (BoostActivatedEvent != null && type != BoostType.UNLIMITED_POWERUPS) {
 			BoostActivatedEvent(type);
 		}
 	}
@@ -205,8 +205,8 @@ public class BoostManager : MonoBehaviour {
 
 				UserInfo.instance.Collections.UnlimitedPowerupTimer = unixTimeStamp;
 
-				// Only UNLIMITED_POWERUPS raises the activated event here. When it comes through
-				// activateBoost, listeners get the event twice.
+				// Only UNLIMITED_POWERUPS raises the activated event here; activateBoost leaves it to
+				// this.
 				if (BoostActivatedEvent != null) {
 					BoostActivatedEvent(type);
 				}

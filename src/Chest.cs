@@ -80,10 +80,11 @@ public class Chest : MonoBehaviour {
 
   /// <summary>
   /// When hiding, the object is deactivated only after the fade ends; when showing, it is activated
-  /// before the fade starts.
+  /// before the fade starts. An earlier fade still running is stopped first.
   /// </summary>
   public void show(bool shouldShow, bool instant = false, float time = 0.5f) {
     var toAlpha = shouldShow ? 1f : 0f;
+    LeanTween.StopByName(this._canvasGroup.gameObject, "tstween");
 
     if (instant) {
       this._canvasGroup.alpha = toAlpha;
@@ -95,7 +96,7 @@ public class Chest : MonoBehaviour {
       this.gameObject.SetActive(true);
     }
 
-    LeanTween.alphaCanvas(this._canvasGroup, toAlpha, time).setOnComplete(() => {
+    LeanTween.alphaCanvas(this._canvasGroup, toAlpha, time).setName("tstween").setOnComplete(() => {
       if (!shouldShow) {
         this.gameObject.SetActive(false);
       }
@@ -112,22 +113,24 @@ public class Chest : MonoBehaviour {
     }
 
     this._chestType = type;
-    // Stops the named tweens so a new switch doesn't fight a pop-in still running. "tatween" is
-    // stopped by name alone, not per object.
+    // Stops this chest's named tweens so a new switch doesn't fight a pop-in still running.
     LeanTween.StopByName(this.gameObject, "tctween");
-    LeanTween.StopByName("tatween");
+    LeanTween.StopByName(this._canvasGroup.gameObject, "tatween");
 
     if (instant) {
       if (onScaleDownComplete != null) {
         onScaleDownComplete();
       }
 
+      // A stopped pop-in leaves the chest where it was, so its end values are set here.
+      this._canvasGroup.alpha = this._state == ChestState.DISABLED ? 0.5f : 1f;
+      this.transform.localScale = Vector3.one;
       this.setChestMaterials(this._chestType.Value);
       return;
     }
 
     // Non-instant switch: the chest is hidden and enlarged to 1.5x, then fades in over 0.35 s
-    // while springing back to 1x.
+    // (to half, when disabled) while springing back to 1x.
     this._canvasGroup.alpha = 0f;
     this.transform.localScale = Vector3.one * 1.5f;
 
@@ -137,7 +140,7 @@ public class Chest : MonoBehaviour {
     }
 
     this.setChestMaterials(this._chestType.Value);
-    LeanTween.alphaCanvas(this._canvasGroup, 1f, 0.35f).setName("tatween");
+    LeanTween.alphaCanvas(this._canvasGroup, this._state == ChestState.DISABLED ? 0.5f : 1f, 0.35f).setName("tatween");
     LeanTween.ScaleTo(this.gameObject, Vector3.one, 1f, 0f).setEase(LeanTweenType.easeOutElastic).setName("tctween");
   }
 
@@ -195,6 +198,8 @@ public class Chest : MonoBehaviour {
   /// back.
   /// </summary>
   private void setDisabledState() {
+    this._animator.gameObject.SetActive(true);
+    this._openAnimator.gameObject.SetActive(false);
     this._animator.SetTrigger("Idle");
     this._animator.ResetTrigger("Ready");
     this._canvasGroup.alpha = 0.5f;

@@ -117,6 +117,10 @@ public class PowerupManager : MonoBehaviour
         incrementState();
     }
     private void onReset() {
+        // The fill, drain, colour and spin tweens of the last round are stopped before the reset.
+        LeanTween.cancel(gameObject);
+        LeanTween.cancel(powerupFill.gameObject);
+        LeanTween.cancel(powerupIcon.gameObject);
         _powerupState = 0;
         powerupFill.fillAmount = 0;
         powerupFill.color = normalColor;

@@ -52,19 +52,18 @@ public class SwipeDetector : MonoBehaviour
 				onSwipeDown.Invoke();
 			}
 
-			// The angle is measured against +x, so this branch fires onSwipeLeft for a swipe
-			// toward the right.
+			// The angle is measured against +x, so a swipe toward the right fires onSwipeRight.
 			angle = Vector2.Dot(swipe, new Vector2(1, 0));
 			angle = Mathf.Acos(angle) * Mathf.Rad2Deg;
 
-			if (angle < mAngleRange && onSwipeLeft != null)
-			{
-				onSwipeLeft.Invoke();
-			}
-
-			if (180 - angle < mAngleRange && onSwipeRight != null)
+			if (angle < mAngleRange && onSwipeRight != null)
 			{
 				onSwipeRight.Invoke();
+			}
+
+			if (180 - angle < mAngleRange && onSwipeLeft != null)
+			{
+				onSwipeLeft.Invoke();
 			}
 		}
 	}
