@@ -60,11 +60,10 @@ public class AchievementNotification : MonoBehaviour {
     }
 
     private void closeNotif(float delay = 0f) {
-        // The shown item is removed when closing is scheduled. A click during the display delay
-        // starts a second close, which removes the next queued item as well.
-        if (_queue.Count > 0) _queue.RemoveAt(0);
-
+        // The shown item is removed once it has slid away, so a click's close, which replaces the
+        // delayed one, removes it only once.
         slide(false, delay, () => {
+            if (_queue.Count > 0) _queue.RemoveAt(0);
             _showing = false; // unlock!
 
             // process next!
@@ -75,6 +74,7 @@ public class AchievementNotification : MonoBehaviour {
     // Clicks
 
     public void onClick() {
+        LeanTween.cancel(mainRect.gameObject);
         closeNotif(0f);
     }
 

@@ -304,6 +304,28 @@ public class ProgressTests
 	}
 
 	[Fact]
+	public void aTapOnAProgressNoticeShowsTheNextForItsFullTime()
+	{
+		using (Game game = Game.lobby())
+		{
+			// Two weeklies whose traits no other challenge shares: one notice each.
+			AchievementManager achievements = AchievementManager.instance;
+			string easy = achievements.currentDailyAchievements[0].trait;
+			WeeklyAchievementContext[] weeklies = achievements.currentWeeklyAchievements.Where(w => w.trait != easy)
+				.GroupBy(w => w.trait).Where(g => g.Count() == 1).Select(g => g.First()).Take(2).ToArray();
+			achievements.tryCompleteAchievement(weeklies[0].trait);
+			achievements.tryCompleteAchievement(weeklies[1].trait);
+			game.wait(1.5f);
+
+			Game.tap("AchievementNotification.onClick");
+			game.wait(3.5f);
+			AchievementNotification notice = Game.find<AchievementNotification>();
+			Assert.Equal(weeklies[1].fullDescriptionTotal, Game.text(notice, "descriptionText"));
+			Assert.Equal(15f, Game.field<RectTransform>(notice, "mainRect").anchoredPosition.x);
+		}
+	}
+
+	[Fact]
 	public void dailiesAndWeekliesKeepTheirProgressAcrossARestart()
 	{
 		string data;
