@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using com.absolute.data;
 
@@ -112,16 +113,16 @@ public class Collections {
 
     /// <summary>
     /// An empty or missing string reads as null; the value round-trips through DateTime.ToString
-    /// and DateTime.Parse, so both depend on the current culture's date format.
+    /// and DateTime.Parse in the invariant culture, so a change of region keeps the date.
     /// </summary>
     public DateTime? LastBonusLoginDate { 
         get { 
-            return string.IsNullOrEmpty(lastBonusLoginDate) ? (DateTime?)null : DateTime.Parse(lastBonusLoginDate); 
+            return string.IsNullOrEmpty(lastBonusLoginDate) ? (DateTime?)null : DateTime.Parse(lastBonusLoginDate, CultureInfo.InvariantCulture); 
         }
 		// Every assignment, clearing included, notifies listeners that the collections data
 		// changed.
 		set {
-			lastBonusLoginDate = !value.HasValue ? string.Empty : value.ToString();
+			lastBonusLoginDate = !value.HasValue ? string.Empty : value.Value.ToString(CultureInfo.InvariantCulture);
 			UserInfo.instance.notifyUpdate (UserInfo.UserInfoData.COLLECTIONS);
 		}
 

@@ -1,6 +1,7 @@
 // Lobby economy (issue 9): collect, daily spin, shops, trades, boosts and rating, each driven from the lobby
 // through the calls its buttons make.
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using com.absolute.data;
@@ -19,7 +20,7 @@ public class EconomyTests
 
 	private static string today
 	{
-		get { return DateTime.Now.ToString(); }
+		get { return DateTime.Now.ToString(CultureInfo.InvariantCulture); }
 	}
 
 	[Fact]
@@ -75,7 +76,7 @@ public class EconomyTests
 	{
 		using (Game game = lobby())
 		{
-			profile("{\"_collections\":{\"lastBonusLoginDate\":\"" + DateTime.Now.AddDays(-1).ToString() + "\",\"dailySpinMultiplierIndex\":2}}");
+			profile("{\"_collections\":{\"lastBonusLoginDate\":\"" + DateTime.Now.AddDays(-1).ToString(CultureInfo.InvariantCulture) + "\",\"dailySpinMultiplierIndex\":2}}");
 			// Only the first coin slice of the normal wheel has weight.
 			DailySpinWheelContext wheel = MainGame.instance.settingsContext.dailySpinWheelContexts[0];
 			int prize = wheel.slices.FindIndex(s => s.rewardType == DailySpinWheel.DailySpinRewardType.COINS);
@@ -118,10 +119,34 @@ public class EconomyTests
 			Assert.Null(UnityEngine.Object.FindObjectOfType<DailySpinPopup>());
 
 			// Last spun a month and a day ago: the streak starts again at x1.
-			profile("{\"_collections\":{\"lastBonusLoginDate\":\"" + DateTime.Now.AddMonths(-1).AddDays(-1).ToString() + "\"}}");
+			profile("{\"_collections\":{\"lastBonusLoginDate\":\"" + DateTime.Now.AddMonths(-1).AddDays(-1).ToString(CultureInfo.InvariantCulture) + "\"}}");
 			tap("CollectButton.onClick");
 			game.wait(4f);
 			Assert.Equal(1, find<DailySpinMultiplier>().currentMultiplier);
+		}
+	}
+
+	[Fact]
+	public void theDaysSpinIsStillSeenAfterTheRegionChanges()
+	{
+		CultureInfo region = CultureInfo.CurrentCulture;
+		try
+		{
+			using (Game game = lobby())
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				tap("CollectButton.onClick");
+				game.wait(4f);
+				tap("DailySpinWheel.onSpinClick");
+				game.wait(12f);
+
+				CultureInfo.CurrentCulture = new CultureInfo("en-US");
+				Assert.False(UserInfo.instance.dailySpinAvailable);
+			}
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = region;
 		}
 	}
 
