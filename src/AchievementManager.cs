@@ -158,6 +158,9 @@ public class AchievementManager : MonoBehaviour {
     }
 
     private void onLocationsUpdated() {
+        // Before load the daily list is not filled yet; load checks the locations itself.
+        if (!_initialized) return;
+
         for (var i = 0; i < NUM_DAILY_ACHIEVEMENTS; i++) {
             if (_currentAchievements.Count <= i || _currentAchievements[i] == null) {
                 generateAchievement((AchievementContext.Difficulty)i);
@@ -326,13 +329,12 @@ public class AchievementManager : MonoBehaviour {
         // also needs a candidate not already in use.
         var matches = achievements.FindAll((achievement) => { return achievement.difficulty == difficulty && achievement.trait != traitSkip; });
 
-        // Random.value can be 0..1 inclusive, so the floored index can equal matches.Count at the
-        // top value.
-        var newAchievement = matches[Mathf.FloorToInt(UnityEngine.Random.value * matches.Count)];
+        // The integer Range excludes the max value, so the index stays below matches.Count.
+        var newAchievement = matches[UnityEngine.Random.Range(0, matches.Count)];
         // Compares against the pool entries. The current list holds copies, so this check may
         // never match and the loop may not repeat.
         while (_currentAchievements.Contains(newAchievement))
-            newAchievement = matches[Mathf.FloorToInt(UnityEngine.Random.value * matches.Count)];
+            newAchievement = matches[UnityEngine.Random.Range(0, matches.Count)];
 
         AchievementContext achievement = new AchievementContext(newAchievement);
         // EASY challenges work anywhere. Harder ones are tied to a random unlocked location.
@@ -390,7 +392,7 @@ public class AchievementManager : MonoBehaviour {
 
         WeeklyAchievementContext newAchievement;
         do {
-            newAchievement = matches[Mathf.FloorToInt(UnityEngine.Random.value * matches.Count)];
+            newAchievement = matches[UnityEngine.Random.Range(0, matches.Count)];
         } while (_currentWeeklyAchievements.Contains(newAchievement));
 
         WeeklyAchievementContext weeklyAchievement = new WeeklyAchievementContext(newAchievement);
@@ -518,9 +520,8 @@ public class AchievementManager : MonoBehaviour {
         var result = string.Empty;
         var randomNum = 0;
         for (var i = 0; i < NUM_WEEKLY_ACHIEVEMENTS; i++) {
-            // The integer Range excludes the max value, so the last remaining index is never
-            // picked while others are left.
-            randomNum = UnityEngine.Random.Range(0, indices.Count - 1);
+            // The integer Range excludes the max value, so any remaining index can be picked.
+            randomNum = UnityEngine.Random.Range(0, indices.Count);
             result += indices[randomNum];
             indices.RemoveAt(randomNum);
 

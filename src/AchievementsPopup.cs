@@ -213,14 +213,14 @@ public class AchievementsPopup : Popup
     }
 
     /// <summary>
-    /// The 15 weekly items are rebound directly because completing one changes what they display.
+    /// The weekly items are rebound directly because completing one changes what they display.
     /// </summary>
     private void weeklyAchievementCompleted(WeeklyAchievementContext context_)
     {
         bindUI();
 
-        // This assumes all 15 weekly items already exist.
-        for (int i = 0; i < 15; i++)
+        // Only the items created so far: on the first open they are still being created.
+        for (int i = 0; i < _displayItemsWeekly.Count; i++)
             _displayItemsWeekly[i].bindUI();
     }
 
@@ -427,6 +427,8 @@ public class AchievementsPopup : Popup
 
     public void goToLocation(LocationContext.Location location)
     {
+        if (!_weeklyInitialized && _claimableIndex != -1)
+            return;
         if (_animating || _awardometer.animating)
             return;
 
