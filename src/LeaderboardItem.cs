@@ -176,7 +176,7 @@ public class LeaderboardItem : MonoBehaviour
         // 0.005, so pitch climbs from 1 to about 1.25 by the last tick.
         float maxNumOfTicks = 0.25f;
 
-        float step = maxNumOfTicks / diff;
+        float step = diff != 0 ? maxNumOfTicks / diff : 0f;
 
         LeanTween.ValueTo(gameObject, _playerContext.displayScore, _playerContext.score, 0.5f, 0f).setOnUpdate((float value) => {
 

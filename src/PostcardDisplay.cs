@@ -44,6 +44,10 @@ public class PostcardDisplay : MonoBehaviour {
 		_postcardImage.material = new Material(_postcardImage.material);
 	}
 
+	private void OnDestroy() {
+		Destroy(_postcardImage.material);
+	}
+
 	public void init(LocationContext locationContext) {
 		// Stop any scale tween left over from an earlier init.
 		LeanTween.Stop(_showTweenId);

@@ -86,8 +86,10 @@ public class StampCollection
     /// </summary>
     public void saveProgress()
     {
+        // The lookup is built from the list before the list is cleared.
+        StampProgressDictionary progress = stampProgress;
         sp.Clear();
-        foreach(KeyValuePair<int, StampProgressContext> pair in stampProgress)
+        foreach(KeyValuePair<int, StampProgressContext> pair in progress)
         {
             sp.Add(pair.Value);
         }

@@ -32,6 +32,11 @@ public class StampMaterialShuffle : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        Destroy(stampImage.material);
+    }
+
     private void OnEnable()
     {
         nextUpdate = Time.time + 0.5f;

@@ -25,6 +25,7 @@ public class StampProgressDisplay : MonoBehaviour {
 
 	void OnDestroy() {
 		subscribeToEvents(false);
+		Destroy(fillImage.material);
 	}
 
 	private bool _subscribedToEvents;

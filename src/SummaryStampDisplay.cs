@@ -31,6 +31,11 @@ public class SummaryStampDisplay : SummaryDisplayItem
         _stampEpicMaterial = new Material(_stampEpicMaterial);
     }
 
+    private void OnDestroy() {
+        Destroy(_stampMaterial);
+        Destroy(_stampEpicMaterial);
+    }
+
     private void OnEnable() {
         // Runs before initStamps sets _context, so _context must already be set when the object is
         // enabled.
