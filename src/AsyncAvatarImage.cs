@@ -72,6 +72,8 @@ public class AsyncAvatarImage : MonoBehaviour
 	void OnDestroy()
 	{
 		DownloadStartedEvent -= onDownloadStarted;
+		DownloadCompleteEvent -= onDownloadComplete;
+		DownloadErrorEvent -= onDownloadError;
 
 		_onComplete = null;
 	}
@@ -208,15 +210,19 @@ public class AsyncAvatarImage : MonoBehaviour
 						return;
 					}
 
-					_currentDownloadRequest = CacheManager.instance.downloadAvatar(avatarContext.downloadableAvatarContext, () => {
-						// The lambda reads the field when it fires, so it reports whatever request
-						// this image holds at that point.
+					int avatarIndex = _avatarIndex;
+					HTTPRequest request = null;
+					request = _currentDownloadRequest = CacheManager.instance.downloadAvatar(avatarContext.downloadableAvatarContext, () => {
+						// Reports the request made here, and frees its index, even if this image has
+						// since moved on to another index.
+						_downloadRequests.Remove(avatarIndex);
 						if(DownloadCompleteEvent != null)
-							DownloadCompleteEvent(_currentDownloadRequest);
+							DownloadCompleteEvent(request);
 
 					}, () => {
+						_downloadRequests.Remove(avatarIndex);
 						if(DownloadErrorEvent != null)
-							DownloadErrorEvent(_currentDownloadRequest);
+							DownloadErrorEvent(request);
 					});
 					_downloadRequests.Add(_avatarIndex, _currentDownloadRequest);
 

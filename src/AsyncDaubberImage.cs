@@ -63,6 +63,8 @@ public class AsyncDaubberImage : MonoBehaviour
 	void OnDestroy()
 	{
 		DownloadStartedEvent -= onDownloadStarted;
+		DownloadCompleteEvent -= onDownloadComplete;
+		DownloadErrorEvent -= onDownloadError;
 
 		_onComplete = null;
 	}
@@ -116,13 +118,19 @@ public class AsyncDaubberImage : MonoBehaviour
 						return;
 					}
 
-					_currentDownloadRequest = CacheManager.instance.downloadDaub(daubContext.downloadableDaubContext, () => {
+					int daubberIndex = _daubberIndex;
+					HTTPRequest request = null;
+					request = _currentDownloadRequest = CacheManager.instance.downloadDaub(daubContext.downloadableDaubContext, () => {
+						// Reports the request made here, and frees its index, even if this image has
+						// since moved on to another index.
+						_downloadRequests.Remove(daubberIndex);
 						if(DownloadCompleteEvent != null)
-							DownloadCompleteEvent(_currentDownloadRequest);
+							DownloadCompleteEvent(request);
 
 					}, () => {
+						_downloadRequests.Remove(daubberIndex);
 						if(DownloadErrorEvent != null)
-                        	DownloadErrorEvent(_currentDownloadRequest);
+                        	DownloadErrorEvent(request);
 					});
                     _downloadRequests.Add(_daubberIndex, _currentDownloadRequest);
 

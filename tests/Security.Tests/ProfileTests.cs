@@ -206,6 +206,31 @@ public class ProfileTests
 	}
 
 	[Fact]
+	public void anAvatarDownloadTheLobbyStartedShowsInThePreviewThatJoinedIt()
+	{
+		using (Game game = lobby())
+		{
+			UserInfo.instance.gainAvatar(3);
+			UserInfo.instance.Avatar = 3;
+			AvatarSelectPopup.open();
+			game.wait(3f);
+			tap("AvatarSelectPopup.close");
+			game.wait(2f);
+
+			UserInfo.instance.gainAvatar(22);
+			UserInfo.instance.gainAvatar(23);
+			// The lobby's picture starts the download of 22, the popup's preview joins it, then the lobby moves on to 23.
+			UserInfo.instance.Avatar = 22;
+			AvatarSelectPopup.open();
+			UserInfo.instance.Avatar = 23;
+			game.wait(3f);
+			Assert.False(DownloadManager.instance.avatars[22].missingDownload);
+			UserDisplay preview = field<UserDisplay>(live<AvatarSelectPopup>(), "_userPreview");
+			Assert.NotEqual(MainGame.instance.contentContext.undownloadedMaterial.name, field<AsyncAvatarImage>(preview, "_avatarAsyncImage").avatarImage.material.name);
+		}
+	}
+
+	[Fact]
 	public void theFirstTeamIsFreeFromLevelFiveAndASwitchCostsCoins()
 	{
 		using (Game game = lobby())
