@@ -200,15 +200,19 @@ public class AvatarContext : ContentItemContext
     }
 
     /// <summary>
-    /// An empty match throws because index 0 of an empty list is read; despite the name, owned
-    /// avatars are not excluded.
+    /// Returns -1 when every avatar of the method is owned, or none has it.
     /// </summary>
     public static int randomLockedAvatarByObtainMethod( ObtainMethod method )
     {
         List< AvatarContext > avatarsFromObtainMethod = DownloadManager.instance.avatars.FindAll( delegate ( AvatarContext avatar )
         {
-            return avatar.obtainMethod == method;
+            return avatar.obtainMethod == method && avatar.isLocked;
         } );
+
+        if ( avatarsFromObtainMethod.Count == 0 )
+        {
+            return -1;
+        }
 
         int randomIndex = UnityEngine.Random.Range( 0, avatarsFromObtainMethod.Count );
 

@@ -78,9 +78,8 @@ public class Awardometer : MonoBehaviour
             int contentId = -1;
 
             if (reward == AwardometerReward.AVATAR) {
-                // The avatar helper throws when no avatar has this obtain method.
-                if (DownloadManager.instance.avatars.Exists(avatar => avatar.obtainMethod == ObtainMethod.AWARD_O_METER)) {
-                    contentId = AvatarContext.randomLockedAvatarByObtainMethod(ObtainMethod.AWARD_O_METER);
+                contentId = AvatarContext.randomLockedAvatarByObtainMethod(ObtainMethod.AWARD_O_METER);
+                if (contentId != -1) {
                     UserInfo.instance.gainAvatar(contentId);
                 } else {
                     reward = AwardometerReward.COINS_AND_TICKETS;

@@ -231,6 +231,24 @@ public class ProfileTests
 	}
 
 	[Fact]
+	public void anAwardometerAvatarAlreadyOwnedIsPaidInCoinsAndTickets()
+	{
+		using (Game game = lobby())
+		{
+			UserInfo.instance.gainAvatar(3);
+			JsonUtility.FromJsonOverwrite("{\"_awardometerOdds\":[1,0,0]}", MainGame.instance.settingsContext);
+			AchievementManager.instance.context.totalAwardometerPoints = 10;
+			int coins = UserInfo.instance.Coins;
+			AchievementsPopup.open();
+			game.wait(2f);
+			tap("AchievementsPopup.close");
+			game.wait(3f);
+			Assert.Equal(1, UserInfo.instance.Collections.avatarDictionary[3]);
+			Assert.Equal(coins + MainGame.instance.settingsContext.coinsPerAwardometer, UserInfo.instance.Coins);
+		}
+	}
+
+	[Fact]
 	public void theFirstTeamIsFreeFromLevelFiveAndASwitchCostsCoins()
 	{
 		using (Game game = lobby())
