@@ -618,11 +618,14 @@ public class AvatarTradePopup : Popup
                 break;
         }
 
+        // Trades are returned to the inventory without a bounce before the grid counts it.
+        clearCurrentTrades(false, -1, false);
+
         initGrid(_currentCategory);
         initCurrentTradeGrids(_currentCategory);
         bindCategoryUI(_currentCategory);
 
-        // Trades from the old category are returned to the inventory without a bounce.
+        // Binds the new category's empty trade slots and buttons.
         clearCurrentTrades(false, -1, true);
     }
 

@@ -83,9 +83,8 @@ public class TradeDisplayItem : MonoBehaviour {
                     // animation.
                     parentPopup.canClose = false;
 
-                    // Removes the last burst. With customPlosion in use, this destroys that object
-                    // too.
-                    if (plosion != null) {
+                    // Removes the last burst, but keeps the custom one that every trade reuses.
+                    if (plosion != null && plosion != customPlosion) {
                         Destroy(plosion);
                     }
 

@@ -249,6 +249,46 @@ public class ProfileTests
 	}
 
 	[Fact]
+	public void reopeningTheTradeTabKeepsAvatarsWhoseCopiesWereAllInTheTrade()
+	{
+		using (Game game = lobby())
+		{
+			UserInfo.instance.gainAvatar(7);
+			UserInfo.instance.gainAvatar(7);
+			AvatarTradePopup.open();
+			game.wait(2f);
+			AvatarTradePopup trade = live<AvatarTradePopup>();
+			AvatarTradeInventoryItem seven = field<List<AvatarTradeInventoryItem>>(trade, "_inventoryItems").First(item => item.avatarId == 7);
+			seven.onClick();
+			seven.onClick();
+			tap("AvatarTradePopup.switchCategory", "1");
+			Assert.Equal(0, trade.currentTradesCount);
+			Assert.Contains(field<List<AvatarTradeInventoryItem>>(trade, "_inventoryItems"), item => item.avatarId == 7);
+		}
+	}
+
+	[Fact]
+	public void aSecondKeyTradeStillHasItsCustomBurst()
+	{
+		using (Game game = lobby())
+		{
+			IAPContext pack = MainGame.instance.getIapsByType(CurrencyContext.CurrencyType.KEYS)[0];
+			UserInfo.instance.Coins = 2 * pack.conversionCost.denomination;
+			KeyShop.open();
+			game.wait(2f);
+			for (int i = 0; i < 2; i++)
+			{
+				tap("TradeDisplayItem.onClick");
+				game.wait(1f);
+				tap("Error.onConfirmClick");
+				game.wait(3f);
+			}
+			Assert.Equal(0, UserInfo.instance.Coins);
+			Assert.True(field<GameObject>(live<TradeDisplayItem>(), "customPlosion") != null);
+		}
+	}
+
+	[Fact]
 	public void theFirstTeamIsFreeFromLevelFiveAndASwitchCostsCoins()
 	{
 		using (Game game = lobby())
