@@ -46,6 +46,9 @@ public class AsyncBackerImage : MonoBehaviour
 
 	private void LoadAsset()
 	{
+		// Kept for the callback, since Execute may move this image to another backer before the
+		// load ends.
+		int backerIndex = _backerIndex;
 		AssetBundleManager.instance.loadBundleAsset<GameObject>(_bundleName, Application.streamingAssetsPath, _assetName, (bundleObject) => {
 			if (bundleObject != null)
 			{
@@ -54,9 +57,11 @@ public class AsyncBackerImage : MonoBehaviour
 				if (spriteRenderer != null)
 				{
 					// Stored on the shared backer entry so later calls take the fast path.
-					MainGame.instance.backers[_backerIndex].sprite = spriteRenderer.sprite;
+					MainGame.instance.backers[backerIndex].sprite = spriteRenderer.sprite;
+					// The image may be destroyed, or showing another backer, by the time the load ends.
+					if (this == null || backerIndex != _backerIndex) return;
 					_backerImage.sprite = spriteRenderer.sprite;
-					_backerImage.material = MainGame.instance.backers[_backerIndex].material;
+					_backerImage.material = MainGame.instance.backers[backerIndex].material;
 				}
 			}
 		});

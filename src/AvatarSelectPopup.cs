@@ -173,12 +173,12 @@ public class AvatarSelectPopup : Popup {
         // Any avatar download start or finish refreshes the panel for the current selection, not
         // only the avatar that was downloaded. Errors share the finish handler so the panel leaves
         // its downloading state either way.
-        if(_currentlySelectedItem.AvatarItem != null) {
+        if(_currentlySelectedItem != null && _currentlySelectedItem.AvatarItem != null) {
             bindDisplayPanel(_currentlySelectedItem.AvatarItem.context);
         }
     }
     private void onDownloadFinished(BestHTTP.HTTPRequest request) {
-        if(_currentlySelectedItem.AvatarItem != null) {
+        if(_currentlySelectedItem != null && _currentlySelectedItem.AvatarItem != null) {
             bindDisplayPanel(_currentlySelectedItem.AvatarItem.context);
         }
     }

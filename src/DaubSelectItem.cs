@@ -101,6 +101,9 @@ public class DaubSelectItem : MonoBehaviour {
 
     private void OnDestroy() {
         subscribeToEvents(false);
+        if (_undownloadedMaterial != null) {
+            Destroy(_undownloadedMaterial);
+        }
     }
 
     public void showNewAlert(bool shouldShow = true) {

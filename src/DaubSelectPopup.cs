@@ -161,7 +161,7 @@ public class DaubSelectPopup : Popup
     /// </summary>
     private void onDownloadStarted(int daubIndex)
     {
-        if (_currentlySelectedItem.daubSelectItem != null)
+        if (_currentlySelectedItem != null && _currentlySelectedItem.daubSelectItem != null)
         {
             bindDisplayPanel(_currentlySelectedItem.daubSelectItem.context);
         }
@@ -169,7 +169,7 @@ public class DaubSelectPopup : Popup
 
     private void onDownloadFinished(BestHTTP.HTTPRequest request)
     {
-        if (_currentlySelectedItem.daubSelectItem != null)
+        if (_currentlySelectedItem != null && _currentlySelectedItem.daubSelectItem != null)
         {
             bindDisplayPanel(_currentlySelectedItem.daubSelectItem.context);
         }

@@ -42,6 +42,11 @@ public class InventoryManager : MonoBehaviour
         subscribeToEvents(true);
     }
 
+    void OnDestroy()
+    {
+        subscribeToEvents(false);
+    }
+
     /// <summary>
     /// The login handler does nothing for now.
     /// </summary>

@@ -128,14 +128,12 @@ public class UserDisplay : MonoBehaviour
         _avatarAsyncImage.Execute(avatarIndex, (success) => {
             if (_avatarImage != null && success)
             {
-                // The unlock check below runs whether or not the download is missing, so its
-                // result decides the final colour.
                 if (DownloadManager.instance.avatars[avatarIndex].missingDownload)
                 {
                     _avatarImage.color = Color.white;
                 }
                 // An avatar counts as unlocked only when its index is a key in avatarDictionary.
-                if (!UserInfo.instance.Collections.avatarDictionary.ContainsKey(avatarIndex))
+                else if (!UserInfo.instance.Collections.avatarDictionary.ContainsKey(avatarIndex))
                 {
                     _avatarImage.color = new Color32(0, 0, 0, 155);
                     _avatarImage.material = null;
