@@ -206,6 +206,89 @@ public class ProfileTests
 	}
 
 	[Fact]
+	public void anAvatarDownloadTheLobbyStartedShowsInThePreviewThatJoinedIt()
+	{
+		using (Game game = lobby())
+		{
+			UserInfo.instance.gainAvatar(3);
+			UserInfo.instance.Avatar = 3;
+			AvatarSelectPopup.open();
+			game.wait(3f);
+			tap("AvatarSelectPopup.close");
+			game.wait(2f);
+
+			UserInfo.instance.gainAvatar(22);
+			UserInfo.instance.gainAvatar(23);
+			// The lobby's picture starts the download of 22, the popup's preview joins it, then the lobby moves on to 23.
+			UserInfo.instance.Avatar = 22;
+			AvatarSelectPopup.open();
+			UserInfo.instance.Avatar = 23;
+			game.wait(3f);
+			Assert.False(DownloadManager.instance.avatars[22].missingDownload);
+			UserDisplay preview = field<UserDisplay>(live<AvatarSelectPopup>(), "_userPreview");
+			Assert.NotEqual(MainGame.instance.contentContext.undownloadedMaterial.name, field<AsyncAvatarImage>(preview, "_avatarAsyncImage").avatarImage.material.name);
+		}
+	}
+
+	[Fact]
+	public void anAwardometerAvatarAlreadyOwnedIsPaidInCoinsAndTickets()
+	{
+		using (Game game = lobby())
+		{
+			UserInfo.instance.gainAvatar(3);
+			JsonUtility.FromJsonOverwrite("{\"_awardometerOdds\":[1,0,0]}", MainGame.instance.settingsContext);
+			AchievementManager.instance.context.totalAwardometerPoints = 10;
+			int coins = UserInfo.instance.Coins;
+			AchievementsPopup.open();
+			game.wait(2f);
+			tap("AchievementsPopup.close");
+			game.wait(3f);
+			Assert.Equal(1, UserInfo.instance.Collections.avatarDictionary[3]);
+			Assert.Equal(coins + MainGame.instance.settingsContext.coinsPerAwardometer, UserInfo.instance.Coins);
+		}
+	}
+
+	[Fact]
+	public void reopeningTheTradeTabKeepsAvatarsWhoseCopiesWereAllInTheTrade()
+	{
+		using (Game game = lobby())
+		{
+			UserInfo.instance.gainAvatar(7);
+			UserInfo.instance.gainAvatar(7);
+			AvatarTradePopup.open();
+			game.wait(2f);
+			AvatarTradePopup trade = live<AvatarTradePopup>();
+			AvatarTradeInventoryItem seven = field<List<AvatarTradeInventoryItem>>(trade, "_inventoryItems").First(item => item.avatarId == 7);
+			seven.onClick();
+			seven.onClick();
+			tap("AvatarTradePopup.switchCategory", "1");
+			Assert.Equal(0, trade.currentTradesCount);
+			Assert.Contains(field<List<AvatarTradeInventoryItem>>(trade, "_inventoryItems"), item => item.avatarId == 7);
+		}
+	}
+
+	[Fact]
+	public void aSecondKeyTradeStillHasItsCustomBurst()
+	{
+		using (Game game = lobby())
+		{
+			IAPContext pack = MainGame.instance.getIapsByType(CurrencyContext.CurrencyType.KEYS)[0];
+			UserInfo.instance.Coins = 2 * pack.conversionCost.denomination;
+			KeyShop.open();
+			game.wait(2f);
+			for (int i = 0; i < 2; i++)
+			{
+				tap("TradeDisplayItem.onClick");
+				game.wait(1f);
+				tap("Error.onConfirmClick");
+				game.wait(3f);
+			}
+			Assert.Equal(0, UserInfo.instance.Coins);
+			Assert.True(field<GameObject>(live<TradeDisplayItem>(), "customPlosion") != null);
+		}
+	}
+
+	[Fact]
 	public void theFirstTeamIsFreeFromLevelFiveAndASwitchCostsCoins()
 	{
 		using (Game game = lobby())
