@@ -25,6 +25,7 @@ public class AssetBundleManager : MonoBehaviour
     private Dictionary<string, List<Coroutine>> _activeBundleRoutines = new Dictionary<string, List<Coroutine>>();
     private Dictionary<string, AssetBundle> _assetBundles = new Dictionary<string, AssetBundle>();
     private Dictionary<string, List<Action<AssetBundle>>> _assetCallbacks = new Dictionary<string, List<Action<AssetBundle>>>();
+    private Dictionary<string, AssetBundleCreateRequest> _bundleRequests = new Dictionary<string, AssetBundleCreateRequest>();
     //--------------------------------------------------------------------
     #region SPECIAL FUNCTIONS
 
@@ -93,9 +94,11 @@ public class AssetBundleManager : MonoBehaviour
             AssetBundle assetBundle = null;
 
             AssetBundleCreateRequest assetBundleCreateRequest = AssetBundle.LoadFromFileAsync(bundlePath);
+            _bundleRequests.Add(bundleName, assetBundleCreateRequest);
 
             yield return assetBundleCreateRequest;
 
+            _bundleRequests.Remove(bundleName);
             assetBundle = assetBundleCreateRequest.assetBundle;
 
             // The bundle goes into the cache before any callback runs, so a callback that asks for
@@ -142,7 +145,8 @@ public class AssetBundleManager : MonoBehaviour
         }
 
         // Stopped routines never reach their callbacks, so callers waiting on this bundle are
-        // never answered.
+        // never answered. Their callback list goes with them, so a later request starts a fresh
+        // load, and a file still opening is unloaded once it opens.
         if (_activeBundleRoutines.ContainsKey(bundleName_))
         {
             List<Coroutine> routines = _activeBundleRoutines[bundleName_];
@@ -156,6 +160,12 @@ public class AssetBundleManager : MonoBehaviour
             routines.Clear();
             _activeBundleRoutines[bundleName_] = null;
             _activeBundleRoutines.Remove(bundleName_);
+            _assetCallbacks.Remove(bundleName_);
+            if (_bundleRequests.ContainsKey(bundleName_))
+            {
+                StartCoroutine(unloadWhenOpen(_bundleRequests[bundleName_], unloadAllLoadedObjects_));
+                _bundleRequests.Remove(bundleName_);
+            }
         }
 
         if(_assetBundles.ContainsKey(bundleName_))
@@ -176,6 +186,16 @@ public class AssetBundleManager : MonoBehaviour
         {
             GameObject.Destroy(assetBundleParent.gameObject);
             assetBundleParent = null;
+        }
+    }
+
+    private IEnumerator unloadWhenOpen(AssetBundleCreateRequest request, bool unloadAllLoadedObjects)
+    {
+        yield return request;
+
+        if (request.assetBundle != null)
+        {
+            request.assetBundle.Unload(unloadAllLoadedObjects);
         }
     }
     #endregion

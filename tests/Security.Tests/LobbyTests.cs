@@ -190,6 +190,22 @@ public class LobbyTests
 		}
 	}
 
+	// A bundle unloaded while it still opens: the next request for it is answered.
+	[Fact]
+	public void aBundleUnloadedWhileOpeningOpensAgainOnTheNextRequest()
+	{
+		using (Game game = lobby())
+		{
+			string name = LocationContext.Location.HOTSPRINGS.getContext().postcardBundleName;
+			Texture2D postcard = null;
+			AssetBundleManager.instance.loadBundleAsset<Texture2D>(name, Application.streamingAssetsPath, "Postcard.png", texture => { });
+			AssetBundleManager.instance.Unload(name);
+			AssetBundleManager.instance.loadBundleAsset<Texture2D>(name, Application.streamingAssetsPath, "Postcard.png", texture => postcard = texture);
+			game.wait(1f);
+			Assert.NotNull(postcard);
+		}
+	}
+
 	[Fact]
 	public void theDownloadNoticeTellsOfANewEventAndOfItsEnd()
 	{
