@@ -146,6 +146,27 @@ public class RoundTests
 		}
 	}
 
+	// The epic squares drawn for a setup (cards and bet) are kept for its next rounds, after a restart too.
+	[Fact]
+	public void theEpicsDrawnForASetupAreKeptForARestart()
+	{
+		string data;
+		GameGeneratedSaveContext drawn;
+		using (Game game = lobby(null, true))
+		{
+			data = game.data;
+			tourSeen();
+			play(game, 1);
+			drawn = MainGame.instance.getGameGeneratedSaveData(1, 0);
+		}
+		using (Game game = lobby(data))
+		{
+			GameGeneratedSaveContext kept = MainGame.instance.getGameGeneratedSaveData(1, 0);
+			Assert.Equal(drawn.epicStamps, kept.epicStamps);
+			Assert.Equal(drawn.epicChests, kept.epicChests);
+		}
+	}
+
 	[Fact]
 	public void tooFewTicketsOpenTheNoTicketsPopupInsteadOfARound()
 	{
