@@ -95,12 +95,9 @@ public class DownloadNotif: MonoBehaviour
 
     private void closeNotif(float delay = 0)
     {
-        if (_queue.Count > 0)
-        {
-            // Drops the head of the queue before the slide-out, so the message shown next is the
-            // one that was second in line.
-            _queue.RemoveAt(0);
-        }
+        // A slide-out still waiting on its delay is replaced by this one, so it can't hide the
+        // next message early.
+        LeanTween.StopByName("notifOut");
 
         slide(false, delay, () =>
         {
@@ -108,9 +105,11 @@ public class DownloadNotif: MonoBehaviour
 
             if (_queue.Count > 0)
             {
-                // showNotif runs while _showing is false, so it shows the message straight away
-                // rather than queueing it.
-                showNotif(_queue[0]);
+                // The head of the queue leaves it as it is shown. showNotif runs while _showing is
+                // false, so it shows the message straight away rather than queueing it.
+                string message = _queue[0];
+                _queue.RemoveAt(0);
+                showNotif(message);
             }
         });
     }
@@ -128,6 +127,6 @@ public class DownloadNotif: MonoBehaviour
         var timeToSlide = shouldShow ? 0.5f : 0.25f;
         var leanTweenType = shouldShow ? LeanTweenType.easeOutQuad : LeanTweenType.easeInQuad;
 
-        LeanTween.moveX(mainRect, newX, timeToSlide).setDelay(delay).setEase(leanTweenType).setOnComplete(onComplete);
+        LeanTween.moveX(mainRect, newX, timeToSlide).setDelay(delay).setEase(leanTweenType).setOnComplete(onComplete).setName(shouldShow ? "notifIn" : "notifOut");
     }
 }

@@ -206,6 +206,30 @@ public class LobbyTests
 		}
 	}
 
+	// Notices that come while one shows wait their turn: a tap on the one shown brings the next, which keeps its
+	// full time on screen.
+	[Fact]
+	public void aTappedNoticeMakesWayForTheNextWhichStaysItsFullTime()
+	{
+		using (Game game = lobby())
+		{
+			// The new event's notice goes first.
+			game.wait(5f);
+			DownloadNotif.instance.showNotif("first");
+			DownloadNotif.instance.showNotif("second");
+			DownloadNotif.instance.showNotif("third");
+			game.wait(1f);
+			tap("DownloadNotif.onClick");
+			game.wait(1f);
+			Assert.Equal("second", text(DownloadNotif.instance, "messageText"));
+			game.wait(11f);
+			Assert.Equal("second", text(DownloadNotif.instance, "messageText"));
+			Assert.Equal(0f, field<RectTransform>(DownloadNotif.instance, "mainRect").anchoredPosition.x);
+			game.wait(2f);
+			Assert.Equal("third", text(DownloadNotif.instance, "messageText"));
+		}
+	}
+
 	[Fact]
 	public void theDownloadNoticeTellsOfANewEventAndOfItsEnd()
 	{
