@@ -541,12 +541,17 @@ public class CacheManager : MonoBehaviour {
   }
 
   /// <summary>
-  /// Clears the index and download context and recreates an empty cache directory. Textures already
-  /// loaded in memory are left as they are.
+  /// Clears the index and download context, destroys the textures loaded in memory and recreates an
+  /// empty cache directory.
   /// </summary>
   public void clear() {
     _items.Clear();
     DownloadContext.clear();
+
+    foreach (Texture2D texture in _textures.Values) {
+      Object.Destroy(texture);
+    }
+    _textures.Clear();
 
     if(Directory.Exists(this.cacheDirectoryPath)) {
       Directory.Delete(this.cacheDirectoryPath, true);
@@ -589,8 +594,8 @@ public class CacheManager : MonoBehaviour {
     Texture2D readTexture = new Texture2D (1, 1, TextureFormat.RGBA32, false);
     readTexture.LoadImage (bytes);
 
-    // Textures stay in memory until removeTexture destroys them, so every delete path must call it
-    // or the Texture2D leaks.
+    // Textures stay in memory until removeTexture or clear destroys them, so every delete path
+    // must call one or the Texture2D leaks.
     _textures.Add(fileName, readTexture);
     return readTexture;
   }

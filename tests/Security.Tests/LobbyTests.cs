@@ -190,6 +190,23 @@ public class LobbyTests
 		}
 	}
 
+	// A cleared cache (an operator's broadcast) fetches the banner afresh when the lobby comes back, rather than
+	// keeping the image it had loaded.
+	[Fact]
+	public void aClearedCacheLetsGoOfItsImagesAndFetchesTheBannerAgain()
+	{
+		using (Game game = lobby())
+		{
+			UnityEngine.UI.Image banner = field<UnityEngine.UI.Image>(find<LobbyBanner>(), "_bannerImage");
+			Texture2D old = banner.sprite.texture;
+			CacheManager.instance.clear();
+			MainLobby.instance.activate(true);
+			game.wait(2f);
+			Assert.True(old == null);
+			Assert.True(banner.sprite.texture != null);
+		}
+	}
+
 	// A bundle unloaded while it still opens: the next request for it is answered.
 	[Fact]
 	public void aBundleUnloadedWhileOpeningOpensAgainOnTheNextRequest()
