@@ -49,6 +49,9 @@ public class DownloadProgressPopup : Popup
             request.OnProgress = popup.OnProgress;
 
             popup._finished = false;
+            // The popup is kept between openings, so the last download's finished state is undone.
+            popup._confirmButton.SetActive(false);
+            popup._subtitleText.gameObject.SetActive(true);
             popup._currentRequest = request;
             popup._onComplete = onComplete;
 
@@ -128,8 +131,8 @@ public class DownloadProgressPopup : Popup
 
     private void OnProgress(HTTPRequest request, long downloaded, long downloadLength)
     {
-        // If the length is zero, the float division gives Infinity or NaN.
-        var currentProgress = (float)downloaded / (float)downloadLength;
+        // A length of zero (none sent) gives no progress rather than the division's Infinity or NaN.
+        var currentProgress = downloadLength > 0 ? (float)downloaded / (float)downloadLength : 0f;
 
         _currentProgress = currentProgress;
         _headerText.text = string.Format("{0}<size=-30> ({1}%)</size>", _header, (currentProgress * 100f).ToString("n0"));
