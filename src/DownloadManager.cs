@@ -157,7 +157,7 @@ public class DownloadManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Orders by displayIndex ascending. On a tie, a downloaded `a` goes ahead of a built-in `b`,
+    /// Orders by displayIndex ascending. On a tie, a downloaded location goes ahead of a built-in one,
     /// and two downloaded locations go by downloadedDisplayPriority ascending. List.Sort is not
     /// stable, so entries the comparer calls equal may change places.
     /// </summary>
@@ -178,6 +178,10 @@ public class DownloadManager : MonoBehaviour
                 if (a.isDownloadedLevel == true && b.isDownloadedLevel == false)
                 {
                     return -1;
+                }
+                else if (a.isDownloadedLevel == false && b.isDownloadedLevel == true)
+                {
+                    return 1;
                 }
                 else if (a.isDownloadedLevel == true && b.isDownloadedLevel == true)
                 {

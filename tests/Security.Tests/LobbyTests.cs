@@ -29,6 +29,8 @@ public class LobbyTests
 	{
 		using (Game game = lobby())
 		{
+			// The event shares Location 2's display index and, being downloaded, goes ahead of it.
+			Assert.Equal(new[] { "Hot Springs", "Event Location", "Location 2" }, DownloadManager.instance.locations.ConvertAll(location => location.name));
 			ScrollRectSnap snap = MainLobby.instance.scrollRectSnap;
 			card("Hot Springs").onClick();
 			game.wait(2f);
