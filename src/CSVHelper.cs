@@ -33,7 +33,7 @@ public class CSVHelper
 			sb.AppendLine(string.Join(",", output[index]));
 		}
 		StreamWriter outStream = File.AppendText(path);
-		outStream.WriteLine(sb);
+		outStream.Write(sb);
 		outStream.Close();
 	}
 

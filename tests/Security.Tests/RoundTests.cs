@@ -378,11 +378,11 @@ public class RoundTests
 				JsonUtility.FromJsonOverwrite("{\"_active\":true}", EngineLoop.liveObjects().OfType<Robert>().First());
 			});
 			string csv = Path.Combine(game.data, "SamsMemories.csv");
-			for (int i = 0; i < 200 && (!File.Exists(csv) || File.ReadAllLines(csv).Count(line => line != "") < 4); i++)
+			for (int i = 0; i < 200 && (!File.Exists(csv) || File.ReadAllLines(csv).Length < 4); i++)
 			{
 				game.wait(10f);
 			}
-			string[] rows = File.ReadAllLines(csv).Where(line => line != "").ToArray();
+			string[] rows = File.ReadAllLines(csv);
 			Assert.Equal(4, rows.Length);
 			Assert.StartsWith("TimeStamp,Level", rows[0]);
 			Assert.Equal(new[] { 1, 2, 3 }, rows.Skip(1).Select(row => int.Parse(row.Split(',')[3])));
