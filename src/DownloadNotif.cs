@@ -95,10 +95,6 @@ public class DownloadNotif: MonoBehaviour
 
     private void closeNotif(float delay = 0)
     {
-        // A slide-out still waiting on its delay is replaced by this one, so it can't hide the
-        // next message early.
-        LeanTween.StopByName("notifOut");
-
         slide(false, delay, () =>
         {
             _showing = false;
@@ -118,6 +114,8 @@ public class DownloadNotif: MonoBehaviour
 
     public void onClick()
     {
+        // The click's slide-out replaces the delayed one, so that can't hide the next message early.
+        LeanTween.cancel(mainRect.gameObject);
         closeNotif();
     }
 
@@ -127,6 +125,6 @@ public class DownloadNotif: MonoBehaviour
         var timeToSlide = shouldShow ? 0.5f : 0.25f;
         var leanTweenType = shouldShow ? LeanTweenType.easeOutQuad : LeanTweenType.easeInQuad;
 
-        LeanTween.moveX(mainRect, newX, timeToSlide).setDelay(delay).setEase(leanTweenType).setOnComplete(onComplete).setName(shouldShow ? "notifIn" : "notifOut");
+        LeanTween.moveX(mainRect, newX, timeToSlide).setDelay(delay).setEase(leanTweenType).setOnComplete(onComplete);
     }
 }
