@@ -95,22 +95,17 @@ public class DownloadNotif: MonoBehaviour
 
     private void closeNotif(float delay = 0)
     {
-        if (_queue.Count > 0)
-        {
-            // Drops the head of the queue before the slide-out, so the message shown next is the
-            // one that was second in line.
-            _queue.RemoveAt(0);
-        }
-
         slide(false, delay, () =>
         {
             _showing = false;
 
             if (_queue.Count > 0)
             {
-                // showNotif runs while _showing is false, so it shows the message straight away
-                // rather than queueing it.
-                showNotif(_queue[0]);
+                // The head of the queue leaves it as it is shown. showNotif runs while _showing is
+                // false, so it shows the message straight away rather than queueing it.
+                string message = _queue[0];
+                _queue.RemoveAt(0);
+                showNotif(message);
             }
         });
     }
@@ -119,6 +114,8 @@ public class DownloadNotif: MonoBehaviour
 
     public void onClick()
     {
+        // The click's slide-out replaces the delayed one, so that can't hide the next message early.
+        LeanTween.cancel(mainRect.gameObject);
         closeNotif();
     }
 

@@ -29,6 +29,8 @@ public class LobbyTests
 	{
 		using (Game game = lobby())
 		{
+			// The event shares Location 2's display index and, being downloaded, goes ahead of it.
+			Assert.Equal(new[] { "Hot Springs", "Event Location", "Location 2" }, DownloadManager.instance.locations.ConvertAll(location => location.name));
 			ScrollRectSnap snap = MainLobby.instance.scrollRectSnap;
 			card("Hot Springs").onClick();
 			game.wait(2f);
@@ -187,6 +189,63 @@ public class LobbyTests
 			Assert.True(banner.gameObject.activeSelf);
 			Assert.NotNull(field<UnityEngine.UI.Image>(banner, "_bannerImage").sprite);
 			Assert.True(field<UnityEngine.UI.Image>(card("Event Location"), "titleImage").gameObject.activeSelf);
+		}
+	}
+
+	// A cleared cache (an operator's broadcast) fetches the banner afresh when the lobby comes back, rather than
+	// keeping the image it had loaded.
+	[Fact]
+	public void aClearedCacheLetsGoOfItsImagesAndFetchesTheBannerAgain()
+	{
+		using (Game game = lobby())
+		{
+			UnityEngine.UI.Image banner = field<UnityEngine.UI.Image>(find<LobbyBanner>(), "_bannerImage");
+			Texture2D old = banner.sprite.texture;
+			CacheManager.instance.clear();
+			MainLobby.instance.activate(true);
+			game.wait(2f);
+			Assert.True(old == null);
+			Assert.True(banner.sprite.texture != null);
+		}
+	}
+
+	// A bundle unloaded while it still opens: the next request for it is answered.
+	[Fact]
+	public void aBundleUnloadedWhileOpeningOpensAgainOnTheNextRequest()
+	{
+		using (Game game = lobby())
+		{
+			string name = LocationContext.Location.HOTSPRINGS.getContext().postcardBundleName;
+			Texture2D postcard = null;
+			AssetBundleManager.instance.loadBundleAsset<Texture2D>(name, Application.streamingAssetsPath, "Postcard.png", texture => { });
+			AssetBundleManager.instance.Unload(name);
+			AssetBundleManager.instance.loadBundleAsset<Texture2D>(name, Application.streamingAssetsPath, "Postcard.png", texture => postcard = texture);
+			game.wait(1f);
+			Assert.NotNull(postcard);
+		}
+	}
+
+	// Notices that come while one shows wait their turn: a tap on the one shown brings the next, which keeps its
+	// full time on screen.
+	[Fact]
+	public void aTappedNoticeMakesWayForTheNextWhichStaysItsFullTime()
+	{
+		using (Game game = lobby())
+		{
+			// The new event's notice goes first.
+			game.wait(5f);
+			DownloadNotif.instance.showNotif("first");
+			DownloadNotif.instance.showNotif("second");
+			DownloadNotif.instance.showNotif("third");
+			game.wait(1f);
+			tap("DownloadNotif.onClick");
+			game.wait(1f);
+			Assert.Equal("second", text(DownloadNotif.instance, "messageText"));
+			game.wait(11f);
+			Assert.Equal("second", text(DownloadNotif.instance, "messageText"));
+			Assert.Equal(0f, field<RectTransform>(DownloadNotif.instance, "mainRect").anchoredPosition.x);
+			game.wait(2f);
+			Assert.Equal("third", text(DownloadNotif.instance, "messageText"));
 		}
 	}
 

@@ -146,6 +146,27 @@ public class RoundTests
 		}
 	}
 
+	// The epic squares drawn for a setup (cards and bet) are kept for its next rounds, after a restart too.
+	[Fact]
+	public void theEpicsDrawnForASetupAreKeptForARestart()
+	{
+		string data;
+		GameGeneratedSaveContext drawn;
+		using (Game game = lobby(null, true))
+		{
+			data = game.data;
+			tourSeen();
+			play(game, 1);
+			drawn = MainGame.instance.getGameGeneratedSaveData(1, 0);
+		}
+		using (Game game = lobby(data))
+		{
+			GameGeneratedSaveContext kept = MainGame.instance.getGameGeneratedSaveData(1, 0);
+			Assert.Equal(drawn.epicStamps, kept.epicStamps);
+			Assert.Equal(drawn.epicChests, kept.epicChests);
+		}
+	}
+
 	[Fact]
 	public void tooFewTicketsOpenTheNoTicketsPopupInsteadOfARound()
 	{
@@ -391,11 +412,11 @@ public class RoundTests
 				JsonUtility.FromJsonOverwrite("{\"_active\":true}", EngineLoop.liveObjects().OfType<Robert>().First());
 			});
 			string csv = Path.Combine(game.data, "SamsMemories.csv");
-			for (int i = 0; i < 200 && (!File.Exists(csv) || File.ReadAllLines(csv).Count(line => line != "") < 4); i++)
+			for (int i = 0; i < 200 && (!File.Exists(csv) || File.ReadAllLines(csv).Length < 4); i++)
 			{
 				game.wait(10f);
 			}
-			string[] rows = File.ReadAllLines(csv).Where(line => line != "").ToArray();
+			string[] rows = File.ReadAllLines(csv);
 			Assert.Equal(4, rows.Length);
 			Assert.StartsWith("TimeStamp,Level", rows[0]);
 			Assert.Equal(new[] { 1, 2, 3 }, rows.Skip(1).Select(row => int.Parse(row.Split(',')[3])));
