@@ -170,9 +170,6 @@ public class Login : MonoBehaviour
 				switchState(LoadingState.VERSION);
 				break;
 			case LoadingState.VERSION:
-				// Activation is allowed once the version check is done, so the lobby may start
-				// before the broadcast step ends.
-				_loadSceneOp.allowSceneActivation = true;
 				switchState(LoadingState.BROADCAST);
 				break;
 			case LoadingState.BROADCAST:

@@ -36,6 +36,21 @@ public class StartTests
 		}
 	}
 
+	// The lobby scene starts only once the loading screen has fetched the broadcast and filled its bar.
+	[Fact]
+	public void theLobbyStartsOnceTheLoadingBarIsFull()
+	{
+		using (Game game = new Game())
+		{
+			for (int i = 0; i < 1000 && Game.find<MainLobby>() == null; i++)
+			{
+				game.wait(0.02f);
+			}
+			Assert.False(Login.instance.loading);
+			Assert.True(Game.field<float>(Login.instance, "_currentLoadingPercentage") >= .99f);
+		}
+	}
+
 	// The post-login steps end in the lobby, once Game.lobby has tapped away what they open.
 	private static void assertLobbyOpen()
 	{

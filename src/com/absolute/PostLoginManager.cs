@@ -46,8 +46,7 @@ namespace com.absolute
 
 		private IEnumerator execute()
 		{
-			// The lobby starts once the version is checked, while the login screen still fetches the
-			// broadcast.
+			// The lobby starts once the login screen's bar is full, after the broadcast is fetched.
 			while (Login.instance != null && Login.instance.loading)
 			{
 				yield return null;
