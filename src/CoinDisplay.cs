@@ -45,8 +45,10 @@ public class CoinDisplay : MonoBehaviour
     private void OnEnable()
     {
        // Re-enabling snaps to the current balance, since events may have been missed while
-       // inactive, though subscription stays on.
-       setAmount(UserInfo.instance.Coins, true);
+       // inactive, though subscription stays on. The first enable comes before Start, which shows
+       // the first balance.
+       if (_subscribedToEvents)
+           setAmount(UserInfo.instance.Coins, true);
     }
 
     void OnDestroy()
@@ -191,6 +193,7 @@ public class CoinDisplay : MonoBehaviour
                     amountText.text = value.ToString("n0");
                 })
                 .setDelay(1)
+                .setName("coinCount")
                 .setOnComplete(() =>
                 {
                     amountText.text = amount.ToString("n0");
@@ -205,6 +208,10 @@ public class CoinDisplay : MonoBehaviour
             }
             else
             {
+                // A loss ends a pending count-up, whose completion would write the older, higher
+                // balance back, and fades the text back to white.
+                LeanTween.StopByName(gameObject, "coinCount");
+                amountText.CrossFadeColor(new Color32(255, 255, 255, 255), 2f, false, true);
                 amountText.text = amount.ToString("n0");
                 _lastAmount = amount;
             }

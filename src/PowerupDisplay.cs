@@ -45,8 +45,8 @@ public class PowerupDisplay : MonoBehaviour
 
     void OnEnable()
     {
-        // update on every enable
-        setAmount(UserInfo.instance.Powerups, true);
+        // update on every enable after Start, which shows the first amount
+        if (_subscribedToEvents) setAmount(UserInfo.instance.Powerups, true);
     }
 
     void OnDestroy()
@@ -208,10 +208,14 @@ public class PowerupDisplay : MonoBehaviour
                 _lastAmount = amount;
                 Utils.leanSetTimeout(0.25f, () => { amountText.CrossFadeColor(new Color32(255, 255, 255, 255), 2, false, true); }, gameObject);
             })
-            .setDelay(1);
+            .setDelay(1)
+            .setName("powerupCount");
         }
         else
         {
+            // A drop ends a pending count-up, whose completion would write the older, higher amount.
+            LeanTween.StopByName(gameObject, "powerupCount");
+            amountText.CrossFadeColor(new Color32(255, 255, 255, 255), 2, false, true);
             amountText.text = amount.ToString("n0");
             _lastAmount = amount;
         }

@@ -32,8 +32,8 @@ public class TicketDisplay : MonoBehaviour
 
     void OnEnable()
     {
-        // update on every enable
-        setAmount(UserInfo.instance.Tickets, true);
+        // update on every enable after Start, which shows the first amount
+        if (_subscribedToEvents) setAmount(UserInfo.instance.Tickets, true);
     }
 
     void OnDestroy()
@@ -137,10 +137,14 @@ public class TicketDisplay : MonoBehaviour
                 _lastAmount = amount;
                 Utils.leanSetTimeout(0.25f, () => { amountText.CrossFadeColor(new Color32(255, 255, 255, 255), 2, false, true); }, gameObject);
             })
-            .setDelay(1);
+            .setDelay(1)
+            .setName("ticketCount");
         }
         else
         {
+            // A drop ends a pending count-up, whose completion would write the older, higher amount.
+            LeanTween.StopByName(gameObject, "ticketCount");
+            amountText.CrossFadeColor(new Color32(255, 255, 255, 255), 2, false, true);
             amountText.text = amount.ToString("n0");
             _lastAmount = amount;
         }

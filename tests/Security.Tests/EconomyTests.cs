@@ -174,6 +174,20 @@ public class EconomyTests
 		}
 	}
 
+	// A gain counts up on the HUD after a second; a spend within that second shows at once and stays.
+	[Fact]
+	public void aSpendDuringTheCoinCountUpStaysOnTheHud()
+	{
+		using (Game game = lobby())
+		{
+			UserInfo.instance.Coins += 100;
+			game.wait(0.5f);
+			UserInfo.instance.Coins -= 300;
+			game.wait(2f);
+			Assert.Equal(UserInfo.instance.Coins.ToString("n0"), text(TopHUD.instance.coinDisplay, "amountText"));
+		}
+	}
+
 	[Fact]
 	public void tooFewCoinsForPowerupsFlipsTheTileToTheCoinShop()
 	{
