@@ -93,9 +93,9 @@ public class Robert : MonoBehaviour
 
     #region Event Handlers
     private void subscribeToEvents(bool subscribe) {
-        // Nothing is subscribed when inactive. The flag stops a repeat subscribe or unsubscribe
-        // from adding or removing handlers twice.
-        if (!active) return;
+        // Nothing is subscribed when inactive, but a bot killed since is still unsubscribed. The
+        // flag stops a repeat subscribe or unsubscribe from adding or removing handlers twice.
+        if (subscribe && !active) return;
 
         if (_subscribedToEvents == subscribe) return;
         _subscribedToEvents = subscribe;

@@ -210,6 +210,32 @@ public class LobbyTests
 		}
 	}
 
+	// The test bot, switched on by its data file, then killed and removed as the lobby opens: a chest spin is left to
+	// the player, not spun by the removed bot.
+	[Fact]
+	public void aKilledAndRemovedBotLeavesTheChestSpinToThePlayer()
+	{
+		using (Game game = new Game())
+		{
+			EngineLoop.RegisterScene("Lobby", () =>
+			{
+				Scenes.buildLobby();
+				JsonUtility.FromJsonOverwrite("{\"_active\":true}", find<Robert>());
+			});
+			for (int i = 0; i < 1000 && find<MainLobby>() == null; i++)
+			{
+				game.wait(0.02f);
+			}
+			game.wait(0.1f);
+			Robert.instance.kill("test");
+			UnityEngine.Object.Destroy(Robert.instance.gameObject);
+			game.toLobby();
+			ChestSpinPopup.open(Chest.ChestType.NORMAL);
+			game.wait(5f);
+			Assert.True(field<CanvasGroup>(find<ChestSpinPopup>(), "_openButtonCanvasGroup").interactable);
+		}
+	}
+
 	[Fact]
 	public void aRoundStartIsReportedToFirebaseAndUnityAnalytics()
 	{
