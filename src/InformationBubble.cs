@@ -36,6 +36,8 @@ public class InformationBubble : MonoBehaviour
         }
 
         _canvasGroup.blocksRaycasts = true;
+        // A pending hide's fade would end after this show and shrink the bubble away.
+        LeanTween.Stop(_canvasGroup.gameObject);
 
         if (worldPos != null)
         {

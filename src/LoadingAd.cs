@@ -39,6 +39,9 @@ public class LoadingAd : Popup {
 
         var newAlpha = _showingPopup ? 1 : 0;
 
+        // The fade it reverses is stopped, so the two do not both write the alpha.
+        LeanTween.Stop(_instance.gameObject);
+
         // Starts from the current alpha, so reversing mid-fade continues smoothly.
         LeanTween.ValueTo(_instance.gameObject, _instance._canvasGroup.alpha, newAlpha, FADE_SECONDS, 0f).setOnUpdate(delegate(float value) {
             _instance._canvasGroup.alpha = value;

@@ -486,7 +486,7 @@ public class MainLobby : MonoBehaviour
                 // 0 or horizonScale whatever the current scale is.
                 _displayItems[i].transform.localScale = Vector3.one * fromScale;
 
-                LeanTween.ScaleTo(_displayItems[i].gameObject, Vector3.one * toScale, 0.25f, 0f).setEase(LeanTweenType.easeInOutQuad).setName(tweenName).setOnComplete(() => {
+                LeanTween.ScaleTo(_displayItems[i].gameObject, Vector3.one * toScale, time, 0f).setEase(LeanTweenType.easeInOutQuad).setName(tweenName).setOnComplete(() => {
                     _initialShowFinished = true;
                 });
             }
