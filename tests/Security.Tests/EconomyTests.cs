@@ -1,4 +1,4 @@
-// Lobby economy (issue 9): collect, daily spin, shops, trades, boosts and rating, each driven from the lobby
+// Lobby economy: collect, daily spin, shops, trades, boosts and rating, each driven from the lobby
 // through the calls its buttons make.
 using System;
 using System.Globalization;

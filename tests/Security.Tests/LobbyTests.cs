@@ -1,4 +1,4 @@
-// Lobby, downloads and session upkeep (issues 3, 6, 7): the location cards and the lobby banner, an event
+// Lobby, downloads and session upkeep: the location cards and the lobby banner, an event
 // location's download, the promo, pause / resume / back, the cache and the download notice, each driven from
 // the start's boot through the calls its buttons make.
 using System;

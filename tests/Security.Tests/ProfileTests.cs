@@ -1,4 +1,4 @@
-// Profile and customisation (issue 10): the profile, avatars, daubers, avatar trade and team, each driven from the lobby
+// Profile and customisation: the profile, avatars, daubers, avatar trade and team, each driven from the lobby
 // through the calls its buttons make.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Playing a bingo round (issue 8): card select, the round and its board, the results chain with its chests,
+// Playing a bingo round: card select, the round and its board, the results chain with its chests,
 // and the autoplay bot Robert, each driven through the calls the screens' buttons make.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Settings, support, tutorial, version prompt, broadcasts, opt-in and messages (issue 12), each run from the
+// Settings, support, tutorial, version prompt, broadcasts, opt-in and messages, each run from the
 // start's boot through the calls its buttons make.
 using System;
 using System.IO;
