@@ -43,10 +43,10 @@ namespace Server
         public int port { get; private set; }
         public string url { get { return string.Format("http://127.0.0.1:{0}/", port); } }
 
-        private GameServer(int port_, string workDir_)
+        private GameServer(int port, string workDir)
         {
-            port = port_;
-            _workDir = Path.GetFullPath(workDir_);
+            this.port = port;
+            _workDir = Path.GetFullPath(workDir);
             _dataDir = Path.Combine(AppContext.BaseDirectory, "Server", "Data");
         }
 
@@ -54,9 +54,9 @@ namespace Server
         /// Starts listening on 127.0.0.1:port. The working folder (created if missing) is where the
         /// server keeps accounts, purchases, support messages and the broadcasts it has given.
         /// </summary>
-        public static GameServer start(int port, string dataDir)
+        public static GameServer start(int port, string workDir)
         {
-            GameServer server = new GameServer(port, dataDir);
+            GameServer server = new GameServer(port, workDir);
             Directory.CreateDirectory(server._workDir);
 
             server._listener.Prefixes.Add(server.url);
