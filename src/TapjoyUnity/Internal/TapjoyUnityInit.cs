@@ -22,8 +22,8 @@ namespace TapjoyUnity.Internal
                 ApiBindingAndroid.Install();
 
                 // Register Unity Scene Management and Serialization helpers
-                SceneManager.activeSceneChanged += (SceneManager_oldScene, SceneManager_newScene) => {
-                    UnityDependency.OnActiveSceneChanged(Wrap(SceneManager_oldScene), Wrap(SceneManager_newScene));
+                SceneManager.activeSceneChanged += (oldScene, newScene) => {
+                    UnityDependency.OnActiveSceneChanged(Wrap(oldScene), Wrap(newScene));
                 };
                 SceneManager.sceneLoaded += (scene, mode) => {
                     UnityDependency.OnSceneLoaded(Wrap(scene), (int)mode);
