@@ -185,10 +185,10 @@ public class CacheManager : MonoBehaviour {
     if(string.IsNullOrEmpty(DownloadManager.instance.downloadContext.lobbyParticleURL))
       return;
 
-    Texture2D titleTex = getTexture(LOBBY_PARTICLE_FILENAME);
+    Texture2D particleTex = getTexture(LOBBY_PARTICLE_FILENAME);
 
-    if(titleTex != null) {
-      onComplete(titleTex);
+    if(particleTex != null) {
+      onComplete(particleTex);
       return;
     }
 
@@ -198,10 +198,10 @@ public class CacheManager : MonoBehaviour {
       (data) => {
         saveData(data, this.cacheDirectoryPath, LOBBY_PARTICLE_FILENAME, DownloadManager.instance.downloadContext.contentMd5);
 
-        titleTex = getTexture(LOBBY_PARTICLE_FILENAME);
-        titleTex = tryFixBrokenTexture(titleTex, LOBBY_PARTICLE_FILENAME);
+        particleTex = getTexture(LOBBY_PARTICLE_FILENAME);
+        particleTex = tryFixBrokenTexture(particleTex, LOBBY_PARTICLE_FILENAME);
 
-        onComplete(titleTex);
+        onComplete(particleTex);
       }
     );
   }
