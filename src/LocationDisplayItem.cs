@@ -164,7 +164,7 @@ public class LocationDisplayItem: MonoBehaviour
 		_locationContext = context;
 		// Evenly spaced normalised slot for this card. With 5 locations, index 2 gives 2/4 = 0.5.
 		// A single location divides by zero here.
-		_myHorizPos = (1f / (DownloadManager.instance.locations.Count - 1)) * (_locationContext.currentDisplayIndex + 1 - 1);
+		_myHorizPos = (1f / (DownloadManager.instance.locations.Count - 1)) * _locationContext.currentDisplayIndex;
 		// Applies the initial scale straight away instead of waiting for the first scroll event.
 		onScrollRectValueChanged(Vector3.zero);
 
