@@ -159,7 +159,7 @@ public class LocationContext
                 avatar.isLocked && !avatar.isExpired && !avatar.missingDownload);
             if (avatars.Count == 0)
             {
-                return -1;
+                return ContentItemContext.CONTENT_NOT_FOUND;
             }
             return avatars[UnityEngine.Random.Range(0, avatars.Count)].id;
         }
@@ -177,7 +177,7 @@ public class LocationContext
                 daub.isLocked && !daub.isExpired && !daub.missingDownload);
             if (daubs.Count == 0)
             {
-                return -1;
+                return ContentItemContext.CONTENT_NOT_FOUND;
             }
             return daubs[UnityEngine.Random.Range(0, daubs.Count)].id;
         }
