@@ -259,7 +259,7 @@ public class AchievementsPopup : Popup
 
         _awardometerDailyBonusPanel.SetActive(AchievementManager.instance.awardometerBonusAvailable);
 
-        for (int i = 0; i < 3; ++i)
+        for (int i = 0; i < AchievementManager.NUM_DAILY_ACHIEVEMENTS; ++i)
         {
             // The loop index is cast to Difficulty, which assumes 0, 1 and 2 map to the
             // difficulties in the order the daily items are listed.
@@ -288,7 +288,7 @@ public class AchievementsPopup : Popup
             // i always matches context i.
             List<WeeklyAchievementContext> weeklyAchievements = AchievementManager.instance.scrambledWeeklyAchievements;
 
-            for (int i = 0; i < 15; i++)
+            for (int i = 0; i < AchievementManager.NUM_WEEKLY_ACHIEVEMENTS; i++)
             {
                 if (weeklyAchievements[i].canClaimReward && _claimableIndex == -1)
                     _claimableIndex = i;
@@ -306,7 +306,7 @@ public class AchievementsPopup : Popup
     {
         List<WeeklyAchievementContext> weeklyAchievements = AchievementManager.instance.scrambledWeeklyAchievements;
 
-        for (int i = 0; i < 15; ++i)
+        for (int i = 0; i < AchievementManager.NUM_WEEKLY_ACHIEVEMENTS; ++i)
         {
             // The loop index is copied into its own variable so that each delayed closure captures
             // its own value instead of the final one.
@@ -321,7 +321,7 @@ public class AchievementsPopup : Popup
 
                 // The last item (index 14, created after the longest delay) marks the grid as
                 // ready and triggers the first scroll.
-                if (index == 14)
+                if (index == AchievementManager.NUM_WEEKLY_ACHIEVEMENTS - 1)
                 {
                     onComplete?.Invoke();
                     _weeklyInitialized = true;
@@ -355,18 +355,18 @@ public class AchievementsPopup : Popup
 
         // The weekly bar updates only once all 15 weekly achievements exist. Null entries are
         // counted as not complete.
-        if (AchievementManager.instance.currentWeeklyAchievements.Count == 15)
+        if (AchievementManager.instance.currentWeeklyAchievements.Count == AchievementManager.NUM_WEEKLY_ACHIEVEMENTS)
         {
             int completedAchievements = 0;
 
-            for (int i = 0; i < 15; i++)
+            for (int i = 0; i < AchievementManager.NUM_WEEKLY_ACHIEVEMENTS; i++)
             {
                 if (AchievementManager.instance.currentWeeklyAchievements[i] != null && AchievementManager.instance.currentWeeklyAchievements[i].complete)
                     completedAchievements++;
             }
 
-            _weeklyProgressBarImage.fillAmount = Mathf.Clamp01(completedAchievements / 15f);
-            _weeklyProgressBarText.text = string.Format("{0} / {1}", completedAchievements, 15);
+            _weeklyProgressBarImage.fillAmount = Mathf.Clamp01(completedAchievements / (float)AchievementManager.NUM_WEEKLY_ACHIEVEMENTS);
+            _weeklyProgressBarText.text = string.Format("{0} / {1}", completedAchievements, AchievementManager.NUM_WEEKLY_ACHIEVEMENTS);
         }
     }
 
@@ -633,7 +633,7 @@ public class AchievementsPopup : Popup
 
             List<WeeklyAchievementContext> weeklyAchievements = AchievementManager.instance.scrambledWeeklyAchievements;
 
-            for (int i = 0; i < 15; i++)
+            for (int i = 0; i < AchievementManager.NUM_WEEKLY_ACHIEVEMENTS; i++)
             {
                 if (weeklyAchievements[i].canClaimReward)
                 {

@@ -376,7 +376,7 @@ public class LeaderboardManager : MonoBehaviour {
         for (int i = 0; i < LEADERBOARD_COUNT; ++i) {
             player = _context.players[i];
             // An id of -1 marks the user's slot, which is rebuilt from live profile data.
-            if (player.id == -1) {
+            if (player.id == LeaderboardPlayerContext.USER_ID) {
                 _user = new LeaderboardPlayerContext(UserInfo.instance, _context.currentScore);
                 players.Add(_user);
             } else {

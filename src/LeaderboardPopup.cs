@@ -661,7 +661,7 @@ public class LeaderboardPopup : Popup
 
                 // 24 is the last index of ITEM_COUNT. That row is created last, because its delay
                 // of 0.25 s is the largest.
-                if (iter == 24)
+                if (iter == ITEM_COUNT - 1)
                 {
                     if (_roundEarnings == null)
                     {
