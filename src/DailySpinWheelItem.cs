@@ -144,7 +144,7 @@ public class DailySpinWheelItem : MonoBehaviour
                 // since the plural uses the truncated hour count.
                 if( amount >= 60 )
                 {
-                    float hours = ( float )( amount / 60f );
+                    float hours = amount / 60f;
 
                     if( ( amount % 60 ) == 0 )
                     {
@@ -152,7 +152,7 @@ public class DailySpinWheelItem : MonoBehaviour
                     }
                     else
                     {
-                        double roundedHours = Utils.Floor( ( double )hours, 1 );
+                        double roundedHours = Utils.Floor( hours, 1 );
                         amountText.text = string.Format( "{0:0.0} {1}", roundedHours, Utils.pluralize( "Hr", ( int )roundedHours, false ) );
                     }
                 }

@@ -70,6 +70,6 @@ public class LeaderboardGroupContext {
     /// Returns the first player marked as the user, or null if none is.
     /// </summary>
     public LeaderboardPlayerContext user {
-        get { return _players.Find(player => { bool isUser = true; return player.isUser == isUser; }); }
+        get { return _players.Find(player => player.isUser); }
     }
 }
