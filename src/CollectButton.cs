@@ -56,7 +56,7 @@ public class CollectButton : MonoBehaviour
 
     private void Start()
     {
-        _userInfo = com.absolute.data.UserInfo.instance;
+        _userInfo = UserInfo.instance;
 
         subscribeToEvents(true);
 
@@ -82,12 +82,12 @@ public class CollectButton : MonoBehaviour
         {
             if (UserInfo.instance != null)
             {
-                com.absolute.data.UserInfo.instance.UserInfoUpdatedEvent += new UserInfo.OnUserInfoUpdated(this.onUserInfoUpdated);
+                UserInfo.instance.UserInfoUpdatedEvent += onUserInfoUpdated;
             }
         }
         else if (UserInfo.instance != null)
         {
-            com.absolute.data.UserInfo.instance.UserInfoUpdatedEvent -= new UserInfo.OnUserInfoUpdated(this.onUserInfoUpdated);
+            UserInfo.instance.UserInfoUpdatedEvent -= onUserInfoUpdated;
         }
     }
 
