@@ -174,9 +174,9 @@ public class LeaderboardItem : MonoBehaviour
 
         // Total pitch rise spread across all ticks. For example, with a diff of 50 the step is
         // 0.005, so pitch climbs from 1 to about 1.25 by the last tick.
-        float maxNumOfTicks = 0.25f;
+        float maxPitchRise = 0.25f;
 
-        float step = diff != 0 ? maxNumOfTicks / diff : 0f;
+        float step = diff != 0 ? maxPitchRise / diff : 0f;
 
         LeanTween.ValueTo(gameObject, _playerContext.displayScore, _playerContext.score, 0.5f, 0f).setOnUpdate((float value) => {
 

@@ -227,14 +227,14 @@ public class LeaderboardPopup : Popup
     {
         LeaderboardManager.instance.updateLeaderboard();
 
-        PopupManager.instance.openPopup<LeaderboardPopup>(PopupManager.PopupId.LEADERBOARD, dp =>
+        PopupManager.instance.openPopup<LeaderboardPopup>(PopupManager.PopupId.LEADERBOARD, popup =>
         {
-            dp.show(true, () =>
+            popup.show(true, () =>
             {
                 // _roundEarnings must be set before init, because init and load branch on it.
-                dp._roundEarnings = roundEarnings;
-                dp.init();
-                dp._runUpdate = true;
+                popup._roundEarnings = roundEarnings;
+                popup.init();
+                popup._runUpdate = true;
             });
         });
     }

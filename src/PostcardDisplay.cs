@@ -134,14 +134,14 @@ public class PostcardDisplay : MonoBehaviour {
 		// Keep the card scaled to zero behind the spinner. loadPostcardImage scales it back in.
 		show(false, instant: true);
 		if (_locationContext.isDownloadedLevel) {
-			CacheManager.instance.getPostcardTexture(_locationContext.downloadableLocationContext, (Texture2D postcardSprite) => {
-				loadPostcardImage(Utils.spriteFromTexture(postcardSprite));
+			CacheManager.instance.getPostcardTexture(_locationContext.downloadableLocationContext, (Texture2D postcardTexture) => {
+				loadPostcardImage(Utils.spriteFromTexture(postcardTexture));
 			});
 		} else {
-			AssetBundleManager.instance.loadBundleAsset<Texture2D>(_locationContext.postcardBundleName, Application.streamingAssetsPath, "Postcard.png", (Texture2D postcardSprite) => {
+			AssetBundleManager.instance.loadBundleAsset<Texture2D>(_locationContext.postcardBundleName, Application.streamingAssetsPath, "Postcard.png", (Texture2D postcardTexture) => {
 				// The component may have been destroyed before the bundle finished loading.
-				if (postcardSprite != null && this != null) {
-					loadPostcardImage(Utils.spriteFromTexture(postcardSprite));
+				if (postcardTexture != null && this != null) {
+					loadPostcardImage(Utils.spriteFromTexture(postcardTexture));
 				}
 			});
 		}
