@@ -653,7 +653,7 @@ public class LeaderboardPopup : Popup
             }
 
             //Space out first few items to avoid a big rendering hit
-            float createItemDelay = (i < 5) ? (CREATE_DELAY_SECONDS * i) : RETRY_LOAD_DELAY;
+            float createItemDelay = (i < 5) ? (CREATE_DELAY_SECONDS * i) : 0.25f;
 
             Utils.leanSetTimeout(createItemDelay, delegate ()
             {
@@ -675,7 +675,7 @@ public class LeaderboardPopup : Popup
 
                     // The layout gets one more delay to place the last row before it is turned
                     // off.
-                    Utils.leanSetTimeout(RETRY_LOAD_DELAY, delegate ()
+                    Utils.leanSetTimeout(0.25f, delegate ()
                     {
                         _playerGrid.enabled = false;
                     }, gameObject);
@@ -883,16 +883,16 @@ public class LeaderboardPopup : Popup
         LeanTween.alphaCanvas(_chestRewardCanvasGroup, 1f, 0.5f);
 
         //Animate reward title text scale offscreen
-        LeanTween.ScaleTo(_rewardTitleText, Vector3.zero, RETRY_LOAD_DELAY, 0f).setEase(LeanTweenType.easeInBack);
+        LeanTween.ScaleTo(_rewardTitleText, Vector3.zero, 0.25f, 0f).setEase(LeanTweenType.easeInBack);
 
         //Slow down rotation of sunburst
-        LeanTween.ValueTo(this.gameObject, -10f, -0.5f, 1f, 0f).setDelay(RETRY_LOAD_DELAY).setEase(LeanTweenType.easeOutCirc).setOnUpdate(delegate (float value)
+        LeanTween.ValueTo(this.gameObject, -10f, -0.5f, 1f, 0f).setDelay(0.25f).setEase(LeanTweenType.easeOutCirc).setOnUpdate(delegate (float value)
         {
             _sunburstRotateZ.speed = value;
         });
 
         //Animate sunburst in
-        LeanTween.ScaleTo(_sunburstImage.gameObject, new Vector3(1.46f, 1.2f, 1f), 1f, 0f).setDelay(RETRY_LOAD_DELAY).setEase(LeanTweenType.easeOutBack);
+        LeanTween.ScaleTo(_sunburstImage.gameObject, new Vector3(1.46f, 1.2f, 1f), 1f, 0f).setDelay(0.25f).setEase(LeanTweenType.easeOutBack);
 
         //Animate Reward Text In
         LeanTween.ScaleTo(_chestRewardText, Vector3.one, 1f, 0f).setDelay(0.75f).setEase(LeanTweenType.easeOutElastic).setOnComplete(delegate ()
