@@ -149,8 +149,8 @@ public class AvatarContext : ContentItemContext
 
             if ( PlayerPrefs.HasKey( "newAvatar" ) )
             {
-                int newAvatarLocation = PlayerPrefs.GetInt( "newAvatar" );
-                if ( newAvatarLocation < DownloadManager.instance.avatars.Count )
+                int newAvatarIndex = PlayerPrefs.GetInt( "newAvatar" );
+                if ( newAvatarIndex < DownloadManager.instance.avatars.Count )
                 {
                     retVal = true;
                 }

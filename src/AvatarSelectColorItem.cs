@@ -246,10 +246,10 @@ public class AvatarSelectColorItem : MonoBehaviour, IPointerDownHandler, IPointe
 				UserInfo.instance.AvatarColor = this.color;
 				UserInfo.instance.save(false);
 				AvatarSelectPopup.open(true);
-				Dictionary<string, string> dictionary = new Dictionary<string, string>();
-				dictionary.Add("ColorPurchased", this.color.ToString());
-				dictionary.Add("FirstSession", UserInfo.instance.firstSession.ToString());
-				AnalyticsManager.instance.LogEvent("AvatarColorPurchased", dictionary);
+				Dictionary<string, string> colorPurchased = new Dictionary<string, string>();
+				colorPurchased.Add("ColorPurchased", this.color.ToString());
+				colorPurchased.Add("FirstSession", UserInfo.instance.firstSession.ToString());
+				AnalyticsManager.instance.LogEvent("AvatarColorPurchased", colorPurchased);
 			}, delegate(Error error)
 			{
 				AvatarSelectPopup.open(true);
@@ -289,12 +289,12 @@ public class AvatarSelectColorItem : MonoBehaviour, IPointerDownHandler, IPointe
 
 	private void expand(bool shouldExpand, bool instant, Action onComplete = null)
 	{
-		float num = shouldExpand ? EXPANDED_BACKING_WIDTH : 0f;
-		float num2 = shouldExpand ? EXPANDED_COLOR_POS_X : 0f;
+		float backingEndWidth = shouldExpand ? EXPANDED_BACKING_WIDTH : 0f;
+		float colorEndPosX = shouldExpand ? EXPANDED_COLOR_POS_X : 0f;
 		if (instant)
 		{
-			this._backingRect.sizeDelta = new Vector2(num, this._backingRect.sizeDelta.y);
-			this.buttonImage.transform.localPosition = new Vector3(num2, 0f, 0f);
+			this._backingRect.sizeDelta = new Vector2(backingEndWidth, this._backingRect.sizeDelta.y);
+			this.buttonImage.transform.localPosition = new Vector3(colorEndPosX, 0f, 0f);
 			// With instant set, the callback runs immediately. Otherwise it runs when the move
 			// finishes, and the width tween has the same 0.25s length.
 			if (onComplete != null)
@@ -305,11 +305,11 @@ public class AvatarSelectColorItem : MonoBehaviour, IPointerDownHandler, IPointe
 		}
 		else
 		{
-			LeanTween.ValueTo(base.gameObject, this._backingRect.sizeDelta.x, num, 0.25f, 0f).setOnUpdate(delegate(float value)
+			LeanTween.ValueTo(base.gameObject, this._backingRect.sizeDelta.x, backingEndWidth, 0.25f, 0f).setOnUpdate(delegate(float value)
 			{
 				this._backingRect.sizeDelta = new Vector2(value, this._backingRect.sizeDelta.y);
 			}).setEase(LeanTweenType.easeOutBack);
-			LeanTween.MoveXToLocal(this.buttonImage.gameObject, num2, 0.25f).setEase(LeanTweenType.easeOutBack).setOnComplete(onComplete);
+			LeanTween.MoveXToLocal(this.buttonImage.gameObject, colorEndPosX, 0.25f).setEase(LeanTweenType.easeOutBack).setOnComplete(onComplete);
 		}
 	}
 }

@@ -53,11 +53,11 @@ public class AvatarTradeInventoryItem : MonoBehaviour
 
 	public void bindUI()
 	{
-		int num = this._tradePopup.currentAvatarInventory[this._avatarId];
-		this._amountText.text = num.ToString();
+		int amount = this._tradePopup.currentAvatarInventory[this._avatarId];
+		this._amountText.text = amount.ToString();
 		// With no copies left, the tile is greyed out at half brightness and the count badge is
 		// hidden.
-		if (num < 1)
+		if (amount < 1)
 		{
 			this._asyncAvatarImage.avatarImage.material = this._tradePopup.grayScaleMaterial;
 			this._amountContainerImage.gameObject.SetActive(false);
@@ -69,11 +69,11 @@ public class AvatarTradeInventoryItem : MonoBehaviour
 			this._amountContainerImage.gameObject.SetActive(true);
 			this._asyncAvatarImage.avatarImage.color = Color.white;
 		}
-		if (this._lastAmount != num && this._lastAmount != -1)
+		if (this._lastAmount != amount && this._lastAmount != -1)
 		{
 			this.bounce();
 		}
-		this._lastAmount = num;
+		this._lastAmount = amount;
 	}
 
 	public void bounce()
@@ -87,9 +87,9 @@ public class AvatarTradeInventoryItem : MonoBehaviour
 
 	public void onClick()
 	{
-		int num = this._tradePopup.currentAvatarInventory[this._avatarId];
+		int amount = this._tradePopup.currentAvatarInventory[this._avatarId];
 		// An empty tile only bounces and clicks instead of being added to the trade.
-		if (num < 1)
+		if (amount < 1)
 		{
 			this.bounce();
 			SoundManager.instance.playSound(SoundManager.Sound.CLICK3);

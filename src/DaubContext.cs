@@ -148,9 +148,9 @@ public class DaubContext : ContentItemContext {
             bool returnValue = false;
             if (PlayerPrefs.HasKey("newDaub")) {
                 int savedNumOfDaubs = PlayerPrefs.GetInt("newDaub");
-                int CurrentNumBackers = DownloadManager.instance.daubbers.Count;
+                int currentNumOfDaubs = DownloadManager.instance.daubbers.Count;
 
-                if (savedNumOfDaubs < CurrentNumBackers) {
+                if (savedNumOfDaubs < currentNumOfDaubs) {
                     returnValue = true;
                 }
             }

@@ -519,9 +519,9 @@ public class DaubSelectPopup : Popup
         GameObject newObj = Instantiate(_daubItemLoaderPrefab, _itemGridRect);
         if (newObj != null)
         {
-            DaubSelectItemLoader daubSelectItem = newObj.GetComponent<DaubSelectItemLoader>();
-            daubSelectItem.DaubIndex = daubIndex;
-            _daubItems.Add(daubSelectItem);
+            DaubSelectItemLoader daubItemLoader = newObj.GetComponent<DaubSelectItemLoader>();
+            daubItemLoader.DaubIndex = daubIndex;
+            _daubItems.Add(daubItemLoader);
         }
     }
 
