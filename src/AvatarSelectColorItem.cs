@@ -72,7 +72,7 @@ public class AvatarSelectColorItem : MonoBehaviour, IPointerDownHandler, IPointe
 	{
 		// The name is unique per colour, so stopping one button's scale tween leaves other
 		// buttons' tweens running.
-		this._scaleTweenName = string.Format("ScaleColor" + this.color.ToString(), new object[0]);
+		this._scaleTweenName = "ScaleColor" + this.color.ToString();
 		this._avatarSelectPopup = popup_;
 		this._selected = (this.color == UserInfo.instance.AvatarColor);
 		this.subscribeToEvents(true);

@@ -251,7 +251,7 @@ public class AvatarSelectItem : MonoBehaviour
         if (_selected)
         {
             backgroundImage.enabled = true;
-            backgroundImage.color = (Color)Utils.toColor(context.category);
+            backgroundImage.color = Utils.toColor(context.category);
             backgroundImage.material = context.category == ContentCategory.EPIC ? _avatarSelectPopup.epicMaterial : null;
         }
         else

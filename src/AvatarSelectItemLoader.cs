@@ -96,7 +96,7 @@ public class AvatarSelectItemLoader : MonoBehaviour {
     Destroy (_loadingObject);
     _loadingObject = null;
 
-    var avatarSelectItemGameObject = Instantiate (_avatarSelectPopup.AvatarSelectItemPrefab, transform) as GameObject;
+    var avatarSelectItemGameObject = Instantiate (_avatarSelectPopup.AvatarSelectItemPrefab, transform);
 
     _avatarSelectItem = avatarSelectItemGameObject.GetComponent <AvatarSelectItem> ();
     _avatarSelectItem.init (_avatarSelectPopup, this, _avatarIndex);

@@ -151,7 +151,7 @@ public class AvatarTradePopup : Popup
     {
         PopupManager.instance.openPopup(PopupManager.PopupId.AVATAR_TRADE, (AvatarTradePopup popup) =>
         {
-            ContentCategory category = (avatarId == -1) ? ContentCategory.COMMON : (ContentCategory)DownloadManager.instance.avatars[avatarId].category;
+            ContentCategory category = (avatarId == -1) ? ContentCategory.COMMON : DownloadManager.instance.avatars[avatarId].category;
             popup._fromAvatarSelectPopup = fromAvatarSelect;
 
             popup.init();
