@@ -40,8 +40,7 @@ public class AvatarTradeSelectItem : MonoBehaviour
 
     private void bindUI()
     {
-        // -1 is the same value as EMPTY.
-        if (_avatarId == -1)
+        if (_avatarId == EMPTY)
         {
             _removeIndicator.SetActive(false);
             _asyncAvatarImage.gameObject.SetActive(false);
