@@ -66,9 +66,6 @@ public class BoostDisplayBadge : MonoBehaviour {
 		}
 	}
 
-	/// <summary>
-	/// Parameter order here is old then new, while BoostManager's handler names them new then old.
-	/// </summary>
 	private void onGameStateChanged(MainGame.GameState oldState, MainGame.GameState newState) {
 		if (newState == MainGame.GameState.IN_GAME) {
 			// Visibility is checked again when a game starts, because expiry may have happened

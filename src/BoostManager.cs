@@ -104,7 +104,7 @@ public class BoostManager : MonoBehaviour {
 		}
 	}
 
-	private void onGameStateChanged(MainGame.GameState newState, MainGame.GameState oldState) {
+	private void onGameStateChanged(MainGame.GameState oldState, MainGame.GameState newState) {
 		checkExpirations();
 	}
 

@@ -559,13 +559,13 @@ public class CardSelect : Popup
 		_animating = true;
 		// Forward and backward switches shrink the two panels in opposite order. The panel that
 		// shrinks last rebinds all panels to the new location when it finishes.
-		bool showing = incrementBy > 0;
+		bool forward = incrementBy > 0;
 
-		LeanTween.ScaleTo(this.cardSelectPanel.gameObject, Vector3.zero, 0.1875f, !showing ? 0f : 0.075f).
+		LeanTween.ScaleTo(this.cardSelectPanel.gameObject, Vector3.zero, 0.1875f, !forward ? 0f : 0.075f).
 		                                          setEase(LeanTweenType.easeOutQuad).
 		                                          setOnComplete(() => 
                                                           {
-                                                              if (!showing)
+                                                              if (!forward)
                                                               {
                                                                   ticketBetPanel.init(nextLocationContext);
                                                                   cardSelectPanel.init(nextLocationContext, true);
@@ -576,11 +576,11 @@ public class CardSelect : Popup
                                                                   BingoBackground.instance.setBackground(nextLocationContext.background, nextLocationContext.backgroundBundleName, bundleDirectory);
                                                               }
                                                           });
-		LeanTween.ScaleTo(this.ticketBetPanel.gameObject, Vector3.zero, 0.1875f, !showing ? 0.075f : 0f).
+		LeanTween.ScaleTo(this.ticketBetPanel.gameObject, Vector3.zero, 0.1875f, !forward ? 0.075f : 0f).
 		                                          setEase(LeanTweenType.easeOutQuad).
 		                                          setOnComplete(() => 
                                                           {
-                                                              if (showing)
+                                                              if (forward)
                                                               {
                                                                   ticketBetPanel.init(nextLocationContext);
                                                                   cardSelectPanel.init(nextLocationContext, true);
@@ -611,8 +611,8 @@ public class CardSelect : Popup
 		                                                                                            }).setEase(LeanTweenType.easeOutQuad);
 
 		// scale in new elements
-		LeanTween.ScaleTo(this.cardSelectPanel.gameObject, Vector3.one, 0.1875f, !showing ? 0.1875f : 0.2625f).setEase(LeanTweenType.easeOutBack);
-		LeanTween.ScaleTo(this.ticketBetPanel.gameObject, Vector3.one, 0.1875f, !showing ? 0.2625f : 0.1875f).setEase(LeanTweenType.easeOutBack);
+		LeanTween.ScaleTo(this.cardSelectPanel.gameObject, Vector3.one, 0.1875f, !forward ? 0.1875f : 0.2625f).setEase(LeanTweenType.easeOutBack);
+		LeanTween.ScaleTo(this.ticketBetPanel.gameObject, Vector3.one, 0.1875f, !forward ? 0.2625f : 0.1875f).setEase(LeanTweenType.easeOutBack);
 		bindUI();
 	}
 
@@ -773,10 +773,10 @@ public class CardSelect : Popup
 		// Swipe speed in local units per millisecond. For example 600 units in 0.3s gives 2.0,
 		// which passes the 1.5 flick threshold even though the distance is short.
 		float speed = Mathf.Abs((_xDistance / moveInterval) / 1000f);
-		bool done = speed > 1.5f;
+		bool flicked = speed > 1.5f;
 		// The swipe commits when it is either past the required distance or fast enough. Otherwise
 		// the backgrounds spring back and the current location stays.
-		if (Mathf.Abs(_xDistance) > _requiredDistance || done)
+		if (Mathf.Abs(_xDistance) > _requiredDistance || flicked)
 		{
 			// Runs the outgoing background two widths further in the swipe direction, so it leaves
 			// the screen on the side it was dragged toward.
@@ -784,7 +784,7 @@ public class CardSelect : Popup
 			// _pendingLocation is set only while a drag past 3 units is in progress, and _dragging
 			// being true here guarantees that happened.
 			init(_pendingLocation);
-			LeanTween.MoveXToLocal(nextBackgroundImage.gameObject, endValue, done ? 0.25f : 0.375f).setOnUpdate((float value) =>
+			LeanTween.MoveXToLocal(nextBackgroundImage.gameObject, endValue, flicked ? 0.25f : 0.375f).setOnUpdate((float value) =>
 			{
 				// Once the outgoing background is past halfway, the panels are rebound to the
 				// location that has just become current.
@@ -801,7 +801,7 @@ public class CardSelect : Popup
 				cardSelectPanel.transform.localScale = newScale;
 				ticketBetPanel.transform.localScale = newScale;
 			}).setEase(LeanTweenType.easeOutQuad);
-			LeanTween.MoveXToLocal(backgroundImage.gameObject, 0f, done ? 0.25f : 0.375f).setEase(LeanTweenType.easeOutQuad).setOnComplete(() =>
+			LeanTween.MoveXToLocal(backgroundImage.gameObject, 0f, flicked ? 0.25f : 0.375f).setEase(LeanTweenType.easeOutQuad).setOnComplete(() =>
             {	
 				
 				_dragging = false;

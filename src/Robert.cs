@@ -525,19 +525,19 @@ public class Robert : MonoBehaviour
                 if (popup != null) {
                     // AUTO_TRADE and MAX_CHESTS pass false. The DUPLICATES_ONLY variants pass
                     // true.
-                    bool maxChests = true;
+                    bool onlyPickDuplicates = true;
                     switch(_avatarTradeParadigm) {
                         case AvatarTradeParadigms.AUTO_TRADE:
                         case AvatarTradeParadigms.MAX_CHESTS:
-                            maxChests = false;
+                            onlyPickDuplicates = false;
                             break;
                         case AvatarTradeParadigms.AUTO_TRADE_DUPLICATES_ONLY:
                         case AvatarTradeParadigms.MAX_CHESTS_DUPLICATES_ONLY:
-                            maxChests = true;
+                            onlyPickDuplicates = true;
                             break;
                     }
                     
-                    popup.autoPick(maxChests);
+                    popup.autoPick(onlyPickDuplicates);
                     popup.clearExtraTrades();
 
                     switch(popup.currentCategory) {

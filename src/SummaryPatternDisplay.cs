@@ -17,7 +17,7 @@ public class SummaryPatternDisplay : SummaryDisplayItem
             amountText.text = $"{amount.ToString("n0")} {Utils.pluralize("Special Pattern", amount)}";
         }
         
-        animateTicketIcon(delay);
+        animatePatternIcon(delay);
         
         animateAmount(delay + 0.2f);
     }
@@ -32,7 +32,7 @@ public class SummaryPatternDisplay : SummaryDisplayItem
         LeanTween.FadeTo(amountText.gameObject, 1f, 0.5f, delay, true);
     }
 
-    private void animateTicketIcon(float delay = 0f)
+    private void animatePatternIcon(float delay = 0f)
     {
         Utils.leanSetTimeout(delay, () =>
         {
