@@ -413,8 +413,8 @@ public class BingoGame : MonoBehaviour
         }
 
         // Four-up is a remembered preference, applied again whenever a round has 3 or more cards.
-        int foupup = PlayerPrefs.GetInt ("four_up", 0);
-        if (_numberOfCards > 2 && foupup == 1) {
+        int fourUp = PlayerPrefs.GetInt ("four_up", 0);
+        if (_numberOfCards > 2 && fourUp == 1) {
             setFourUp ();
         }
     }

@@ -99,11 +99,11 @@ public class RewardChestContext
                     rewards.Add(_epicRewards[Utils.weightedRandom(_epicOdds)]);
                     break;
             }
-            PlayerPrefChestReward ppchest = new PlayerPrefChestReward();
+            PlayerPrefChestReward savedRewards = new PlayerPrefChestReward();
             // The saved copy is a separate list, so later changes to the returned list are not
             // written back.
-            ppchest.rewards = new List<ChestReward>(rewards);
-            PlayerPrefs.SetString(playerPrefKeyByType(type), JsonUtility.ToJson(ppchest));
+            savedRewards.rewards = new List<ChestReward>(rewards);
+            PlayerPrefs.SetString(playerPrefKeyByType(type), JsonUtility.ToJson(savedRewards));
 
             return rewards;
         }
