@@ -263,7 +263,7 @@ public class BingoGame : MonoBehaviour
     void onPopupClosed (int popupId)
     {
         switch (popupId) {
-            case BASE_TOTAL_BINGOS:
+            case (int)PopupManager.PopupId.NO_POWERUPS:
                 pause(false);
                 break;
         }
@@ -344,7 +344,7 @@ public class BingoGame : MonoBehaviour
 
         Utils.leanSetTimeout (0.5f, () => {
             switchState (BingoGameState.PLAYING);
-            LocationVoice voice = MainGame.instance.currentSoundContext.voices[79];
+            LocationVoice voice = MainGame.instance.currentSoundContext.voices[(int)LocationSoundContext.Voice.READY];
             bool alternate = voice.alternateSound != null && UnityEngine.Random.Range(1,10) >= 9 ? true : false;
             SoundManager.instance.playVoice (MainGame.instance.currentSoundContext, LocationSoundContext.Voice.READY, alternate);
         }, null);

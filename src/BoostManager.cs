@@ -113,8 +113,8 @@ public class BoostManager : MonoBehaviour {
 	}
 
 	private void onPopupOpened(int popupId) {
-		// Expirations are checked again when popup 2 opens.
-		if (popupId == 2) {
+		// Expirations are checked again when the boost shop opens.
+		if (popupId == (int)PopupManager.PopupId.BOOST_SHOP) {
 			checkExpirations();
 		}
 	}
