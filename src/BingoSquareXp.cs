@@ -28,7 +28,7 @@ public class BingoSquareXp : BingoSquareBase {
 		// The gain shown is the normal per-daub experience plus the square's bonus. For example,
 		// 10 + 25 shows 35.
 		Utils.leanSetTimeout(1.2f, delegate() {
-			square_.DaubObject.AnimateXpGain((int) location.xpPerDaub + location.xpPerXpSquare);
+			square_.DaubObject.AnimateXpGain(location.xpPerDaub + location.xpPerXpSquare);
 		}, gameObject);
 	}
 }

@@ -621,7 +621,7 @@ public class ChestPopupItem : MonoBehaviour
 			float timeSpan = (_amount > 10) ? 0.5f : 0.25f;
 			// Avatar and daub rewards have fixed text, so only numeric rewards get the count-up
 			// from 1 to _amount.
-			LeanTween.ValueTo(gameObject, 1f, (float)_amount, timeSpan, delay + 0.6f).setOnUpdate(delegate (float value)
+			LeanTween.ValueTo(gameObject, 1f, _amount, timeSpan, delay + 0.6f).setOnUpdate(delegate (float value)
 			{
 				if (rewardType == ChestRewardType.XP)
 				{

@@ -110,7 +110,7 @@ public class KeyDisplay : MonoBehaviour
 
         if (amount > _lastAmount)
         {
-            amountText.CrossFadeColor(new Color32((byte) 99, (byte) 191, (byte) 255, (byte) 255), 0.4f, false, true);
+            amountText.CrossFadeColor(new Color32(99, 191, 255, 255), 0.4f, false, true);
             LeanTween.StopByName("keycount" + gameObject.GetInstanceID());
             LeanTween.ValueTo(gameObject, _lastAmount, amount, 0.5f, 0f).setOnUpdate((float value) =>
             {
@@ -121,9 +121,7 @@ public class KeyDisplay : MonoBehaviour
                 _lastAmount = amount;
                 Utils.leanSetTimeout(0.25f, () =>
                 {
-                    amountText.CrossFadeColor(
-                        new Color32((byte) 255, (byte) 255, (byte)255,
-                            (byte) 255), 2f, false, true);
+                    amountText.CrossFadeColor(new Color32(255, 255, 255, 255), 2f, false, true);
                 }, this.gameObject);
             }).setName("keycount" + gameObject.GetInstanceID()).setDelay(1);
         }

@@ -197,7 +197,7 @@ public class PowerupDisplay : MonoBehaviour
             amountText.CrossFadeColor(new Color32(99, 191, 255, 255), 0.4f, false, true);
             // Waits 1s, then counts for 0.5s. The text tints blue now and fades back to white over
             // 2s, starting 0.25s after the count ends.
-            LeanTween.ValueTo(gameObject, (float)_lastAmount, (float)amount, 0.5f, 0f).setOnUpdate((float value) =>
+            LeanTween.ValueTo(gameObject, _lastAmount, amount, 0.5f, 0f).setOnUpdate((float value) =>
             {
                 // "n0" rounds to a whole number with group separators, e.g. 1234.6 shows as
                 // "1,235" in an English culture.

@@ -935,7 +935,7 @@ public class Robert : MonoBehaviour
 
         // The ticket cost is the price at the bet index times the card count. For example, a price
         // of 5 with 3 cards needs 15 tickets.
-        int betPrice = (int) locationToPlay.cardTicketCosts[_ticketBetIndex];
+        int betPrice = locationToPlay.cardTicketCosts[_ticketBetIndex];
         int requiredTickets = _cardsToPlay * betPrice;
 
         if (requiredTickets > UserInfo.instance.Tickets) {

@@ -127,7 +127,7 @@ public class TicketDisplay : MonoBehaviour
             amountText.CrossFadeColor(new Color32(99, 191, 255, 255), 0.4f, false, true);
             // Waits 1s, then counts from the previous value over 0.5s. Lower amounts are written
             // at once.
-            LeanTween.ValueTo(gameObject, (float)_lastAmount, (float)amount, 0.5f, 0f).setOnUpdate((float value) =>
+            LeanTween.ValueTo(gameObject, _lastAmount, amount, 0.5f, 0f).setOnUpdate((float value) =>
             {
                 amountText.text = value.ToString("n0");
             })
