@@ -185,8 +185,7 @@ public class CardSelect : Popup
 
 	private void onPopupClosed(int popupId)
 	{
-		var po = (PopupManager.PopupId)popupId;
-		switch (po)
+		switch ((PopupManager.PopupId)popupId)
 		{
 			case PopupManager.PopupId.STAMPS:
 			{

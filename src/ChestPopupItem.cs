@@ -492,7 +492,7 @@ public class ChestPopupItem : MonoBehaviour
                 }
 
 				_winningsImage_2.gameObject.SetActive(false);
-				amountText.text = amountText.text = String.Format("<line-height=100%>+{0}", _amount.ToString("n0"));
+				amountText.text = String.Format("<line-height=100%>+{0}", _amount.ToString("n0"));
 				break;
             case ChestRewardType.AVATAR:
 				if (_avatarAsyncImage_1 != null)

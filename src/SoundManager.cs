@@ -267,8 +267,7 @@ public class SoundManager : MonoBehaviour {
 
   public void playMusic (LocationSoundContext locationSound) {
     if (locationSound != null && locationSound.backgroundMusic != null) {
-      AudioClip clip = locationSound.backgroundMusic;
-      playMusic(clip);
+      playMusic(locationSound.backgroundMusic);
     }
   }
 

@@ -19,7 +19,7 @@ public class TicketShop : Popup {
 
     public override void close() {
         show(false, () => {
-            closeAccessor();
+            base.close();
         });
     }
 
@@ -36,16 +36,4 @@ public class TicketShop : Popup {
             }
         }
     }
-
-    #region Accessors
-
-    /// <summary>
-    /// Lets the hide-animation callback call the base close, which a lambda inside the override
-    /// cannot reach through base directly.
-    /// </summary>
-    private void closeAccessor() {
-        base.close();
-    }
-
-    #endregion
 }
