@@ -263,7 +263,7 @@ public class BingoGame : MonoBehaviour
     void onPopupClosed (int popupId)
     {
         switch (popupId) {
-            case BASE_TOTAL_BINGOS:
+            case (int)PopupManager.PopupId.NO_POWERUPS:
                 pause(false);
                 break;
         }
@@ -344,7 +344,7 @@ public class BingoGame : MonoBehaviour
 
         Utils.leanSetTimeout (0.5f, () => {
             switchState (BingoGameState.PLAYING);
-            LocationVoice voice = MainGame.instance.currentSoundContext.voices[79];
+            LocationVoice voice = MainGame.instance.currentSoundContext.voices[(int)LocationSoundContext.Voice.READY];
             bool alternate = voice.alternateSound != null && UnityEngine.Random.Range(1,10) >= 9 ? true : false;
             SoundManager.instance.playVoice (MainGame.instance.currentSoundContext, LocationSoundContext.Voice.READY, alternate);
         }, null);
@@ -413,8 +413,8 @@ public class BingoGame : MonoBehaviour
         }
 
         // Four-up is a remembered preference, applied again whenever a round has 3 or more cards.
-        int foupup = PlayerPrefs.GetInt ("four_up", 0);
-        if (_numberOfCards > 2 && foupup == 1) {
+        int fourUp = PlayerPrefs.GetInt ("four_up", 0);
+        if (_numberOfCards > 2 && fourUp == 1) {
             setFourUp ();
         }
     }

@@ -525,19 +525,19 @@ public class Robert : MonoBehaviour
                 if (popup != null) {
                     // AUTO_TRADE and MAX_CHESTS pass false. The DUPLICATES_ONLY variants pass
                     // true.
-                    bool maxChests = true;
+                    bool onlyPickDuplicates = true;
                     switch(_avatarTradeParadigm) {
                         case AvatarTradeParadigms.AUTO_TRADE:
                         case AvatarTradeParadigms.MAX_CHESTS:
-                            maxChests = false;
+                            onlyPickDuplicates = false;
                             break;
                         case AvatarTradeParadigms.AUTO_TRADE_DUPLICATES_ONLY:
                         case AvatarTradeParadigms.MAX_CHESTS_DUPLICATES_ONLY:
-                            maxChests = true;
+                            onlyPickDuplicates = true;
                             break;
                     }
                     
-                    popup.autoPick(maxChests);
+                    popup.autoPick(onlyPickDuplicates);
                     popup.clearExtraTrades();
 
                     switch(popup.currentCategory) {
@@ -935,7 +935,7 @@ public class Robert : MonoBehaviour
 
         // The ticket cost is the price at the bet index times the card count. For example, a price
         // of 5 with 3 cards needs 15 tickets.
-        int betPrice = (int) locationToPlay.cardTicketCosts[_ticketBetIndex];
+        int betPrice = locationToPlay.cardTicketCosts[_ticketBetIndex];
         int requiredTickets = _cardsToPlay * betPrice;
 
         if (requiredTickets > UserInfo.instance.Tickets) {
