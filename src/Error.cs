@@ -34,10 +34,10 @@ public class Error : Popup
     /// </summary>
     public static void showMessage(string title, string message, string confirmButtonText = "Ok!", string cancelButtonText = "Cancel", Action<Error> onConfirm = null, Action<Error> onCancel = null, bool closeAllOnOpen_ = true)
     {
-        // The closeAllOnOpen flag is set on the context with popupId 11 before opening. If no such
+        // The closeAllOnOpen flag is set on the ERROR context before opening. If no such
         // context exists, the flag is left as it was.
         PopupContext popupContext = PopupManager.instance.popups.Find((pop) => {
-            return pop.popupId == 11;
+            return pop.popupId == (int)PopupManager.PopupId.ERROR;
         });
         if (popupContext != null)
         {

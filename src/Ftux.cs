@@ -116,7 +116,7 @@ public class Ftux : Popup
             return;
         }
 
-        PopupManager.instance.popups[12].closeAllOnOpen = closeOpenPopups;
+        PopupManager.instance.popups[(int)PopupManager.PopupId.FTUX].closeAllOnOpen = closeOpenPopups;
         PopupManager.instance.openPopup(PopupManager.PopupId.FTUX, (Ftux popup) =>
         {
             popup.showMessage();

@@ -120,24 +120,23 @@ public class TopHUD : MonoBehaviour {
     }
 
     /// <summary>
-    /// The ids are PopupManager popup ids given as numbers. The first group hides the bar and the
-    /// second group shows it when they open.
+    /// The first group hides the bar and the second group shows it when they open.
     /// </summary>
     private void onPopupOpened(int popupId) {
-        switch (popupId) {
-            case 37:
-            case 41:
-            case 22:
-            case 25:
-            case 9: {
+        switch ((PopupManager.PopupId)popupId) {
+            case PopupManager.PopupId.AVATAR_TRADE:
+            case PopupManager.PopupId.PROMO:
+            case PopupManager.PopupId.ROUND_EARNINGS:
+            case PopupManager.PopupId.STAMPS:
+            case PopupManager.PopupId.DAILY_SPIN: {
                     show(false);
                     break;
                 }
-            case 38:
-            case 39:
-            case 0:
-            case 5:
-            case 14: {
+            case PopupManager.PopupId.TICKET_REWARD:
+            case PopupManager.PopupId.CHEST_REWARD:
+            case PopupManager.PopupId.ACHIEVEMENTS:
+            case PopupManager.PopupId.CHEST:
+            case PopupManager.PopupId.LEVELUP: {
                     show(true);
                     break;
                 }
@@ -148,11 +147,11 @@ public class TopHUD : MonoBehaviour {
     /// Only popups that hid the bar when opening bring it back when they close.
     /// </summary>
     private void onPopupClosed(int popupId) {
-        switch (popupId) {
-            case 9:
-            case 25:
-            case 37:
-            case 41: {
+        switch ((PopupManager.PopupId)popupId) {
+            case PopupManager.PopupId.DAILY_SPIN:
+            case PopupManager.PopupId.STAMPS:
+            case PopupManager.PopupId.AVATAR_TRADE:
+            case PopupManager.PopupId.PROMO: {
                     show(true);
                     break;
                 }
