@@ -1,3 +1,4 @@
+using com.absolute;
 using com.absolute.system;
 using UnityEngine;
 
@@ -61,7 +62,7 @@ public class FrameRateButton : MonoBehaviour
         MainGame.instance.playerSettingsContext.toggleFPS();
 
         // The battery notice only appears when switching to 60.
-        if (MainGame.instance.playerSettingsContext.frameRate == 60)
+        if (MainGame.instance.playerSettingsContext.frameRate == PlayerSettingsContext.HIGH_FRAME_RATE)
         {
             _batteryNotif.show();
         }

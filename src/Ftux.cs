@@ -234,19 +234,19 @@ public class Ftux : Popup
     {
         if (messageRect != null)
         {
-            float yPos = (message.pos == FtuxPosition.TOP) ? MESSAGE_Y_POS : -369f;
+            float yPos = (message.pos == FtuxPosition.TOP) ? MESSAGE_Y_POS : -MESSAGE_Y_POS;
             messageRect.localPosition = new Vector3(messageRect.localPosition.x, yPos, 0f);
         }
 
         if (mascotRect != null)
         {
-            float yPos = (message.pos == FtuxPosition.TOP) ? MASCOT_Y_POS : -242f;
+            float yPos = (message.pos == FtuxPosition.TOP) ? MASCOT_Y_POS : -MASCOT_Y_POS;
             mascotRect.localPosition = new Vector3(mascotRect.localPosition.x, yPos, 0f);
         }
 
         if (shadowRect != null)
         {
-            float yPos = (message.pos == FtuxPosition.TOP) ? SHADOW_Y_POS : -500f;
+            float yPos = (message.pos == FtuxPosition.TOP) ? SHADOW_Y_POS : -SHADOW_Y_POS;
             shadowRect.localPosition = new Vector3(shadowRect.localPosition.x, yPos, 0f);
 
         }
@@ -269,7 +269,7 @@ public class Ftux : Popup
         {
             // Shown while further steps wait, or when the step asks for it.
             skipButton.gameObject.SetActive(_queue.Count > 1 || message.hasSkipButton);
-            float yPos = (message.pos == FtuxPosition.TOP) ? SKIP_Y_POS : -200f;
+            float yPos = (message.pos == FtuxPosition.TOP) ? SKIP_Y_POS : -SKIP_Y_POS;
             skipButton.localPosition = new Vector3(skipButton.localPosition.x, yPos);
         }
     }

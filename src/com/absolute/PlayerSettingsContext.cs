@@ -14,7 +14,7 @@ namespace com.absolute
 
 		private const string PLAYER_PREF_KEY = "PlayerSettings";
 		private const int LOW_FRAME_RATE = 30;
-		private const int HIGH_FRAME_RATE = 60;
+		public const int HIGH_FRAME_RATE = 60;
 
 		[SerializeField] private bool _musicMuted;
 		[SerializeField] private float _musicVolume = 1f;
