@@ -143,8 +143,7 @@ public class BroadcastPopup : Popup
 	{
 		// The callback is handed to the support popup and cleared here, so close does not run it a
 		// second time.
-		var onCloseNew = _onClose;
-		SupportCenterPopup.open (SupportCenterPopup.SupportPage.SUPPORT_MESSAGE, onCloseNew);
+		SupportCenterPopup.open (SupportCenterPopup.SupportPage.SUPPORT_MESSAGE, _onClose);
 		_onClose = null;
 		close ();
 	}

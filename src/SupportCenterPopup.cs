@@ -278,8 +278,7 @@ public class SupportCenterPopup : Popup
 			"Your email is not visible to other players. It is only used for support staff to contact you or to look up account details and to send new feature updates, ticket giveaways and other special offers." :
 			"Your email is not visible to other players. It is only used for support staff to contact you or to look up account details.";
 
-		int approvedInt = approved ? 1 : 0;
-		PlayerPrefs.SetInt("hasApprovedAds", approvedInt);
+		PlayerPrefs.SetInt("hasApprovedAds", approved ? 1 : 0);
 	}
 
 	public void saveEmail()

@@ -292,19 +292,15 @@ namespace com.absolute.system {
             return getOpenPopup<T>((int)popupId);
         }
         public T getOpenPopup<T>(int popupId) where T : Popup {
-            T popup = null;
             // The match is by popupId only. If the found window is not a T, the cast yields null
             // rather than searching further.
-            popup = openPopups.Find(candidate => candidate.context.popupId == popupId) as T;
-            return popup;
+            return openPopups.Find(candidate => candidate.context.popupId == popupId) as T;
         }
         public T getLoadedPopup<T>(PopupId popupId) where T : Popup {
             return getLoadedPopup<T>((int)popupId);
         }
         public T getLoadedPopup<T>(int popupId) where T : Popup {
-            T popup = null;
-            popup = loadedPopups.Find(candidate => candidate.context.popupId == popupId) as T;
-            return popup;
+            return loadedPopups.Find(candidate => candidate.context.popupId == popupId) as T;
         }
 
         /// <summary>
