@@ -412,12 +412,12 @@ public class MainLobby : MonoBehaviour
 
     private void createLocationDisplayItem(LocationContext locationContext)
     {
-        GameObject obj = Instantiate(locationDisplayItemPrefab);
+        GameObject itemObject = Instantiate(locationDisplayItemPrefab);
         // SetParent with worldPositionStays left at its default keeps the prefab's world transform
         // rather than its local one.
-        obj.transform.SetParent(locationGrid);
+        itemObject.transform.SetParent(locationGrid);
 
-        LocationDisplayItem item = obj.GetComponent<LocationDisplayItem>();
+        LocationDisplayItem item = itemObject.GetComponent<LocationDisplayItem>();
         _displayItems.Add(item);
         item.init(locationContext);
     }
