@@ -43,10 +43,10 @@ namespace Server
         public int port { get; private set; }
         public string url { get { return string.Format("http://127.0.0.1:{0}/", port); } }
 
-        private GameServer(int port, string workDir)
+        private GameServer(int port_, string workDir_)
         {
-            this.port = port;
-            _workDir = Path.GetFullPath(workDir);
+            port = port_;
+            _workDir = Path.GetFullPath(workDir_);
             _dataDir = Path.Combine(AppContext.BaseDirectory, "Server", "Data");
         }
 

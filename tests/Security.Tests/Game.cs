@@ -13,9 +13,9 @@ public class Game : IDisposable
 	private readonly Server.GameServer _server;
 
 	// A new data folder, or the given one; keepData leaves it for the next Game (a restart).
-	public Game(string folder = null, bool keepData = false)
+	public Game(string data_ = null, bool keepData = false)
 	{
-		data = folder ?? Path.Combine(Path.GetTempPath(), "security-test-" + Guid.NewGuid().ToString("N"));
+		data = data_ ?? Path.Combine(Path.GetTempPath(), "security-test-" + Guid.NewGuid().ToString("N"));
 		_keepData = keepData;
 		System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
 		free.Start();
